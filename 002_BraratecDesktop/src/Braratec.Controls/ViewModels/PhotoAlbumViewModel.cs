@@ -1,0 +1,266 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using Braratec.Shared.Interfaces;
+using Braratec.Shared.Services;
+using BraratecCore.Helpers;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+
+
+namespace Braratec.Controls.ViewModels
+{
+    public partial class PhotoAlbumViewModel : ObservableObject
+    {
+
+        [ObservableProperty]
+        private string title;
+
+        private string dirType;
+
+        [ObservableProperty]
+        private PhotoInfo currentPhoto;
+
+        [ObservableProperty]
+        private bool isAll;
+
+        [ObservableProperty]
+        private bool isCamera;
+
+        [ObservableProperty]
+        private bool isVideo;
+
+        [ObservableProperty]
+        private bool isWrite;
+
+        [ObservableProperty]
+        private bool isFastFileTransfer;
+
+        public Window MainWindow { get; set; }
+         
+        private string dir = "相机胶卷";
+
+        [ObservableProperty]
+        private ObservableCollection<PhotoInfo> photos=new ObservableCollection<PhotoInfo>();
+
+        [ObservableProperty]
+        private bool loading;
+
+        public PhotoAlbumViewModel(Window window)
+        {
+            MainWindow= window;
+            IsAll=true;
+        }
+
+        public async Task LoadAllPhotos()
+        {
+            try
+            {
+                Loading= true;
+                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+                CurrentPhoto = null;
+                Photos.Clear();
+                await Task.Run(async () =>
+                {
+                    List<string> path = new List<string>();
+                    var pathList = new List<string>();
+                    pathList.Add(FolderHelper.PhotoAlbumFolder());
+                    pathList.Add(FolderHelper.VideoFolder());
+                    pathList.Add(FolderHelper.PostilFolder());
+                    pathList.Add(FolderHelper.PhotoFastFileTransfer());
+
+                    foreach (var item in pathList)
+                    {
+                        var files = Directory.EnumerateFiles(item)
+                                              .Where(f => Path.GetExtension(f).ToLower() is { } ext &&
+                                                         (ext.Equals(".jpg", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".png", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".mp4", StringComparison.OrdinalIgnoreCase)))
+                                              .OrderByDescending(File.GetCreationTime).ToList();
+                        if (files is not null && files.Count > 0)
+                            path.AddRange(files);
+                    }
+                    if (path is not null && path.Count > 0)
+                    {
+                        path = path.OrderByDescending(f => File.GetCreationTime(f)).ToList();
+                        foreach (var item in path)
+                        {
+                            string newPath = item;
+                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string conver))
+                            {
+                                newPath = conver;
+                            }
+                            await MainWindow.Dispatcher.InvokeAsync(() =>
+                            {
+                                Photos.Add(new PhotoInfo() { Path = item, Cover = newPath });
+                            }, DispatcherPriority.Background);
+                            await Task.Delay(10, cancel.Token);
+                        }
+                    }
+                });
+            }
+            catch (OperationCanceledException)
+            {
+
+            }
+            catch (Exception)
+            {
+
+            }
+            finally
+            {
+                Loading = false;
+            }
+        }
+
+
+        public async Task LoadPhotos()
+        {
+            try
+            {
+                Loading = true;
+                CurrentPhoto = null;
+                Photos.Clear();
+                if (!Directory.Exists(dir))
+                    return;
+                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+
+                await Task.Run(async () =>
+                {
+                    var path = Directory.EnumerateFiles(dir)
+                                              .Where(f => Path.GetExtension(f).ToLower() is { } ext &&
+                                                         (ext.Equals(".jpg", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".png", StringComparison.OrdinalIgnoreCase) ||
+                                                          ext.Equals(".mp4", StringComparison.OrdinalIgnoreCase)))
+                                              .OrderByDescending(File.GetCreationTime).ToList();
+                    if (path is not null && path.Count > 0)
+                    {
+                        foreach (var item in path)
+                        {
+                            string newPath = item;
+                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string conver))
+                            {
+                                newPath = conver;
+                            }
+                            await MainWindow.Dispatcher.InvokeAsync(() =>
+                            {
+                                Photos.Add(new PhotoInfo() { Path = item, Cover = newPath });
+                            }, DispatcherPriority.Background);
+                            await Task.Delay(10, cancel.Token);
+                        }
+                    }
+                });
+            }
+            catch (OperationCanceledException)
+            {
+            }
+            catch (Exception)
+            {
+            }
+            finally
+            {
+                Loading = false;
+            }
+        }
+
+
+        [RelayCommand]
+        private void SetCurrentPhoto(object obj)
+        {
+            if(obj is PhotoInfo info)
+                CurrentPhoto = info;
+        }
+
+        [RelayCommand]
+        private void DeletePhoto()
+        {
+            if(CurrentPhoto != null && !string.IsNullOrEmpty(CurrentPhoto.Path)&& File.Exists(CurrentPhoto.Path))
+            {
+                var type = LangHelper.GetText("照片");
+                if (Path.GetExtension(CurrentPhoto.Path).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
+                {
+                    type=LangHelper.GetText("视频");
+                }
+                var dlg = new TipDialog(LangHelper.GetText("提示"), LangHelper.GetText("是否删除")+type+"?") { Owner =MainWindow  };
+                if (dlg.ShowDialog() == true)
+                {
+                    File.Delete(CurrentPhoto.Path);
+                    Photos.Remove(CurrentPhoto);
+                    CurrentPhoto= null;
+                }
+            }
+        }
+
+
+        partial void OnIsAllChanged(bool value)
+        {
+            if (value)
+            {
+                dirType = "全部";
+                Title=Ioc.Default.GetService<ILanguageService>().GetText(dirType);
+                dir = "";
+                LoadAllPhotos();
+            }
+        }
+
+        partial void OnIsCameraChanged(bool value)
+        {
+            if (value)
+            {
+                dirType = "相机胶卷";
+                Title = Ioc.Default.GetService<ILanguageService>().GetText(dirType);
+                dir = FolderHelper.PhotoAlbumFolder();
+                LoadPhotos();
+            }
+        }
+        partial void OnIsVideoChanged(bool value)
+        {
+            if (value)
+            {
+                dirType = "视频";
+                Title = Ioc.Default.GetService<ILanguageService>().GetText(dirType);
+                dir = FolderHelper.VideoFolder();
+                LoadPhotos();
+            }
+        }
+        partial void OnIsWriteChanged(bool value)
+        {
+            if (value)
+            {
+                dirType = "批注";
+                Title = Ioc.Default.GetService<ILanguageService>().GetText(dirType);
+                dir = FolderHelper.PostilFolder();
+                LoadPhotos();
+            }
+        }
+
+        partial void OnIsFastFileTransferChanged(bool value)
+        {
+            if (value)
+            {
+                dirType = "文件快传";
+                Title = Ioc.Default.GetService<ILanguageService>().GetText(dirType);
+                dir = FolderHelper.PhotoFastFileTransfer();
+                LoadPhotos();
+            }
+        }
+
+    }
+
+    public class PhotoInfo
+    {
+
+        public string Cover { get; set; }
+
+        public string Path { get; set; }
+
+    }
+}

@@ -1,0 +1,8 @@
+namespace Braratec.Core.Models;
+
+public enum BraratecType
+{
+    Camera,
+    Booth,
+    Record
+}

@@ -1,0 +1,9 @@
+namespace Braratec.Core.Models;
+
+public enum LogType
+{
+    Info,
+    Debug,
+    Warning,
+    Error
+}

@@ -1,0 +1,9 @@
+namespace Braratec.Core.Models;
+
+public enum UpdateDownLoadType
+{
+    None,
+    DownLoading,
+    Completed,
+    Failed
+}

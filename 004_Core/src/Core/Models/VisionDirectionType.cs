@@ -1,0 +1,7 @@
+namespace Braratec.Core.Models;
+
+public enum DirectionType
+{
+    Right,
+    Left
+}

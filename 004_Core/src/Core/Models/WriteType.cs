@@ -1,0 +1,8 @@
+namespace Braratec.Core.Models;
+
+public enum WriteType
+{
+    Select,
+    Write,
+    Erase
+}

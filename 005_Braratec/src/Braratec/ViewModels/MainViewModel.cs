@@ -1,0 +1,567 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.DependencyInjection;
+using CommunityToolkit.Mvvm.Input;
+using Microsoft.UI.Dispatching;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using Newtonsoft.Json;
+using Braratec.Core.Extensions;
+using Braratec.Core.Helpers;
+using Braratec.Core.Interfaces;
+using Braratec.Core.Models;
+using Braratec.Core.WinRTComponent;
+using Braratec.Models;
+using Braratec.Shared.Interfaces;
+using Braratec.Shared.Models;
+using Braratec.Tools;
+using Braratec.Views;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace Braratec.ViewModels
+{
+    public partial class MainViewModel : BaseViewModel
+    {
+        [ObservableProperty]
+        BraratecType braratecType;
+
+        [ObservableProperty]
+        DirectionType directionType;
+
+        [ObservableProperty]
+        bool shwoGridLine;
+
+        [ObservableProperty]
+        bool isOpenPopup;
+
+        [ObservableProperty]
+        bool isOpenSetting;
+
+        [ObservableProperty]
+        bool isOpenAdjust;
+
+        [ObservableProperty]
+        bool isOpenMicroPhone;
+
+        [ObservableProperty]
+        ObservableCollection<LanguageInfo> languages = [];
+
+        [ObservableProperty]
+        LanguageInfo currentLanguage;
+
+        [ObservableProperty]
+        bool isLaterPhoto;
+
+        [ObservableProperty]
+        bool isRecording;
+
+        [ObservableProperty]
+        string recordingTime = TimeSpan.Zero.ToString();
+
+        [ObservableProperty]
+        string laterPhotoText;
+
+        [ObservableProperty]
+        ImageSource photoAlbumSource;
+
+        [ObservableProperty]
+        bool openWarningTone;
+
+        [ObservableProperty]
+        WriteType writeType;
+
+        [ObservableProperty]
+        bool isSelect;
+
+        [ObservableProperty]
+        bool isWrite;
+
+        [ObservableProperty]
+        bool isErase;
+
+        [ObservableProperty]
+        bool isRecord;
+        private readonly ILanguageService languageServices;
+
+        public Toask _toask;
+        DispatcherTimer timer;
+        TimeSpan recordTime;
+        private CancellationTokenSource cancellationTokenSource;
+
+        public CameraViewModel CameraViewModel { get; set; }
+
+        public MainViewModel()
+        {
+            var cameraIni = Ioc.Default.GetService<CameraIni>();
+            IsSelect = true;
+            BraratecType = cameraIni?.BraratecType??0;
+            Ioc.Default.GetService<AppIni>().BraratecType = (int)BraratecType;
+            DirectionType = cameraIni?.DirectionType ?? 0;
+            OpenWarningTone = cameraIni?.OpenWarningTone ?? true;
+            ShwoGridLine = cameraIni.ShowGridLine ;
+            CameraViewModel = new CameraViewModel();
+            CameraViewModel.CameraChanged += (_, _) =>
+            {
+                if (IsOpenAdjust)
+                {
+                    IsOpenPopup = false;
+                    IsOpenAdjust = false;
+                }
+            };
+            languageServices = Ioc.Default.GetService<ILanguageService>();
+            InitLanguage();
+            InitPhotoAlbumSource();
+        }
+
+        private void InitPhotoAlbumSource()
+        {
+            var dirs = new List<string>();
+            dirs.Add(FolderHelper.PhotoAlbumFolder());
+            dirs.Add(FolderHelper.VideoFolder());
+            dirs.Add(FolderHelper.PostilFolder());
+            string latestFile = string.Empty;
+
+            var allFiles = new List<string>();
+            foreach (var dir in dirs)
+            {
+                var files = Directory.EnumerateFiles(dir)
+                    .Where(f =>
+                    {
+                        var ext = Path.GetExtension(f).ToLower();
+                        return ext != null && (ext.Equals(".jpg", StringComparison.OrdinalIgnoreCase) ||
+                            ext.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) ||
+                            ext.Equals(".png", StringComparison.OrdinalIgnoreCase)||
+                            ext.Equals(".mp4", StringComparison.OrdinalIgnoreCase));
+                    }).ToList();
+                if (files != null && files.Count > 0)
+                {
+                    allFiles.AddRange(files);
+                }
+            }
+            if (allFiles.Count > 0)
+            {
+                latestFile = allFiles
+                    .OrderByDescending(File.GetCreationTime)
+                    .FirstOrDefault();
+            }
+            var showfile = latestFile;
+            if (Path.GetExtension(latestFile).Equals(".mp4"))
+            {
+                if(VideoTools.ExtractFirstFrameWithFFmpeg(latestFile,out var firstFrameFile))
+                {
+                    showfile = firstFrameFile;
+                }
+            }
+            if (!string.IsNullOrEmpty(showfile) && File.Exists(showfile))
+            {
+                var bitmapImage = new BitmapImage();
+                bitmapImage.DecodePixelWidth = 100;
+                bitmapImage.UriSource = new Uri(showfile);
+                PhotoAlbumSource = bitmapImage;
+            }
+        }
+
+        private void InitLanguage()
+        {
+            var allLanguages = languageServices.GetAllLanguage();
+            if (allLanguages != null)
+            {
+                foreach (var item in allLanguages)
+                {
+                    Languages.Add(new LanguageInfo
+                    {
+                        LanguageName = item.Value,
+                        LanguageType = item.Key
+                    });
+                }
+
+                CurrentLanguage = Languages.FirstOrDefault(x => x.LanguageType == languageServices.GetLanguage());
+            }
+        }
+
+        [RelayCommand]
+        void SwitchDirection()
+        {
+            DirectionType = DirectionType == DirectionType.前摄像 ? DirectionType.左右翻转 : DirectionType.前摄像;
+        }
+
+        [RelayCommand]
+        private async Task StartPhoto()
+        {
+            try
+            {
+                if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
+                {
+                    AudioHelper.PlayAudio();
+                }
+                string cache = string.Empty;
+
+                if (CameraViewModel.IsFreeze)
+                {
+                    if(CameraViewModel.FreezeSource is BitmapImage bitmapImage)
+                    {
+                        if(!string.IsNullOrEmpty(bitmapImage.UriSource.AbsolutePath) && File.Exists(bitmapImage.UriSource.AbsolutePath))
+                        {
+                            cache = bitmapImage.UriSource.AbsolutePath;
+                        }
+                    }
+                }
+                else
+                {
+                    cache = await Ioc.Default.GetService<ICameraService>().StartPhotoLowLagAsync(true);
+                }
+
+                var photo = Path.Combine(FolderHelper.PhotoAlbumFolder(), DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg");
+                File.Copy(cache, photo);
+                if (!string.IsNullOrEmpty(photo) && File.Exists(photo))
+                {
+                    // 对USB工作相机照片进行 图片定向处理
+                    try
+                    {
+                        var settings = this.CameraViewModel?.CurrentCamera?.CameraSettings;
+                        if (settings != null)
+                        {
+                            var angle = (int)settings.Angle;
+                            bool flipH = Math.Abs((int)settings.Angle % 180) == 0 ? settings.ScaleX < 0 : settings.ScaleY < 0;
+                            bool flipV = Math.Abs((int)settings.Angle % 180) == 0 ? settings.ScaleY < 0 : settings.ScaleX < 0;
+                            var orientation = ExifHelper.MapToExifOrientation(angle, flipH, flipV);
+                            await ExifHelper.TryWriteOrientationAsync(photo, orientation);
+                        }
+                    }
+                    catch(Exception exception)
+                    {
+                        exception.LogError();
+                    }
+                    var bitmapImage = new BitmapImage();
+                    bitmapImage.DecodePixelWidth = 100;
+                    bitmapImage.UriSource = new Uri(photo);
+                    PhotoAlbumSource = bitmapImage;
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.LogError();
+            }
+        }
+
+        [RelayCommand]
+        private async Task StartBoothPhoto(object obj)
+        {
+            try
+            {
+                if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
+                {
+                    AudioHelper.PlayAudio();
+                }
+                var ssPath = Path.Combine(FolderHelper.CacheFolder(), "Photos");
+                if (!Directory.Exists(ssPath))
+                {
+                    Directory.CreateDirectory(ssPath);
+                }
+                var cache = Path.Combine(ssPath, DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg");
+                var oldIsShwoReSet = CameraViewModel.ShowReSet;
+                var oldIsShowGridLine = ShwoGridLine;
+                ShwoGridLine = false;
+                CameraViewModel.ShowReSet = false;
+                await Task.Delay(50);
+                var captureWidth = DpiUtils.Width;
+                var captureHeight = DpiUtils.Height;
+                var x = 0;
+                double ratioX = DpiUtils.DefaultWidth / DpiUtils.Width;
+                double ratioY = DpiUtils.DefaultHeight / DpiUtils.Width;
+                captureWidth = (int)(captureWidth - 180 / ratioX);
+                captureHeight = (int)(captureHeight - 101 / ratioY);
+                if (DirectionType == DirectionType.左右翻转)
+                {
+                    x = (int)(180 / ratioX);
+                }
+                ScreenCaptureHelper.CaptureScreen(cache, x, 0, captureWidth, captureHeight);
+                CameraViewModel.ShowReSet = oldIsShwoReSet;
+                ShwoGridLine = oldIsShowGridLine;
+
+                if (File.Exists(cache))
+                {
+                    var filePath = Path.Combine(FolderHelper.PostilFolder(), DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg");
+                    if (obj is DrawingSurface drawingSurface && !drawingSurface.HasStrokes())
+                    {
+                        filePath= Path.Combine(FolderHelper.PhotoAlbumFolder(), DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg");
+                    }
+                    File.Copy(cache, filePath);
+                    var bitmapImage = new BitmapImage();
+                    bitmapImage.DecodePixelWidth = 100;
+                    bitmapImage.UriSource = new Uri(filePath);
+                    PhotoAlbumSource = bitmapImage;
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.LogError();
+            }
+        }
+
+        [RelayCommand]
+        private async Task StartRecord()
+        {
+            try
+            {
+                recordTime = TimeSpan.Zero;
+                RecordingTime = recordTime.ToString();
+                timer = new DispatcherTimer();
+                timer.Interval = TimeSpan.FromSeconds(1);
+                timer.Tick += (s, e) =>
+                {
+                    recordTime = recordTime.Add(TimeSpan.FromSeconds(1));
+                    RecordingTime = recordTime.ToString();
+                };
+                timer.Start();
+                IsRecording = true;
+                if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
+                {
+                    AudioHelper3.PlayAudio();
+                }
+                await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync();
+            }
+            catch (Exception ex)
+            {
+                ex.LogError();
+            }
+        }
+
+        public async Task ExitCheckedAsync()
+        {
+            try
+            {
+                if (IsRecording)
+                {
+                    await StopRecord();
+                    await Task.Delay(500);
+                }
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        [RelayCommand]
+        private async Task StopRecord()
+        {
+            try
+            {
+                IsRecording = false;
+                timer.Stop();
+                var filePath = await Ioc.Default.GetService<ICameraService>().StopVideoRecordAsync(false);
+                if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
+                {
+                    _toask.ShowToask(Ioc.Default.GetService<LanguageViewModel>().录制结束, false);
+                    if(VideoTools.ExtractFirstFrameWithFFmpeg(filePath,out var firstFrameFile))
+                    {
+                        var bitmapImage = new BitmapImage();
+                        bitmapImage.DecodePixelWidth = 100;
+                        bitmapImage.UriSource = new Uri(firstFrameFile);
+                        PhotoAlbumSource = bitmapImage;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.LogError();
+            }
+            finally
+            {
+                IsRecording = false;
+            }
+        }
+
+        [RelayCommand]
+        private async Task StartFocus()
+        {
+            try
+            {
+                var supported = CameraViewModel.CurrentCamera.CameraSettings.FocusSetting.Supported;
+                CameraViewModel.CurrentCamera.CameraSettings.FocusSetting.Supported = false;
+                await Ioc.Default.GetService<ICameraService>().FocusAsync();
+                CameraViewModel.CurrentCamera.CameraSettings.FocusSetting.Supported = supported;
+            }
+            catch (Exception ex)
+            {
+                ex.LogError();
+            }
+        }
+
+        [RelayCommand]
+        void OpenSetting()
+        {
+            IsOpenAdjust = false;
+            IsOpenMicroPhone = false;
+            IsOpenPopup = true;
+            IsOpenSetting = true;
+        }
+
+        [RelayCommand]
+        void OpenAdjust()
+        {
+            IsOpenSetting = false;
+            IsOpenMicroPhone = false;
+            IsOpenPopup = true;
+            IsOpenAdjust = true;
+        }
+
+        [RelayCommand]
+        void OpenMicroPhone()
+        {
+            IsOpenAdjust = false;
+            IsOpenSetting = false;
+            IsOpenPopup = true;
+            IsOpenMicroPhone = true;
+        }
+
+        [RelayCommand]
+        void StopLaterPhoto()
+        {
+            IsLaterPhoto = false;
+            LaterPhotoText = string.Empty;
+            cancellationTokenSource.Cancel();
+        }
+
+        [RelayCommand]
+        void StartLaterPhotoCountdown(int seconds)
+        {
+            try
+            {
+                IsLaterPhoto = true;
+                LaterPhotoText = seconds.ToString();
+                cancellationTokenSource = new CancellationTokenSource();
+                _ = Task.Run(async () =>
+                {
+                    for (int i = seconds; i > 0; i--)
+                    {
+                        if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
+                        {
+                            AudioHelper1.PlayAudio();
+                        }
+                        await Task.Delay(1000, cancellationTokenSource.Token);
+                        App.MainWindow.DispatcherQueue.TryEnqueue(() => LaterPhotoText = i.ToString());
+                    }
+                    App.MainWindow.DispatcherQueue.TryEnqueue(() =>
+                    {
+                        IsLaterPhoto = false;
+                        LaterPhotoText = string.Empty;
+                        if (BraratecType == BraratecType.摄像机)
+                        {
+                            StartRecordCommand?.Execute(null);
+                        }
+                        else
+                        {
+                            StartPhotoCommand?.Execute(null);
+                        }
+                    });
+                }, cancellationTokenSource.Token);
+            }
+            catch (Exception)
+            {
+            }
+        }
+
+        partial void OnBraratecTypeChanged(BraratecType value)
+        {
+            if (CameraViewModel != null)
+            {
+                CameraViewModel.IsRecord = value == BraratecType.摄像机;
+            }
+            if (value == BraratecType.实物照相机)
+            {
+                WriteType = WriteType.选择;
+            }
+            if (value == BraratecType.摄像机)
+            {
+                CameraViewModel?.InitCameraSettings();
+            }
+            var ini = Ioc.Default.GetService<CameraIni>();
+            if (ini != null)
+            {
+                ini.BraratecType = value;
+                ini.Save();
+            }
+            Ioc.Default.GetService<AppIni>().BraratecType = (int)BraratecType;
+        }
+
+        partial void OnDirectionTypeChanged(DirectionType value)
+        {
+            var ini = Ioc.Default.GetService<CameraIni>();
+            if (ini != null)
+            {
+                ini.DirectionType = value;
+                ini.Save();
+            }
+        }
+
+        partial void OnShwoGridLineChanged(bool value)
+        {
+            var ini = Ioc.Default.GetService<CameraIni>();
+            if (ini != null)
+            {
+                ini.ShowGridLine = value;
+                ini.Save();
+            }
+        }
+
+        partial void OnCurrentLanguageChanged(LanguageInfo value)
+        {
+            languageServices.SetLanguage(value.LanguageType);
+        }
+
+        partial void OnOpenWarningToneChanged(bool value)
+        {
+            var ini = Ioc.Default.GetService<CameraIni>();
+            if (ini != null)
+            {
+                ini.OpenWarningTone = value;
+                ini.Save();
+            }
+        }
+
+        partial void OnWriteTypeChanged(WriteType value)
+        {
+            switch (value)
+            {
+                case WriteType.选择:
+                    IsSelect = true;
+                    break;
+                case WriteType.书写: 
+                    IsWrite = true;
+                    break;
+                case WriteType.擦除:
+                    IsErase = true;
+                    break;
+            }
+        }
+
+        partial void OnIsSelectChanged(bool value)
+        {
+            if (value)
+            {
+                WriteType = WriteType.选择;
+            }
+        }
+        partial void OnIsWriteChanged(bool value)
+        {
+            if (value)
+            {
+                WriteType = WriteType.书写;
+            }
+        }
+        partial void OnIsEraseChanged(bool value)
+        {
+            if (value)
+            {
+                WriteType = WriteType.擦除;
+            }
+        }
+    }
+}

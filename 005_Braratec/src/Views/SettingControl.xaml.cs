@@ -1,0 +1,77 @@
+using CommunityToolkit.Mvvm.DependencyInjection;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Braratec.ViewModels;
+using System;
+
+namespace Braratec.Views
+{
+    public sealed partial class SettingControl : UserControl
+    {
+        bool isfrist;
+        bool isfrist1;
+        bool isfrist2;
+        public event EventHandler AboutClicked;
+        public SettingControl()
+        {
+           
+            this.InitializeComponent();
+        }
+        public void CloseAllTip()
+        {
+            tip.Visibility = Visibility.Collapsed;
+            tip1.Visibility = Visibility.Collapsed;
+            tip2.Visibility = Visibility.Collapsed;
+        }
+        private void Button_Click_2(object sender, RoutedEventArgs e)
+        {
+            AboutClicked?.Invoke(this, EventArgs.Empty);
+        }
+
+        private void Grid_PointerPressed(object sender, PointerRoutedEventArgs e)
+        {
+            CloseAllTip();
+        }
+
+        private void Grid_PointerPressed1(object sender, PointerRoutedEventArgs e)
+        {
+            e.Handled = true;
+        }
+        private void Button_Click(object sender, RoutedEventArgs e)
+        {
+            tip.Visibility = Visibility.Visible;
+        }
+
+        private void Button_Click_1(object sender, RoutedEventArgs e)
+        {
+            tip1.Visibility = Visibility.Visible;
+        }
+
+        private void Button_Click_3(object sender, RoutedEventArgs e)
+        {
+            tip2.Visibility = Visibility.Visible;
+        }
+
+        private void tiplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (isfrist) CloseAllTip();
+
+            isfrist = true;
+        }
+
+        private void tiplistbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (isfrist1) CloseAllTip();
+
+            isfrist1 = true;
+        }
+
+        private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (isfrist2) CloseAllTip();
+
+            isfrist2 = true;
+        }
+    }
+}

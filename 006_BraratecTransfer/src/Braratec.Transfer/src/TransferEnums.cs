@@ -1,0 +1,18 @@
+namespace Braratec.Transfer
+{
+    public enum TransferState
+    {
+        None,
+        Wait,
+        Trasferring,
+        Complated,
+        Cancelled,
+        Failed
+    }
+
+    public enum TransferType
+    {
+        Send,
+        Receive
+    }
+}

@@ -1,0 +1,17 @@
+namespace Braratec.Shared.Interfaces
+{
+    public interface INetworkService
+    {
+
+        string HotspotName
+        {
+            get;
+        }
+        string HotspotPassWord
+        {
+            get;
+        }
+
+        Task<bool> TryOpenNetworkHotspotAsync(string networkName, string password);
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Braratec.Shared.Interfaces
+{
+    public interface ITransferService
+    {
+        void SetWlanInfo(string ssid, string password);
+        void SetDirectory(string directory);
+        void Show(Nullable<IntPtr> parentId);
+
+
+        void ShowDialog(Nullable<IntPtr> parentId);
+    }
+}
