@@ -1,4 +1,4 @@
-internal static class PolyfillExtensions
+internal static partial class PolyfillExtensions
 {
     public static async System.Collections.Generic.IAsyncEnumerable<TSource> SkipWhileAsync<TSource>(this System.Collections.Generic.IAsyncEnumerable<TSource> source, System.Func<TSource, int, System.Threading.CancellationToken, System.Threading.Tasks.ValueTask<bool>> predicate, [System.Runtime.CompilerServices.EnumeratorCancellation] System.Threading.CancellationToken cancellationToken = default)
     {

@@ -1,6 +1,6 @@
 using System.Collections.Immutable;
 
-internal static class PolyfillExtensions
+internal static partial class PolyfillExtensions
 {
     [global::System.Diagnostics.CodeAnalysis.SuppressMessage("Reliability", "CA2007:Consider calling ConfigureAwait on the awaited task", Justification = "task is awaited")]
     public static global::System.Collections.Generic.IAsyncEnumerable<TSource[]> Chunk<TSource>(
