@@ -92,17 +92,17 @@ public sealed partial class PreviewWindow : Window
 
     private void RadioButton_Click_1(object sender, RoutedEventArgs e)
     {
-        img.SwitchWriteBoard(WriteType.None);
+        img.SwitchWriteBoard(WriteType.Select);
     }
 
     private void RadioButton_Click_2(object sender, RoutedEventArgs e)
     {
-        img.SwitchWriteBoard(WriteType.Brush);
+        img.SwitchWriteBoard(WriteType.Write);
     }
 
     private void RadioButton_Click_3(object sender, RoutedEventArgs e)
     {
-        img.SwitchWriteBoard(WriteType.Eraser);
+        img.SwitchWriteBoard(WriteType.Erase);
     }
 
     private void Button_Click_2(object sender, RoutedEventArgs e)

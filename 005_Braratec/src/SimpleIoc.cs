@@ -60,7 +60,7 @@ namespace Braratec.Views
                 }
             };
             writeBoard.IsMainBoard = false;
-            writeBoard.WriteType = WriteType.Brush;
+            writeBoard.WriteType = WriteType.Select;
             Loaded += PreviewPictureControl_Loaded;
         }
 
@@ -198,21 +198,21 @@ namespace Braratec.Views
         /// </summary>
         private void RadioButton_Click_1(object sender, RoutedEventArgs e)
         {
-            writeBoard.WriteType = WriteType.Brush;
+            writeBoard.WriteType = WriteType.Select;
         }
         /// <summary>
         /// 批注类型 画刷
         /// </summary>
         private void RadioButton_Click_2(object sender, RoutedEventArgs e)
         {
-            writeBoard.WriteType = WriteType.Pen;
+            writeBoard.WriteType = WriteType.Write;
         }
         /// <summary>
         /// 批注类型 橡皮
         /// </summary>
         private void RadioButton_Click_3(object sender, RoutedEventArgs e)
         {
-            writeBoard.WriteType = WriteType.Highlighter;
+            writeBoard.WriteType = WriteType.Erase;
         }
         /// <summary>
         /// 撤销上一步
@@ -345,7 +345,7 @@ namespace Braratec.Views
             Images.Clear();
             writeBoard.Clear(false);
             selectBtn.IsChecked = true;
-            writeBoard.WriteType = WriteType.Brush;
+            writeBoard.WriteType = WriteType.Select;
         }
         /// <summary>
         /// 查找子元素（支持Grid内部查找）

@@ -93,7 +93,7 @@ namespace Braratec.Models
         #region 白平衡
 
         [ObservableProperty]
-        private WhiteBalanceType whiteBalance = WhiteBalanceType.普通;
+        private WhiteBalanceType whiteBalance = WhiteBalanceType.Normal;
 
         [ObservableProperty]
         private SettingInfo whiteBalanceSetting;
@@ -106,13 +106,13 @@ namespace Braratec.Models
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("WhiteBalance", value);
             switch (value)
             {
-                case WhiteBalanceType.冷调:
+                case WhiteBalanceType.Cold:
                     Cold = true;
                     break;
-                case WhiteBalanceType.普通:
+                case WhiteBalanceType.Normal:
                     Normal = true;
                     break;
-                case WhiteBalanceType.暖调:
+                case WhiteBalanceType.Hot:
                     Hot = true;
                     break;
             }

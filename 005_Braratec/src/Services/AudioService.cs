@@ -10,7 +10,7 @@ namespace Braratec.Services
     {
         public event EventHandler<AudioInfo?>? AudioChanged;
         public event EventHandler<int>? AudioVolumeChanged;
-        public event EventHandler<(bool isMuted, int VolumePercent)>? CameraServiceAudioVolumeChanged;
+        public event EventHandler<(bool isMuted, int vol)>? CameraServiceAudioVolumeChanged;
 
         public AudioInfo? CurrentAudio { get; private set; }
 

@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Braratec.Core.Helpers;
 using Braratec.Core.Interfaces;
 using Braratec.Core.Models;
-using Braratec.Logging;
-using Braratec.Logging.Interfaces;
 using Braratec.Services;
 using Braratec.Shared.Models;
 using Braratec.Views;

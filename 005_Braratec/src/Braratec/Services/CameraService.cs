@@ -67,7 +67,7 @@ namespace Braratec.Services
 
                 mediaCapture.Failed += (s, e) =>
                 {
-                    LogExtension.Log(e.Message, LogType.d);
+                    LogExtension.Log(e.Message, LogType.Debug);
                     if (e.Code != (uint)0xC00D4EA2)
                     {
                         Failed?.Invoke(this, EventArgs.Empty);
@@ -472,18 +472,18 @@ namespace Braratec.Services
                             switch (wbValue)
                             {
                                 // Set temperature to minimum 
-                                case WhiteBalanceType.Minimum:
+                                case WhiteBalanceType.Cold:
                                     control.TrySetAuto(false);
                                     var success1 = control.TrySetValue(control.Capabilities.Min);
                                     break;
                                 // Set temperature to default 
-                                case WhiteBalanceType.Default:
+                                case WhiteBalanceType.Normal:
                                     var success2 = control.TrySetValue(control.Capabilities.Default);
                                     // Set to auto temperature to default
                                     control.TrySetAuto(true);
                                     break;
                                 // Set temperature to maximum 
-                                case WhiteBalanceType.Maximum:
+                                case WhiteBalanceType.Hot:
                                     control.TrySetAuto(false);
                                     var success3 = control.TrySetValue(control.Capabilities.Max);
                                     break;

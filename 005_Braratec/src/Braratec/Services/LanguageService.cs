@@ -27,20 +27,20 @@ namespace Braratec.Services
         {
             return new Dictionary<LanguageType, string>
             {
-                {LanguageType.ZH,"简体中文" },
-                {LanguageType.US,"English" },
-                {LanguageType.RU,"Русский" },
-                {LanguageType.ES,"Español"},
-                {LanguageType.HI,"हिन्दी"},
-                {LanguageType.AR,"العربية"},
-                {LanguageType.BN,"বাংলা"},
-                {LanguageType.FR,"Français"},
-                {LanguageType.ID,"Bahasa Indonesia"},
-                {LanguageType.JP,"日本語"},
-                {LanguageType.KR,"한국어"},
-                {LanguageType.TH,"ไทย"},
-                {LanguageType.VI,"Tiếng Việt"},
-                {LanguageType.MS,"Bahasa Melayu"}
+                {LanguageType.zh,"简体中文" },
+                {LanguageType.en,"English" },
+                {LanguageType.ru,"Русский" },
+                {LanguageType.es,"Español"},
+                {LanguageType.hi,"हिन्दी"},
+                {LanguageType.ar,"العربية"},
+                {LanguageType.bn,"বাংলা"},
+                {LanguageType.fr,"Français"},
+                {LanguageType.id,"Bahasa Indonesia"},
+                {LanguageType.ja,"日本語"},
+                {LanguageType.ko,"한국어"},
+                {LanguageType.th,"ไทย"},
+                {LanguageType.vi,"Tiếng Việt"},
+                {LanguageType.ms,"Bahasa Melayu"}
             };
         }
 

@@ -100,7 +100,7 @@ public partial class CameraViewModel : BaseViewModel
     public CameraViewModel()
     {
         InitDeviceWatcher();
-        IsRecord = Ioc.Default.GetService<CameraIni>().BraratecType == BraratecType.Former;
+        IsRecord = Ioc.Default.GetService<CameraIni>().BraratecType == BraratecType.Record;
     }
 
     DeviceWatcherHelper deviceWatcherHelper;
@@ -245,7 +245,7 @@ public partial class CameraViewModel : BaseViewModel
 
                                 value.CameraSettings.WhiteBalanceSetting = cameraSettings["WhiteBalance"];
 
-                                value.CameraSettings.ZoomSetting = new SettingInfo
+                                value.CameraSettings.ZoomSetting = new Braratec.Core.Models.SettingInfo
                                 {
                                     Supported = true,
                                     Min = 100,
@@ -278,7 +278,7 @@ public partial class CameraViewModel : BaseViewModel
                             Ioc.Default.GetService<ICameraService>().StartPreview();
 
                             value.CameraSettings.WhiteBalance = ini.WhiteBalance;
-                            if (ini.WhiteBalance == WhiteBalanceType.Auto)
+                            if (ini.WhiteBalance == WhiteBalanceType.Normal)
                             {
                                 Ioc.Default.GetService<ICameraService>().SetCameraSetting("WhiteBalance", ini.WhiteBalance);
                             }
@@ -590,7 +590,7 @@ public partial class CameraViewModel : BaseViewModel
             }
             if (CurrentCamera.CameraSettings.WhiteBalanceSetting.Supported)
             {
-                CurrentCamera.CameraSettings.WhiteBalance = WhiteBalanceType.Auto;
+                CurrentCamera.CameraSettings.WhiteBalance = WhiteBalanceType.Normal;
 
             }
 

@@ -10,11 +10,10 @@ using Braratec.Core.Extensions;
 using Braratec.Core.Helpers;
 using Braratec.Core.Interfaces;
 using Braratec.Core.Models;
-using Braratec.Core.WinRTComponent;
 using Braratec.Models;
 using Braratec.Shared.Interfaces;
 using Braratec.Shared.Models;
-using Braratec.Tools;
+using Braratec.Controls;
 using Braratec.Views;
 using System;
 using System.Collections.Generic;
@@ -188,7 +187,7 @@ namespace Braratec.ViewModels
         [RelayCommand]
         void SwitchDirection()
         {
-            DirectionType = DirectionType == DirectionType.前摄像 ? DirectionType.左右翻转 : DirectionType.前摄像;
+            DirectionType = DirectionType == DirectionType.Right ? DirectionType.Left : DirectionType.Right;
         }
 
         [RelayCommand]
@@ -277,7 +276,7 @@ namespace Braratec.ViewModels
                 double ratioY = DpiUtils.DefaultHeight / DpiUtils.Width;
                 captureWidth = (int)(captureWidth - 180 / ratioX);
                 captureHeight = (int)(captureHeight - 101 / ratioY);
-                if (DirectionType == DirectionType.左右翻转)
+                if (DirectionType == DirectionType.Left)
                 {
                     x = (int)(180 / ratioX);
                 }
@@ -452,7 +451,7 @@ namespace Braratec.ViewModels
                     {
                         IsLaterPhoto = false;
                         LaterPhotoText = string.Empty;
-                        if (BraratecType == BraratecType.摄像机)
+                        if (BraratecType == BraratecType.Record)
                         {
                             StartRecordCommand?.Execute(null);
                         }
@@ -472,13 +471,13 @@ namespace Braratec.ViewModels
         {
             if (CameraViewModel != null)
             {
-                CameraViewModel.IsRecord = value == BraratecType.摄像机;
+                CameraViewModel.IsRecord = value == BraratecType.Record;
             }
-            if (value == BraratecType.实物照相机)
+            if (value == BraratecType.Camera)
             {
-                WriteType = WriteType.选择;
+                WriteType = WriteType.Select;
             }
-            if (value == BraratecType.摄像机)
+            if (value == BraratecType.Record)
             {
                 CameraViewModel?.InitCameraSettings();
             }
@@ -530,13 +529,13 @@ namespace Braratec.ViewModels
         {
             switch (value)
             {
-                case WriteType.选择:
+                case WriteType.Select:
                     IsSelect = true;
                     break;
-                case WriteType.书写: 
+                case WriteType.Write: 
                     IsWrite = true;
                     break;
-                case WriteType.擦除:
+                case WriteType.Erase:
                     IsErase = true;
                     break;
             }
@@ -546,21 +545,21 @@ namespace Braratec.ViewModels
         {
             if (value)
             {
-                WriteType = WriteType.选择;
+                WriteType = WriteType.Select;
             }
         }
         partial void OnIsWriteChanged(bool value)
         {
             if (value)
             {
-                WriteType = WriteType.书写;
+                WriteType = WriteType.Write;
             }
         }
         partial void OnIsEraseChanged(bool value)
         {
             if (value)
             {
-                WriteType = WriteType.擦除;
+                WriteType = WriteType.Erase;
             }
         }
     }

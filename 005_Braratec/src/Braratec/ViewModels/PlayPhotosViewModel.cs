@@ -103,7 +103,7 @@ public partial class PlayPhotosViewModel : ObservableObject
 
         LanguageViewModel = Ioc.Default.GetService<LanguageViewModel>() ?? new();
 
-        IsChina = Ioc.Default.GetService<ILanguageService>().GetLanguage() == LanguageType.Chinese;
+        IsChina = Ioc.Default.GetService<ILanguageService>().GetLanguage() == LanguageType.zh;
 
         window = _window;
 

@@ -3,7 +3,6 @@ using Microsoft.UI.Xaml.Controls;
 using System;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
-using Braratec.Core.Service;
 
 namespace Braratec.Views;
 public sealed partial class ExitControl : UserControl

@@ -205,7 +205,7 @@ public sealed partial class MainWindow : Window
     /// </summary>
     private void previewHost_ManipulationDelta(object sender, ManipulationDeltaRoutedEventArgs e)
     {
-        if (writeBoard.WriteType != WriteType.None)
+        if (writeBoard.WriteType != WriteType.Select)
         {
             return;
         }

@@ -378,10 +378,10 @@ namespace Braratec.Views
         {
             switch (WriteType)
             {
-                case WriteType.None:
+                case WriteType.Select:
                     IsHitTestVisible = false;
                     break;
-                case WriteType.Writing:
+                case WriteType.Write:
                     IsHitTestVisible = true;
                     IsEraserMode = false;
                     break;

@@ -11,8 +11,6 @@ using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Navigation;
 using Braratec.Core.Interfaces;
 using Braratec.Core.Models;
-using Braratec.Core.Types;
-using Braratec.Core.View;
 
 namespace Braratec.Views
 {  

@@ -32,10 +32,10 @@ public partial class PhotoAlbumViewModel : BaseViewModel
     {
         switch (Ioc.Default.GetService<CameraIni>().BraratecType)
         {
-            case BraratecType.Braratec:
+            case BraratecType.Camera:
                 IsCamera = true;
                 break;
-            case BraratecType.Immersive:
+            case BraratecType.Booth:
                 IsBooth = true;
                 break;
         }
