@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using Braratec.Shared.Interfaces;
-using Braratec.Shared.Services;
 using BraratecCore.Helpers;
 using System;
 using System.Collections.Generic;

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using ListBox = System.Windows.Controls.ListBox;
+using static Braratec.Controls.VisualHelper;
 
 namespace Braratec.Controls.PhotoFrames
 {

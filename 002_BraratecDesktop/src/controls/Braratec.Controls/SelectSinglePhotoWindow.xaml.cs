@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.IO;
+using static Braratec.Controls.VisualHelper;
 
 namespace Braratec.Controls.PhotoFrames
 {

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
 using System.Windows;
-using Braratec.Common;
 using Braratec.Controls.PhotoFrames;
 using Braratec.Shared.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -10,7 +9,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using BraratecCore.Helpers;
 using System.Windows.Controls;
-using BraratecCore.Models;
 using Braratec.Shared.Models;
 
 namespace Braratec.Controls.ViewModels
