@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using BraratecCore.Helpers;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using Braratec.Shared.Models;
 
 namespace Braratec.Controls.ViewModels
@@ -143,7 +144,12 @@ namespace Braratec.Controls.ViewModels
         [RelayCommand]
         private void AddPhotos()
         {
-           
+            var photos = Ioc.Default.GetService<IPhotoService>().OpenSelectMultPhotoWindow(new WindowInteropHelper(MainWindow).Handle);
+            if (photos == null) return;
+            foreach (var photo in photos)
+            {
+                AddPhoto(new PhotoFrameModel() { Photo = photo });
+            }
         }
     }
 }
