@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.IO;
 using System.Windows;
-using Braratec.Common;
 using Braratec.Controls.PhotoFrames;
 using Braratec.Shared.Interfaces;
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -10,7 +9,7 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
 using BraratecCore.Helpers;
 using System.Windows.Controls;
-using BraratecCore.Models;
+using System.Windows.Interop;
 using Braratec.Shared.Models;
 
 namespace Braratec.Controls.ViewModels
@@ -145,7 +144,12 @@ namespace Braratec.Controls.ViewModels
         [RelayCommand]
         private void AddPhotos()
         {
-           
+            var photos = Ioc.Default.GetService<IPhotoService>().OpenSelectMultPhotoWindow(new WindowInteropHelper(MainWindow).Handle);
+            if (photos == null) return;
+            foreach (var photo in photos)
+            {
+                AddPhoto(new PhotoFrameModel() { Photo = photo });
+            }
         }
     }
 }
