@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.DependencyInjection;
+using Braratec.Shared.Helper;
 using Braratec.Shared.Helpers;
 using Braratec.Shared.Interfaces;
 using Braratec.Transfer.Helper;

@@ -133,7 +133,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         try
         {
             using var ping = new Ping();
-            PingReply reply = ping.Send("8.8.8.8", 3000);
+            PingReply reply = ping.Send(TransferOptions.InternetCheckAddress, 3000);
             return reply.Status == IPStatus.Success;
         }
         catch
@@ -297,7 +297,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     {
         var list = Transfers.Where(x => x.TransferType == TransferType.Receive).ToArray();
 
-        var isConfirm = TipMessageBox.Show(_window, StringExtensions.LanguageValue("提示"), StringExtensions.LanguageValue("断开连接，您传输的照片仍保存在本地？"), okButton: StringExtensions.LanguageValue("保留"), cancelButton: StringExtensions.LanguageValue("不保留"));
+        var isConfirm = TipMessageBox.Show(_window, StringExtensions.LanguageValue("提示"), StringExtensions.LanguageValue("断开连接，您传输的照片仍保存在本地？"), ok: StringExtensions.LanguageValue("保留"), cancel: StringExtensions.LanguageValue("不保留"));
         if (isConfirm == false)
         {
             _ = Task.Run(async () =>
