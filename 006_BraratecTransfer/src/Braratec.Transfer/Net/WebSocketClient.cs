@@ -211,6 +211,7 @@ namespace Braratec.Transfer
                                     Progress = 0,
                                     TransferredBytes = 0,
                                     Total = tre.FileSize,
+                                    Md5 = tre.Md5,
                                 };
                                 await stream.Initialize();
                                 _incomingById.Add(tre.Id, stream);

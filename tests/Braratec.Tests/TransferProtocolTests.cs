@@ -1,0 +1,224 @@
+using System.Collections.Concurrent;
+using System.Net.WebSockets;
+using System.Text.Json;
+using Braratec.Transfer;
+using Braratec.Transfer.Extensions;
+
+namespace Braratec.Tests;
+
+[CollectionDefinition(Name, DisableParallelization = true)]
+public sealed class TransferHostCollection
+{
+    public const string Name = "TransferHost on port 5042";
+}
+
+/// <summary>
+/// The transfer protocol on 127.0.0.1:5042: TransferHost + ClientProtocol on the host side,
+/// QuickShareWebSocketClient on the client side, joined as the view models join them.
+/// </summary>
+[Collection(TransferHostCollection.Name)]
+public sealed class TransferProtocolTests : IAsyncLifetime
+{
+    private readonly string _dir = Path.Combine(TestEnvironment.Home, "transfer", Guid.NewGuid().ToString("N"));
+    private readonly TransferHost _host = new("HostPC");
+    private readonly List<QuickShareWebSocketClient> _clients = [];
+    private readonly ConcurrentQueue<QuickShareTransferItem> _hostItems = new();
+    private readonly ConcurrentQueue<QuickShareTransferItem> _clientItems = new();
+    private readonly ConcurrentQueue<string> _clientTexts = new();
+
+    private string HostDir => Path.Combine(_dir, "host");
+    private string ClientDir => Path.Combine(_dir, "client");
+
+    public Task InitializeAsync()
+    {
+        Directory.CreateDirectory(HostDir);
+        Directory.CreateDirectory(ClientDir);
+        // as TransferViewModel: accept while no session is active, save into the transfer directory
+        _host.SessionRequested += (_, e) => e.Accept = true;
+        _host.CurrentSessionChanged += (_, e) =>
+        {
+            if (e.NewValue == null)
+                return;
+            e.NewValue.ResolveIncomingSavePath = (name, _) => Path.Combine(HostDir, name);
+            e.NewValue.TransferStarted += (_, item) => _hostItems.Enqueue(item);
+        };
+        _host.Start();
+        return Task.CompletedTask;
+    }
+
+    public async Task DisposeAsync()
+    {
+        foreach (var client in _clients)
+            await client.DisconnectAsync();
+        _host.Dispose();
+    }
+
+    private async Task<QuickShareWebSocketClient> ConnectAsync(string name)
+    {
+        var client = new QuickShareWebSocketClient();
+        _clients.Add(client);
+        client.ResolveIncomingSavePath = (file, _) => Path.Combine(ClientDir, file);
+        client.TransferStarted += (_, item) => _clientItems.Enqueue(item);
+        client.TextReceived += (text, _) =>
+        {
+            _clientTexts.Enqueue(text);
+            return Task.CompletedTask;
+        };
+        await client.ConnectWithHandshakeAsync(new Uri("ws://127.0.0.1:5042/ws"), TimeSpan.FromSeconds(20), name, CancellationToken.None);
+        return client;
+    }
+
+    private async Task<QuickShareWebSocketClient> OpenSessionAsync()
+    {
+        var client = await ConnectAsync("Tester");
+        await WaitUntil(() => client.Name == "HostPC" && _host.ActiveSessionClient?.IsConnected == true);
+        return client;
+    }
+
+    private string WritePhoto(string name, int size)
+    {
+        var path = Path.Combine(_dir, name);
+        var bytes = new byte[size];
+        Random.Shared.NextBytes(bytes);
+        File.WriteAllBytes(path, bytes);
+        return path;
+    }
+
+    private static async Task WaitUntil(Func<bool> condition)
+    {
+        for (var i = 0; i < 500 && !condition(); i++)
+            await Task.Delay(20);
+        Assert.True(condition(), "timed out waiting for the transfer");
+    }
+
+    private static async Task<QuickShareTransferItem> ItemOf(ConcurrentQueue<QuickShareTransferItem> items, TransferType type)
+    {
+        await WaitUntil(() => items.Any(x => x.TransferType == type));
+        return items.First(x => x.TransferType == type);
+    }
+
+    [Fact]
+    public async Task DeviceInfoIsAnsweredAndTheSessionOpens()
+    {
+        var client = await ConnectAsync("Tester");
+
+        await WaitUntil(() => client.Name == "HostPC" && _host.ClientDevices.Count == 1);
+        var session = Assert.IsType<ClientProtocol>(_host.CurrentSession);
+        Assert.Equal("Tester", session.Name);
+        Assert.True(session.IsConnected);
+        Assert.Same(session, Assert.Single(_host.ClientDevices));
+    }
+
+    [Fact]
+    public async Task ASecondClientIsRefusedWhileASessionIsActive()
+    {
+        var first = await OpenSessionAsync();
+        var session = _host.ActiveSessionClient;
+
+        var second = await ConnectAsync("Second");
+
+        await WaitUntil(() => second.State != WebSocketState.Open);
+
+        Assert.Null(second.Name);
+        Assert.Same(session, _host.ActiveSessionClient);
+        Assert.Equal("Tester", session.Name);
+        Assert.True(first.IsConnected);
+    }
+
+    [Fact]
+    public async Task AFileFromTheClientArrivesCompleteWithTransferCompleteSuccess()
+    {
+        var client = await OpenSessionAsync();
+        var photo = WritePhoto("photo.jpg", 100_000);
+
+        await client.SendFileAsync(photo);
+
+        await WaitUntil(() => _clientTexts.Any(t => t.Contains("\"transfer_complete\"")));
+        var complete = JsonSerializer.Deserialize<TransferCompleteMessage>(_clientTexts.First(t => t.Contains("\"transfer_complete\"")));
+        Assert.True(complete.Success);
+        Assert.Equal(await Utils.ComputeMd5HexAsync(photo, default), complete.Md5);
+        var received = await ItemOf(_hostItems, TransferType.Receive);
+        await WaitUntil(() => received.State == TransferState.Complated);
+        Assert.Equal(HostDir, Path.GetDirectoryName(received.FilePath));
+        Assert.StartsWith("photo_", Path.GetFileName(received.FilePath));
+        Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(received.FilePath));
+        var sent = await ItemOf(_clientItems, TransferType.Send);
+        await WaitUntil(() => sent.State == TransferState.Complated);
+    }
+
+    [Fact]
+    public async Task AFileFromTheHostArrivesAtTheClient()
+    {
+        var client = await OpenSessionAsync();
+        var arrived = new TaskCompletionSource<(string Path, bool Ok)>();
+        client.IncomingFileCompleted += (_, path, ok, _) =>
+        {
+            arrived.TrySetResult((path, ok));
+            return Task.CompletedTask;
+        };
+        var photo = WritePhoto("album.png", 70_000);
+
+        await _host.ActiveSessionClient.SendFileAsync(photo);
+
+        var (path, ok) = await arrived.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        Assert.True(ok);
+        Assert.Equal(Path.Combine(ClientDir, "album.png"), path);
+        Assert.Equal(File.ReadAllBytes(photo), File.ReadAllBytes(path));
+        var sent = await ItemOf(_hostItems, TransferType.Send);
+        await WaitUntil(() => sent.State == TransferState.Complated && sent.Error == null);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task AWrongMd5EndsFailedAndTheSenderIsTold(bool hostReceives)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession sender = hostReceives ? client : _host.ActiveSessionClient;
+        ITransferSession receiver = hostReceives ? _host.ActiveSessionClient : client;
+        var photo = WritePhoto("changed.jpg", 50_000);
+        var saveTo = hostReceives ? HostDir : ClientDir;
+        // the photo changes on disk after the sender computed its MD5, before its bytes go out
+        receiver.ResolveIncomingSavePath = (name, _) =>
+        {
+            var first = File.ReadAllBytes(photo)[0];
+            using (var change = new FileStream(photo, FileMode.Open, FileAccess.Write, FileShare.ReadWrite))
+                change.WriteByte((byte)~first);
+            return Path.Combine(saveTo, name);
+        };
+
+        await sender.SendFileAsync(photo);
+
+        var received = await ItemOf(hostReceives ? _hostItems : _clientItems, TransferType.Receive);
+        var sent = await ItemOf(hostReceives ? _clientItems : _hostItems, TransferType.Send);
+        await WaitUntil(() => received.State == TransferState.Failed && sent.Error != null);
+        Assert.Equal("MD5 verification failed", received.Error);
+        Assert.Equal("MD5 verification failed", sent.Error);
+        Assert.NotEqual(TransferState.Complated, sent.State);
+    }
+
+    [Fact]
+    public async Task ACancelledSendStopsAndThePeerGetsTheErrorMessage()
+    {
+        var client = await OpenSessionAsync();
+        var session = _host.ActiveSessionClient;
+        const int size = 4 * 1024 * 1024;
+        var photo = WritePhoto("large.jpg", size);
+        // the user presses cancel once the first bytes have gone out
+        session.TransferStarted += (_, item) => item.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(QuickShareTransferItem.TransferredBytes) && item.TransferredBytes > 0 && !item.IsCanceled)
+                _ = session.CancelTransferring(item);
+        };
+
+        await session.SendFileAsync(photo);
+
+        var received = await ItemOf(_clientItems, TransferType.Receive);
+        await WaitUntil(() => received.State == TransferState.Failed);
+        Assert.Equal("用户取消发送".LanguageValue(), received.Error);
+        Assert.True(new FileInfo(received.FilePath).Length < size);
+        var sent = await ItemOf(_hostItems, TransferType.Send);
+        Assert.Equal(TransferState.Cancelled, sent.State);
+        Assert.DoesNotContain(_clientTexts, t => t.Contains("\"transfer_complete\""));
+    }
+}
