@@ -57,6 +57,7 @@ public partial class App : Application
         GlobalExceptionHandler.Init(this);
 
         IocProvider.Instance.Initialize();
+        Braratec.Transfer.Program.InitResource();
 
         Ioc.Default.GetService<IAudioService>().Init();
         Ioc.Default.GetService<CameraIni>().Load();

@@ -14,8 +14,7 @@ namespace Braratec.Transfer
         public TransferService()
         {
             Ioc.Default.GetService<ILanguageService>()!.LanguageChanged += OnLanguageChanged;
-            var app=new Application();
-            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            Program.InitResource();
         }
 
         void Touch_FrameReported(object? sender, TouchFrameEventArgs e)

@@ -5,18 +5,16 @@ namespace Braratec.Transfer
 {
     public class Program
     {
+        /// <summary>
+        /// 在当前（界面）线程上建立唯一的 WPF Application：WPF 窗口的 pack URI 和公共资源由它提供
+        /// </summary>
         public static void InitResource()
         {
-            var dispatcher = System.Windows.Threading.Dispatcher.CurrentDispatcher;
-            var thread = new Thread(() =>
-            {
-                var app = new App();
-                app.Init();
-                app.Run();
-            });
-
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
+            if (System.Windows.Application.Current != null)
+                return;
+            var app = new App();
+            app.ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown;
+            app.Init();
         }
     }
 }
