@@ -8,5 +8,6 @@ public interface IPictureService
     event EventHandler OpenPhotoAlbumChanged;
     event EventHandler<string> OpenPreviewPictureChanged;
 
+    void OpenPhotoAlbum();
     void OpenPreviewPicture(string picturePath);
 }
