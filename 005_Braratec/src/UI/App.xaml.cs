@@ -64,6 +64,7 @@ public partial class App : Application
         AudioHelper.Init();
         AudioHelper1.Init();
         AudioHelper2.Init();
+        AudioHelper3.Init();
 
         Ioc.Default.GetService<AppIni>().Load();
 

@@ -592,6 +592,7 @@ namespace Braratec.Services
                     profile.Video.Height = 1080;
 
                     await mediaCapture.StartRecordToStorageFileAsync(profile, _recordingFile);
+                    IsRecording = true;
 
                     return _recordingFile.Path;
                 }
@@ -627,6 +628,7 @@ namespace Braratec.Services
             }
             finally
             {
+                IsRecording = false;
                 _recordingFile = null;
             }
         }

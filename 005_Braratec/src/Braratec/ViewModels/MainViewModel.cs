@@ -425,7 +425,7 @@ namespace Braratec.ViewModels
         {
             IsLaterPhoto = false;
             LaterPhotoText = string.Empty;
-            cancellationTokenSource.Cancel();
+            cancellationTokenSource?.Cancel();
         }
 
         [RelayCommand]
