@@ -76,6 +76,7 @@ namespace Braratec.Views
         /// <param name="mode">布局类型</param>
         public void SwitchLayout(int mode)
         {
+            IsReset = false;
             // 更新对比框布局
             while (Images.Count > mode)
             {
