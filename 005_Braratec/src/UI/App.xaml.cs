@@ -2,8 +2,6 @@ using CommunityToolkit.Mvvm.DependencyInjection;
 using Braratec.Core.Helpers;
 using Braratec.Core.Interfaces;
 using Braratec.Core.Models;
-using Braratec.Logging;
-using Braratec.Logging.Interfaces;
 using Braratec.Services;
 using Braratec.Shared.Models;
 using Braratec.Views;
@@ -59,6 +57,7 @@ public partial class App : Application
         GlobalExceptionHandler.Init(this);
 
         IocProvider.Instance.Initialize();
+        Braratec.Transfer.Program.InitResource();
 
         Ioc.Default.GetService<IAudioService>().Init();
         Ioc.Default.GetService<CameraIni>().Load();
@@ -66,6 +65,7 @@ public partial class App : Application
         AudioHelper.Init();
         AudioHelper1.Init();
         AudioHelper2.Init();
+        AudioHelper3.Init();
 
         Ioc.Default.GetService<AppIni>().Load();
 
