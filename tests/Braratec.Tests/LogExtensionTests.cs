@@ -9,11 +9,14 @@ public class LogExtensionTests
     public void LogErrorSwallowsAFailingLogFolderAndLogWritesTheLineOnceItCan()
     {
         var evdevex = Path.Combine(TestEnvironment.Home, ".config", "evdevex");
-        File.WriteAllText(evdevex, "a file where the log folder must go");
-
-        new InvalidOperationException("first").LogError();
-
-        File.Delete(evdevex);
+        if (!Directory.Exists(evdevex))
+        {
+            // The log is opened at its first line (another test may have written one already):
+            // until then a file where its folder must go makes LogHelper throw, and LogError must swallow it.
+            File.WriteAllText(evdevex, "a file where the log folder must go");
+            new InvalidOperationException("first").LogError();
+            File.Delete(evdevex);
+        }
         LogExtension.Log("camera failed to start", LogType.Warning);
 
         var logFile = Assert.Single(Directory.GetFiles(Path.Combine(evdevex, "Braratec", "Logs"), "*.log"));
