@@ -53,7 +53,7 @@ namespace Braratec.Services
         {
             _currentLanguage = languageType;
             AutoStart.SetLanguage((int)languageType);
-            var dic = XmlLanguageHelper.Load(Path.Combine(Environment.CurrentDirectory, $"Languages\\{_currentLanguage}.xml"));
+            var dic = XmlLanguageHelper.Load(Path.Combine(AppContext.BaseDirectory, "Languages", $"{_currentLanguage}.xml"));
             if (dic != null)
             {
                 languages = dic.ToDictionary();
