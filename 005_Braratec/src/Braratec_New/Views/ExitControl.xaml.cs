@@ -1,8 +1,10 @@
+using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using System;
 using Microsoft.UI.Xaml.Controls.Primitives;
 using Microsoft.UI.Xaml.Media;
+using Braratec.ViewModels;
 
 namespace Braratec.Views;
 public sealed partial class ExitControl : UserControl
@@ -11,6 +13,7 @@ public sealed partial class ExitControl : UserControl
     public ExitControl(Action<bool> resultAction)
     {
         this.InitializeComponent();
+        this.DataContext = Ioc.Default.GetService<LanguageViewModel>();
         this.resultAction = resultAction;
     }
     private void Sure_Click(object sender, RoutedEventArgs e)

@@ -158,6 +158,8 @@ namespace Braratec.ViewModels
         string _已是最新版本_无需更新;
         [ObservableProperty]
         string _检测到新版本;
+        [ObservableProperty]
+        string _自动更新;
 
 
 
@@ -346,6 +348,7 @@ namespace Braratec.ViewModels
             当前版本 = languageServices.GetText("当前版本：");
             已是最新版本_无需更新 = languageServices.GetText("已是最新版本，无需更新");
             检测到新版本 = languageServices.GetText("检测到新版本!");
+            自动更新 = languageServices.GetText("自动更新");
             //关于
             版权所有 = languageServices.GetText("版权所有：");
             安道云股份有限公司_鄂ICP备18014569号_1 = languageServices.GetText("安道云股份有限公司 鄂ICP备18014569号-1");
