@@ -7,7 +7,7 @@ namespace Braratec.Tests;
 
 public class UpdateHelperTests
 {
-    private static int FreeLoopbackPort()
+    internal static int FreeLoopbackPort()
     {
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
