@@ -221,4 +221,26 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Equal(TransferState.Cancelled, sent.State);
         Assert.DoesNotContain(_clientTexts, t => t.Contains("\"transfer_complete\""));
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task AZeroByteFileCompletesAndTheNextFileStillGoes(bool hostReceives)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession sender = hostReceives ? client : _host.ActiveSessionClient;
+        var empty = WritePhoto("empty.jpg", 0);
+        var next = WritePhoto("next.jpg", 20_000);
+
+        await sender.SendFileAsync(empty);
+        await sender.SendFileAsync(next);
+
+        var received = hostReceives ? _hostItems : _clientItems;
+        await WaitUntil(() => received.Count(x => x.TransferType == TransferType.Receive && x.State == TransferState.Complated) == 2);
+        var sent = (hostReceives ? _clientItems : _hostItems).Where(x => x.TransferType == TransferType.Send).ToArray();
+        await WaitUntil(() => sent.All(x => x.State == TransferState.Complated));
+        var first = received.First(x => x.TransferType == TransferType.Receive);
+        Assert.StartsWith("empty", Path.GetFileName(first.FilePath));
+        Assert.Equal(0, new FileInfo(first.FilePath).Length);
+    }
 }

@@ -226,6 +226,8 @@ namespace Braratec.Transfer
                                 await SendTextAsync(JsonSerializer.Serialize(accept), ct);
                                 // 发送一次进度，便于电脑端立即进入接收进度状态
                                 await SendProgressAsync(stream, ct);
+                                if (stream.Total <= 0) // 空文件没有数据帧
+                                    await FinishIncomingAsync(tre.Id, stream, ct);
                                 break;
                             }
                         case "transfer_response":

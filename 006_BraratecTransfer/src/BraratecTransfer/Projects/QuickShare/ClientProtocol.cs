@@ -336,6 +336,8 @@ namespace Braratec.Transfer
                             Message = "准备开始接收".LanguageValue()
                         }), ct);
                         await SendProgressAsync(ui, ct);
+                        if (ui.Total <= 0) // 空文件没有数据帧
+                            await FinishReceiveAsync(ui, ct);
                         break;
 
                     case "transfer_response":
