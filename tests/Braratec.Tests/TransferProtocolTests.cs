@@ -243,4 +243,34 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.StartsWith("empty", Path.GetFileName(first.FilePath));
         Assert.Equal(0, new FileInfo(first.FilePath).Length);
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task AFileCancelledBeforeThePeerAcceptsIsNotSentOnTheLateAccept(bool hostSends)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession sender = hostSends ? _host.ActiveSessionClient : client;
+        ITransferSession receiver = hostSends ? client : _host.ActiveSessionClient;
+        var sent = hostSends ? _hostItems : _clientItems;
+        var received = hostSends ? _clientItems : _hostItems;
+        var saveTo = hostSends ? ClientDir : HostDir;
+        var first = WritePhoto("first.jpg", 200_000);
+        var second = WritePhoto("second.jpg", 20_000);
+        // the user cancels the first photo while the receiver has not yet answered its transfer_request
+        receiver.ResolveIncomingSavePath = (name, size) =>
+        {
+            if (name.StartsWith("first"))
+                _ = sender.CancelTransferring(sent.First(x => x.FilePath == first));
+            return Path.Combine(saveTo, name);
+        };
+
+        await sender.SendFileAsync(first);
+        await sender.SendFileAsync(second);
+
+        await WaitUntil(() => sent.Any(x => x.FilePath == second && x.State == TransferState.Complated));
+        Assert.Equal(TransferState.Cancelled, sent.First(x => x.FilePath == first).State);
+        var firstReceived = received.First(x => Path.GetFileName(x.FilePath).StartsWith("first"));
+        Assert.Equal(0, new FileInfo(firstReceived.FilePath).Length);
+    }
 }

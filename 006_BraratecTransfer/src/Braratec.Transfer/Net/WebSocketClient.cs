@@ -237,7 +237,7 @@ namespace Braratec.Transfer
                                     break;
 
                                 // 关键：用 pres.Id 查到“本端作为发送方”的那条任务
-                                if (!TryGetStream(pres.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send)
+                                if (!TryGetStream(pres.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send || sendItem.State == TransferState.Cancelled)
                                     break;
 
                                 if (!pres.Accepted)

@@ -348,7 +348,7 @@ namespace Braratec.Transfer
                             return;
                         if (TryGetStream(resp.Id, out var sendStream) && sendStream != null)
                         {
-                            if (sendStream.TransferType != TransferType.Send)
+                            if (sendStream.TransferType != TransferType.Send || sendStream.State == TransferState.Cancelled) // 已取消：迟到的接受不再发送
                                 break;
                             if (!resp.Accepted)
                             {
