@@ -192,7 +192,7 @@ namespace Braratec.Transfer
 
             if (sender != ActiveSession)
                 return;
-            Dispatcher.CurrentDispatcher.Invoke(() =>
+            _window.Dispatcher.Invoke(() =>
             {
                 string id = string.IsNullOrWhiteSpace(e.Id) ? Guid.NewGuid().ToString("N") : e.Id;
                 var existing = Transfers.FirstOrDefault(t => t != null && string.Equals(t.Id, id, StringComparison.Ordinal));
@@ -215,7 +215,7 @@ namespace Braratec.Transfer
 
         private void OnServiceCurrentSessionChanged(object sender, ValueChangedEventArgs<ITransferSession> args)
         {
-            Dispatcher.CurrentDispatcher?.Invoke(() =>
+            _window.Dispatcher.Invoke(() =>
             {
                 if (ActiveSession != null)
                 {
