@@ -144,7 +144,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
     private async Task CheckNetWork()
     {
-        while (true)
+        while (!_cts.IsCancellationRequested) // 窗口关闭（Dispose）后停止
         {
             if (!IsInternetAvailable())
             {
@@ -247,7 +247,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
             return;
         }
 
-        Dispatcher.CurrentDispatcher.Invoke(() =>
+        _window.Dispatcher.Invoke(() =>
         {
             var id = string.IsNullOrWhiteSpace(e.Id) ? Guid.NewGuid().ToString("N") : e.Id;
             var existing = Transfers.FirstOrDefault(t =>
@@ -274,7 +274,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
     private void OnServiceCurrentSessionChanged(object sender, ValueChangedEventArgs<ITransferSession> args)
     {
-        Dispatcher.CurrentDispatcher?.Invoke(() =>
+        _window.Dispatcher.Invoke(() =>
         {
             if (ActiveSession != null)
             {
