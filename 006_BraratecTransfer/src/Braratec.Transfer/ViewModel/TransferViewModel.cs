@@ -154,7 +154,8 @@ namespace Braratec.Transfer
 
         private void OnSessionStarted(object sender, EventArgs e)
         {
-
+            // 会话在 CurrentSessionChanged 之后才 IsConnected：此时才能发送
+            OnPropertyChanged(nameof(CanSend));
         }
 
         private void OnSessionEnded(object sender, EventArgs e)
