@@ -226,6 +226,8 @@ namespace Braratec.Transfer
                                 await SendTextAsync(JsonSerializer.Serialize(accept), ct);
                                 // 发送一次进度，便于电脑端立即进入接收进度状态
                                 await SendProgressAsync(stream, ct);
+                                if (stream.Total <= 0) // 空文件没有数据帧
+                                    await FinishIncomingAsync(tre.Id, stream, ct);
                                 break;
                             }
                         case "transfer_response":
@@ -235,7 +237,7 @@ namespace Braratec.Transfer
                                     break;
 
                                 // 关键：用 pres.Id 查到“本端作为发送方”的那条任务
-                                if (!TryGetStream(pres.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send)
+                                if (!TryGetStream(pres.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send || sendItem.State == TransferState.Cancelled)
                                     break;
 
                                 if (!pres.Accepted)

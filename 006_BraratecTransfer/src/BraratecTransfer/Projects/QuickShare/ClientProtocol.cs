@@ -336,6 +336,8 @@ namespace Braratec.Transfer
                             Message = "准备开始接收".LanguageValue()
                         }), ct);
                         await SendProgressAsync(ui, ct);
+                        if (ui.Total <= 0) // 空文件没有数据帧
+                            await FinishReceiveAsync(ui, ct);
                         break;
 
                     case "transfer_response":
@@ -346,7 +348,7 @@ namespace Braratec.Transfer
                             return;
                         if (TryGetStream(resp.Id, out var sendStream) && sendStream != null)
                         {
-                            if (sendStream.TransferType != TransferType.Send)
+                            if (sendStream.TransferType != TransferType.Send || sendStream.State == TransferState.Cancelled) // 已取消：迟到的接受不再发送
                                 break;
                             if (!resp.Accepted)
                             {
