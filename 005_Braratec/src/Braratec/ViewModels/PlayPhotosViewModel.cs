@@ -311,7 +311,7 @@ public partial class PlayPhotosViewModel : ObservableObject
         {
             win1 = win;
             win1.ShowDialog();
-            if (win1.DialogResult.Value)
+            if (win1.DialogResult == true)
             {
                 InitPhotoBorder();
             }
@@ -325,7 +325,7 @@ public partial class PlayPhotosViewModel : ObservableObject
         {
             win2 = win;
             win2.ShowDialog();
-            if (win2.DialogResult.Value)
+            if (win2.DialogResult == true)
             {
                 var ini = Ioc.Default.GetService<AppIni>();
                 ShowDateTime = ini.ShowDateTime ?? true;

@@ -75,6 +75,10 @@ public sealed partial class PlayPhotosWindow
         mouseTimer.Tick += MouseTimer_Tick;
         mouseTimer.Start();
 
+        //相框文件夹为空时没有播放顺序
+        if (viewModel.PhotoOrders == null)
+            return;
+
         frontImage.Source = new BitmapImage(new Uri(viewModel.Photos[viewModel.PhotoOrders[0]]));
 
         //显示完第一张照片等待几秒后显示第二张照片
