@@ -1,12 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using CommunityToolkit.Mvvm.Input;
-using MakaretuDevice;
 using Newtonsoft.Json.Linq;
 using Braratec.Shared.Interfaces;
 using Braratec.Transfer.Extensions;
 using Braratec.Transfer.Helper;
-using Braratec.Transfer.QRCoder;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Net.WebSockets;
