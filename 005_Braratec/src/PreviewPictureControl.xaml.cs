@@ -1,7 +1,9 @@
 using System;
+using System.IO;
 using CommunityToolkit.Mvvm.DependencyInjection;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media.Imaging;
 using Braratec.ViewModels;
 
 namespace Braratec.Views
@@ -20,13 +22,11 @@ namespace Braratec.Views
         }
 
         /// <summary>
-        /// 显示图片（缩放、平移复位）
+        /// 显示图片
         /// </summary>
         public void Load(string path)
         {
-            img.IsReset = false;
-            img.IsReset = true;
-            img.ImageSourcePath = path;
+            img.Source = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new BitmapImage(new Uri(path));
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)

@@ -13,9 +13,14 @@ namespace Braratec.Views
     public sealed partial class DuibiPreviewPictureControl : UserControl
     {
         /// <summary>
-        /// 关闭：交回批注画板、画板坐标的宽度（本预览的宽度）和旋转角度
+        /// 关闭：交回批注画板、画板坐标的宽度和旋转角度
         /// </summary>
         public event EventHandler<(DrawingSurface surface, double scale, double angle)> CloseClicked;
+
+        /// <summary>
+        /// 画板坐标的宽度（对比框宽度 / 对比框缩放）
+        /// </summary>
+        private double surfaceWidth;
 
         public DuibiPreviewPictureControl()
         {
@@ -28,19 +33,38 @@ namespace Braratec.Views
         /// </summary>
         public void Load(DrawingSurface surface, string path, double angle)
         {
+            // 上次全屏后记下的坐标宽度；未全屏过的画板按它在对比框里的宽度
+            surfaceWidth = surface.Tag as double? ?? surface.ActualWidth;
             img.RemoveDrawingSurface();
             img.AddDrawingSurface(surface);
             img.IsReset = false;
             img.IsReset = true;
             img.ImageSourcePath = path;
             img.Angle = angle;
-            selectBtn.IsChecked = true;
+            writeBtn.IsChecked = true;
+            ApplyScale();
+        }
+
+        /// <summary>
+        /// 按本预览的宽度放大画板，批注与图片对齐
+        /// </summary>
+        private void ApplyScale()
+        {
+            img.SetScale(surfaceWidth > 0 && img.ActualWidth > 0 ? img.ActualWidth / surfaceWidth : 1);
+        }
+
+        private void img_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            ApplyScale();
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             var angle = img.Angle;
-            CloseClicked?.Invoke(this, (img.RemoveDrawingSurface(), img.ActualWidth, angle));
+            var width = img.ActualWidth / img.GetScale();
+            var surface = img.RemoveDrawingSurface();
+            surface.Tag = width;
+            CloseClicked?.Invoke(this, (surface, width, angle));
         }
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
