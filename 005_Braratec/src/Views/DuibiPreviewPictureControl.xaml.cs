@@ -26,13 +26,29 @@ namespace Braratec.Views
         {
             this.InitializeComponent();
             this.DataContext = Ioc.Default.GetService<LanguageViewModel>();
+            // 首次打开时 ImageView 加载会清空它当时的画板：等它加载完再接过对比框的画板
+            img.Loaded += (_, _) =>
+            {
+                if (pending is { } p)
+                {
+                    pending = null;
+                    Load(p.surface, p.path, p.angle);
+                }
+            };
         }
+
+        private (DrawingSurface surface, string path, double angle)? pending;
 
         /// <summary>
         /// 显示对比图，并接过它的批注画板
         /// </summary>
         public void Load(DrawingSurface surface, string path, double angle)
         {
+            if (!img.IsLoaded)
+            {
+                pending = (surface, path, angle);
+                return;
+            }
             // 上次全屏后记下的坐标宽度；未全屏过的画板按它在对比框里的宽度
             surfaceWidth = surface.Tag as double? ?? surface.ActualWidth;
             img.RemoveDrawingSurface();
