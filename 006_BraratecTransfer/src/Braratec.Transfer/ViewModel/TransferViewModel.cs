@@ -154,7 +154,8 @@ namespace Braratec.Transfer
 
         private void OnSessionStarted(object sender, EventArgs e)
         {
-
+            // 会话在 CurrentSessionChanged 之后才 IsConnected：此时才能发送
+            OnPropertyChanged(nameof(CanSend));
         }
 
         private void OnSessionEnded(object sender, EventArgs e)
@@ -192,7 +193,7 @@ namespace Braratec.Transfer
 
             if (sender != ActiveSession)
                 return;
-            Dispatcher.CurrentDispatcher.Invoke(() =>
+            _window.Dispatcher.Invoke(() =>
             {
                 string id = string.IsNullOrWhiteSpace(e.Id) ? Guid.NewGuid().ToString("N") : e.Id;
                 var existing = Transfers.FirstOrDefault(t => t != null && string.Equals(t.Id, id, StringComparison.Ordinal));
@@ -215,7 +216,7 @@ namespace Braratec.Transfer
 
         private void OnServiceCurrentSessionChanged(object sender, ValueChangedEventArgs<ITransferSession> args)
         {
-            Dispatcher.CurrentDispatcher?.Invoke(() =>
+            _window.Dispatcher.Invoke(() =>
             {
                 if (ActiveSession != null)
                 {
