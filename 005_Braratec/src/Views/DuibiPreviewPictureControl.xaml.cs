@@ -58,6 +58,7 @@ namespace Braratec.Views
             img.ImageSourcePath = path;
             img.Angle = angle;
             writeBtn.IsChecked = true;
+            img.SwitchWriteBoard(WriteType.Write);
             ApplyScale();
         }
 

@@ -194,7 +194,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         Loaded -= WriteControl_Loaded;
         UpdateImageSource(ImageSourcePath);
         writeBoard.Clear(false);
-        writeBoard.WriteType = WriteType.Write;
+        writeBoard.WriteType = WriteType.Select;
         var dialog = Ioc.Default.GetService<IWriteBoardService>();
         dialog.WriteColorChanged += (color) =>
         {
@@ -354,7 +354,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         }
     public void InitWriteBoard()
         {
-        writeBoard.WriteType = WriteType.Write;
+        writeBoard.WriteType = WriteType.Select;
         }
     public void SwitchWriteBoard(WriteType writeType)
         {
@@ -482,7 +482,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// <returns></returns>
     public DrawingSurface RemoveDrawingSurface()
         {
-        writeBoard.WriteType = WriteType.Write;
+        writeBoard.WriteType = WriteType.Select;
         this.child.Children.Clear();
         return writeBoard;
         }
