@@ -238,6 +238,7 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         var received = hostReceives ? _hostItems : _clientItems;
         await WaitUntil(() => received.Count(x => x.TransferType == TransferType.Receive && x.State == TransferState.Complated) == 2);
         var sent = (hostReceives ? _clientItems : _hostItems).Where(x => x.TransferType == TransferType.Send).ToArray();
+        Assert.Equal(2, sent.Length);
         await WaitUntil(() => sent.All(x => x.State == TransferState.Complated));
         var first = received.First(x => x.TransferType == TransferType.Receive);
         Assert.StartsWith("empty", Path.GetFileName(first.FilePath));

@@ -20,12 +20,14 @@ public class WpfLanguagesTests
     {
         var root = AppContext.BaseDirectory;
         while (!File.Exists(Path.Combine(root, "Braratec.sln"))) root = Path.GetDirectoryName(root);
-        var source = Path.Combine(root, part, "src");
+        var source = Path.Combine(root, part);
 
         // Language keys are the Chinese texts; other resource keys (brushes, styles) are left out.
-        var used = Directory.EnumerateFiles(source, "*.cs", SearchOption.AllDirectories)
+        var files = Directory.EnumerateFiles(source, "*", SearchOption.AllDirectories)
+            .Where(f => !f.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}") && !f.Contains($"{Path.DirectorySeparatorChar}bin{Path.DirectorySeparatorChar}")).ToList();
+        var used = files.Where(f => f.EndsWith(".cs"))
             .SelectMany(f => Regex.Matches(File.ReadAllText(f), lookup))
-            .Concat(Directory.EnumerateFiles(source, "*.xaml", SearchOption.AllDirectories)
+            .Concat(files.Where(f => f.EndsWith(".xaml"))
                 .SelectMany(f => Regex.Matches(File.ReadAllText(f), @"DynamicResource ([^}\s]+)")))
             .Select(m => m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value)
             .Where(key => key.Any(c => c > 0x2E80)).ToHashSet();
@@ -34,7 +36,7 @@ public class WpfLanguagesTests
 
         foreach (var lang in Enum.GetValues<LanguageType>())
         {
-            var file = Path.Combine(root, part, languages, lang + ".xaml");
+            var file = Path.Combine(source, languages, lang + ".xaml");
             var texts = XDocument.Load(file).Root.Elements().ToDictionary(e => (string)e.Attribute(X + "Key"), e => e.Value);
             Assert.All(used, key => Assert.False(string.IsNullOrWhiteSpace(texts.GetValueOrDefault(key)), $"{lang}: {key}"));
         }

@@ -1,5 +1,7 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
+using System.Text;
 
 namespace Braratec.Shared.Helper
 {
@@ -48,6 +50,12 @@ namespace Braratec.Shared.Helper
             return RunNetsh($"advfirewall firewall add rule name=\"{rule}\" dir=in action=allow {match} enable={(enabled ? "yes" : "no")}", out _);
         }
 
+        static Encoding OemEncoding()
+        {
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+            return Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+        }
+
         internal static bool RunNetsh(string arguments, out string output)
         {
             output = string.Empty;
@@ -57,7 +65,9 @@ namespace Braratec.Shared.Helper
                 {
                     CreateNoWindow = true,
                     UseShellExecute = false,
-                    RedirectStandardOutput = true
+                    RedirectStandardOutput = true,
+                    // netsh writes in the console (OEM) code page, e.g. 936 on Chinese Windows
+                    StandardOutputEncoding = OemEncoding()
                 });
                 output = process.StandardOutput.ReadToEnd();
                 process.WaitForExit(10000);

@@ -58,6 +58,7 @@ namespace Braratec.ViewModels
                             Progress = received * 100.0 / total;
                     }
                 }
+                Progress = 100;
                 DownLoadType = UpdateDownLoadType.Completed;
             }
             catch (Exception e)
