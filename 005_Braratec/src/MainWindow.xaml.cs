@@ -55,10 +55,12 @@ public sealed partial class PreviewWindow : Window
         root.Width = DpiUtils.DefaultWidth;
         root.Height = DpiUtils.DefaultHeight;
         root.RenderTransformOrigin = new Windows.Foundation.Point(0, 0);
+        // root is aligned Left/Top inside the window's Grid: the window's size is its Content's
+        var content = (FrameworkElement)this.Content;
         root.RenderTransform = new ScaleTransform
         {
-            ScaleX = root.ActualWidth / DpiUtils.Width / scaleXFactor,
-            ScaleY = root.ActualHeight / DpiUtils.Height / scaleYFactor
+            ScaleX = content.ActualWidth / DpiUtils.Width / scaleXFactor,
+            ScaleY = content.ActualHeight / DpiUtils.Height / scaleYFactor
         };
     }
 

@@ -205,9 +205,9 @@ namespace Braratec.ViewModels
                 {
                     if(CameraViewModel.FreezeSource is BitmapImage bitmapImage)
                     {
-                        if(!string.IsNullOrEmpty(bitmapImage.UriSource.AbsolutePath) && File.Exists(bitmapImage.UriSource.AbsolutePath))
+                        if(!string.IsNullOrEmpty(bitmapImage.UriSource.LocalPath) && File.Exists(bitmapImage.UriSource.LocalPath))
                         {
-                            cache = bitmapImage.UriSource.AbsolutePath;
+                            cache = bitmapImage.UriSource.LocalPath;
                         }
                     }
                 }
@@ -273,7 +273,7 @@ namespace Braratec.ViewModels
                 var captureHeight = DpiUtils.Height;
                 var x = 0;
                 double ratioX = DpiUtils.DefaultWidth / DpiUtils.Width;
-                double ratioY = DpiUtils.DefaultHeight / DpiUtils.Width;
+                double ratioY = DpiUtils.DefaultHeight / DpiUtils.Height;
                 captureWidth = (int)(captureWidth - 180 / ratioX);
                 captureHeight = (int)(captureHeight - 101 / ratioY);
                 if (DirectionType == DirectionType.Left)
