@@ -38,6 +38,7 @@ namespace Braratec.Shared.Models
                 ShowWeather = iniInfo.ShowWeather;
                 PlayTime = iniInfo.PlayTime;
                 HaveVoice = iniInfo.HaveVoice;
+                BraratecType = iniInfo.BraratecType;
             }
         }
 
