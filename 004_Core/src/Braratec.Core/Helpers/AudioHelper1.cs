@@ -42,6 +42,7 @@ namespace Braratec.Core.Helpers
             if (!isInitialized)
             {
                 await InitializeAudioGraph();
+                if (!isInitialized) return;
             }
             var fileResult = await Windows.Storage.StorageFile.GetFileFromPathAsync(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources", "lastertime1.mp3"));
 
@@ -60,6 +61,7 @@ namespace Braratec.Core.Helpers
         }
         public static void PlayAudio()
         {
+            if (_fileInputNode == null) return;
             _fileInputNode.Seek(TimeSpan.Zero);
             _audioGraph.Start();
         }

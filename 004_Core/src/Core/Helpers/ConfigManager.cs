@@ -107,8 +107,9 @@ public class AutoSaveConfigManager<T> where T : class, INotifyPropertyChanged, n
         {
             _manager.Save(_instance);
         }
-        catch
+        catch (Exception ex)
         {
+            ex.LogError();
         }
     }
 

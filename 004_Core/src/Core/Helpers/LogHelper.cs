@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.CompilerServices;
 using Serilog;
 using Serilog.Events;
 
@@ -9,6 +10,7 @@ public class LogHelper
 {
     private static bool _initialized;
 
+    [MethodImpl(MethodImplOptions.Synchronized)]
     private static void Initialize(
         LogEventLevel minimumLevel = LogEventLevel.Verbose,
         int rollingSizeMB = 10,
