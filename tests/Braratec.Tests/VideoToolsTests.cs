@@ -25,4 +25,26 @@ public class VideoToolsTests
         Assert.Equal(Path.Combine(FolderHelper.CacheFolder(), "lesson2_thumb.png"), cover);
         Assert.False(File.Exists(cover));
     }
+
+    [Fact]
+    public void AnFfmpegThatStallsIsStoppedAfterItsTimeout()
+    {
+        var ffmpeg = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg", "ffmpeg.exe");
+        Directory.CreateDirectory(Path.GetDirectoryName(ffmpeg));
+        File.WriteAllText(ffmpeg, "#!/bin/sh\nexec sleep 60\n");
+        File.SetUnixFileMode(ffmpeg, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+        try
+        {
+            var video = Path.Combine(FolderHelper.VideoFolder(), "lesson3.mp4");
+            File.WriteAllBytes(video, new byte[16]);
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+
+            Assert.False(VideoTools.ExtractFirstFrameWithFFmpeg(video, out _));
+            Assert.InRange(clock.Elapsed.TotalSeconds, 9, 30);
+        }
+        finally
+        {
+            File.Delete(ffmpeg);
+        }
+    }
 }

@@ -24,7 +24,7 @@ namespace Braratec.Controls
             // -q:v 2: 输出图片质量（2-31，越小质量越高）
             // -y: 覆盖输出文件
             string arguments = $"-ss 00:00:00 -i \"{videoFilePath}\" -vframes 1 -q:v 2 -y \"{outputImagePath}\"";
-            string ffmpegPath = Environment.CurrentDirectory + "\\ffmpeg\\ffmpeg.exe";
+            string ffmpegPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ffmpeg", "ffmpeg.exe");
             var processStartInfo = new ProcessStartInfo
             {
                 FileName = ffmpegPath,
@@ -40,7 +40,7 @@ namespace Braratec.Controls
                 using (var process = new Process { StartInfo = processStartInfo })
                 {
                     process.Start();
-                    var errors = process.StandardError.ReadToEnd();
+                    var errors = process.StandardError.ReadToEndAsync();
                     if (process.WaitForExit(10000)) // 10秒超时
                     {
                         if (process.ExitCode == 0)
@@ -52,7 +52,7 @@ namespace Braratec.Controls
                         }
                         else
                         {
-                            Console.WriteLine($"FFmpeg 处理失败，退出码: {process.ExitCode}, 错误: {errors}");
+                            Console.WriteLine($"FFmpeg 处理失败，退出码: {process.ExitCode}, 错误: {errors.Result}");
                         }
                     }
                     else

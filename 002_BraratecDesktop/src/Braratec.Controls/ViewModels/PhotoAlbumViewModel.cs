@@ -59,10 +59,11 @@ namespace Braratec.Controls.ViewModels
 
         public async Task LoadAllPhotos()
         {
+            CancellationTokenSource cancel = null;
             try
             {
                 Loading= true;
-                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+                cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
                 CurrentPhoto = null;
                 Photos.Clear();
                 await Task.Run(async () =>
@@ -99,7 +100,7 @@ namespace Braratec.Controls.ViewModels
                             await MainWindow.Dispatcher.InvokeAsync(() =>
                             {
                                 Photos.Add(new PhotoInfo() { Path = item, Cover = newPath });
-                            }, DispatcherPriority.Background);
+                            }, DispatcherPriority.Background, cancel.Token);
                             await Task.Delay(10, cancel.Token);
                         }
                     }
@@ -115,13 +116,14 @@ namespace Braratec.Controls.ViewModels
             }
             finally
             {
-                Loading = false;
+                if (cancel?.IsCancellationRequested != true) Loading = false;
             }
         }
 
 
         public async Task LoadPhotos()
         {
+            CancellationTokenSource cancel = null;
             try
             {
                 Loading = true;
@@ -129,7 +131,7 @@ namespace Braratec.Controls.ViewModels
                 Photos.Clear();
                 if (!Directory.Exists(dir))
                     return;
-                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+                cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
 
                 await Task.Run(async () =>
                 {
@@ -152,7 +154,7 @@ namespace Braratec.Controls.ViewModels
                             await MainWindow.Dispatcher.InvokeAsync(() =>
                             {
                                 Photos.Add(new PhotoInfo() { Path = item, Cover = newPath });
-                            }, DispatcherPriority.Background);
+                            }, DispatcherPriority.Background, cancel.Token);
                             await Task.Delay(10, cancel.Token);
                         }
                     }
@@ -166,7 +168,7 @@ namespace Braratec.Controls.ViewModels
             }
             finally
             {
-                Loading = false;
+                if (cancel?.IsCancellationRequested != true) Loading = false;
             }
         }
 
@@ -191,7 +193,14 @@ namespace Braratec.Controls.ViewModels
                 var dlg = new TipDialog(LangHelper.GetText("提示"), LangHelper.GetText("是否删除")+type+"?") { Owner =MainWindow  };
                 if (dlg.ShowDialog() == true)
                 {
-                    File.Delete(CurrentPhoto.Path);
+                    try
+                    {
+                        File.Delete(CurrentPhoto.Path);
+                    }
+                    catch (Exception)
+                    {
+                        return;
+                    }
                     Photos.Remove(CurrentPhoto);
                     CurrentPhoto= null;
                 }

@@ -55,12 +55,13 @@ namespace Braratec.Controls.ViewModels
 
         public async Task LoadAllPhotos()
         {
+            CancellationTokenSource cancel = null;
             try
             {
                 Loading = true;
                 CurrentPhoto = string.Empty;
                 Photos.Clear();
-                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+                cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
                 await Task.Run(async () =>
                 {
                     List<string> photos = new();
@@ -98,7 +99,7 @@ namespace Braratec.Controls.ViewModels
                                 multphoto.IsChecked = SelectPhotos.Contains(item);
                                 multphoto.PropertyChanged += MultPhoto_PropertyChanged;
                                 Photos.Add(multphoto);
-                            }, DispatcherPriority.Background);
+                            }, DispatcherPriority.Background, cancel.Token);
                             await Task.Delay(10, cancel.Token);
                         }
                     }
@@ -113,18 +114,19 @@ namespace Braratec.Controls.ViewModels
             }
             finally
             {
-                Loading = false;
+                if (cancel?.IsCancellationRequested != true) Loading = false;
             }
         }
         private async Task LoadPhotos()
         {
+            CancellationTokenSource cancel = null;
             try
             {
                 Loading = true;
                 CurrentPhoto = string.Empty;
                 Photos.Clear();
                 if(!Directory.Exists(dir)) return;
-                var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+                cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
                 await Task.Run(async () =>
                 {
                     var photos = Directory.EnumerateFiles(dir)
@@ -148,7 +150,7 @@ namespace Braratec.Controls.ViewModels
                                 multphoto.IsChecked = SelectPhotos.Contains(item);
                                 multphoto.PropertyChanged += MultPhoto_PropertyChanged;
                                 Photos.Add(multphoto);
-                            }, DispatcherPriority.Background);
+                            }, DispatcherPriority.Background, cancel.Token);
                             await Task.Delay(10, cancel.Token);
                         }
                     }
@@ -163,7 +165,7 @@ namespace Braratec.Controls.ViewModels
             }
             finally
             {
-                Loading = false;
+                if (cancel?.IsCancellationRequested != true) Loading = false;
             }
         }
 

@@ -145,7 +145,7 @@ namespace Braratec.Controls.PhotoFrames
             if (dataContext != null && dataContext.CurrentPhoto != null && !string.IsNullOrEmpty(dataContext.CurrentPhoto.Path)
                  && File.Exists(dataContext.CurrentPhoto.Path))
             {
-                if (Path.GetExtension(dataContext.CurrentPhoto.Path).Equals(".mp4"))
+                if (Path.GetExtension(dataContext.CurrentPhoto.Path).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
                 {
                     Process.Start(
                       new ProcessStartInfo(dataContext.CurrentPhoto.Path)

@@ -64,10 +64,11 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
     /// </summary>
     public async Task LoadAllPhotos()
     {
+        CancellationTokenSource cancel = null;
         try
         {
             Loading = true;
-            var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+            cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
             CurrentPhoto = string.Empty;
             Photos.Clear();
             await Task.Run(async () =>
@@ -110,7 +111,7 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
                         await MainWindow.Dispatcher.InvokeAsync(() =>
                         {
                             Photos.Add(item);
-                        }, DispatcherPriority.Background);
+                        }, DispatcherPriority.Background, cancel.Token);
                         await Task.Delay(10, cancel.Token);
                     }
                 }
@@ -124,12 +125,13 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
         }
         finally
         {
-            Loading = false;
+            if (cancel?.IsCancellationRequested != true) Loading = false;
         }
     }
 
     public async Task LoadPhotos()
     {
+        CancellationTokenSource cancel = null;
         try
         {
             Loading = true;
@@ -137,7 +139,7 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
             Photos.Clear();
             if (!Directory.Exists(dir))
                 return;
-            var cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
+            cancel = Ioc.Default.GetService<ITaskCancelService>().GetCancellationTokenSource();
             await Task.Run(async () =>
             {
                 List<string> dataList = Directory.EnumerateFiles(dir)
@@ -161,7 +163,7 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
                         await MainWindow.Dispatcher.InvokeAsync(() =>
                         {
                             Photos.Add(item);
-                        }, DispatcherPriority.Background);
+                        }, DispatcherPriority.Background, cancel.Token);
                         await Task.Delay(10, cancel.Token);
                     }
                 }
@@ -175,7 +177,7 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
         }
         finally
         {
-            Loading = false;
+            if (cancel?.IsCancellationRequested != true) Loading = false;
         }
     }
 
