@@ -16,7 +16,7 @@ public interface ICameraService
     List<StreamProperties> InitResolutions();
     Task SwitchResolution(IMediaEncodingProperties properties);
     void StartPreview();
-    void StopPreview();
+    Task StopPreview();
     MediaPlayer GetMediaPlayer();
     Task<string> StartPhotoLowLagAsync(bool iscache = false);
     Task FocusAsync();

@@ -46,7 +46,7 @@ namespace Braratec.Services
         {
             try
             {
-                StopPreview();
+                await StopPreview();
                 mediaCapture = new MediaCapture();
 
                 var settings = new MediaCaptureInitializationSettings
@@ -218,13 +218,13 @@ namespace Braratec.Services
             }
         }
 
-        public void StopPreview()
+        public async Task StopPreview()
         {
             try
             {
                 if (IsRecording)
                 {
-                    _ = StopVideoRecordAsync(false);
+                    await StopVideoRecordAsync(false);
                 }
 
                 mediaPlayer?.Dispose();

@@ -160,7 +160,7 @@ public partial class CameraViewModel : BaseViewModel
         try
         {    
             _cancellationTokenSource = new CancellationTokenSource();       
-            Ioc.Default.GetService<ICameraService>().StopPreview();
+            await Ioc.Default.GetService<ICameraService>().StopPreview();
             IsFreeze = false;
             CameraChanged?.Invoke(this, EventArgs.Empty);
 
