@@ -224,7 +224,8 @@ public partial class PlayPhotosViewModel : ObservableObject
                     var obj = JObject.Parse(json);
                     AddressText = obj["city"]?.ToString() ?? "";
                     addressCode = obj["code"]?.ToString() ?? "";
-                    await RefreshWeather();
+                    if (!string.IsNullOrEmpty(addressCode))
+                        await RefreshWeather();
                 }
             }
         }
