@@ -102,6 +102,7 @@ public sealed partial class PlayPhotosWindow
     {
         //先停止播放
         storyboard?.Stop();
+        isAnimation = false;
         //取消任务
         cancellationTokenSource?.Cancel();
         cancellationTokenSource = new CancellationTokenSource();
