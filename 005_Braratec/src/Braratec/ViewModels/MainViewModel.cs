@@ -324,11 +324,17 @@ namespace Braratec.ViewModels
                 {
                     AudioHelper3.PlayAudio();
                 }
-                await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync();
+                if (string.IsNullOrEmpty(await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync()))
+                {
+                    timer.Stop();
+                    IsRecording = false;
+                }
             }
             catch (Exception ex)
             {
                 ex.LogError();
+                timer?.Stop();
+                IsRecording = false;
             }
         }
 
