@@ -109,7 +109,9 @@ namespace Braratec.Services
                 _recordingFile = await storageLibrary.SaveFolder.CreateFileAsync(fileName, CreationCollisionOption.GenerateUniqueName);
                 var encodingProfile = MediaEncodingProfile.CreateMp4(VideoEncodingQuality.Auto);
 
-                await mediaCapture.StartRecordToStorageFileAsync(encodingProfile, _recordingFile);
+                var recording = await mediaCapture.PrepareLowLagRecordToStorageFileAsync(encodingProfile, _recordingFile);
+                await recording.StartAsync();
+                _recording = recording;
 
                 return _recordingFile.Path;
 
@@ -126,7 +128,7 @@ namespace Braratec.Services
         {
             try
             {
-                await mediaCapture.StopRecordAsync();
+                await _recording.FinishAsync();
 
                 string moveFolder = iscache
                     ? Path.Combine(FolderHelper.CacheFolder(), "Videos")
