@@ -492,7 +492,13 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// <param name="drawingSurface"></param>
     public void AddDrawingSurface(DrawingSurface drawingSurface)
         {
+        writeBoard.CanRedoChanged -= WriteBoard_CanRedoChanged;
+        writeBoard.CanUndoChanged -= WriteBoard_CanUndoChanged;
         this.writeBoard = drawingSurface;
+        writeBoard.CanRedoChanged += WriteBoard_CanRedoChanged;
+        writeBoard.CanUndoChanged += WriteBoard_CanUndoChanged;
+        CanUndo = writeBoard.CanUndo;
+        CanRedo = writeBoard.CanRedo;
         this.child.Children.Add(writeBoard);
         }
 
