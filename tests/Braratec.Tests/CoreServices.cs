@@ -21,6 +21,7 @@ internal static class CoreServices
         ["随机播放"] = "Shuffle",
         ["分钟"] = " min",
         ["永不关闭"] = "Never",
+        ["添加对比内容"] = "Add content to compare",
     };
 
     [ModuleInitializer]

@@ -1,5 +1,6 @@
 using Braratec.Core.Extensions;
 using Braratec.Core.Helpers;
+using Braratec.ViewModels;
 
 namespace Braratec.Tests;
 
@@ -20,6 +21,14 @@ public class LanguageTests
     {
         Assert.Equal("Photo", "拍照".Language());
         Assert.Equal("录像", LanguageExtension.Language("录像"));
+    }
+
+    [Fact]
+    public void LanguageViewModelNamesTheAddComparisonContentLabelInTheCurrentLanguage()
+    {
+        var texts = new LanguageViewModel();
+
+        Assert.Equal(("Photo", "Add content to compare"), (texts.拍照, texts.添加对比内容));
     }
 
     [Fact]

@@ -397,6 +397,7 @@ namespace Braratec.ViewModels
             四宫格布局 = languageServices.GetText("四宫格布局");
 
             退出对比 = languageServices.GetText("退出对比");
+            添加对比内容 = languageServices.GetText("添加对比内容");
 
             相框 = languageServices.GetText("相框");
 
