@@ -78,6 +78,7 @@ namespace Braratec.Services
             }
             else
             {
+                CurrentAudio = null;
                 AudioChanged?.Invoke(this, null);
             }
         }

@@ -202,6 +202,7 @@ namespace Braratec.Services
         {
             try
             {
+                mediaPlayer?.Dispose();
                 mediaPlayer = new MediaPlayer()
                 {
                     RealTimePlayback = true,

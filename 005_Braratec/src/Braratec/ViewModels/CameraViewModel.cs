@@ -300,6 +300,7 @@ public partial class CameraViewModel : BaseViewModel
                         catch (OperationCanceledException) { } 
                         catch (Exception ex)
                         {
+                            ex.LogError();
                         }
                     });
                 }

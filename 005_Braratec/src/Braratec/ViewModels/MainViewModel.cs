@@ -451,7 +451,8 @@ namespace Braratec.ViewModels
                             AudioHelper1.PlayAudio();
                         }
                         await Task.Delay(1000, cancellationTokenSource.Token);
-                        App.MainWindow.DispatcherQueue.TryEnqueue(() => LaterPhotoText = i.ToString());
+                        var left = i - 1;
+                        App.MainWindow.DispatcherQueue.TryEnqueue(() => LaterPhotoText = left.ToString());
                     }
                     App.MainWindow.DispatcherQueue.TryEnqueue(() =>
                     {

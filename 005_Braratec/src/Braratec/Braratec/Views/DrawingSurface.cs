@@ -920,6 +920,7 @@ namespace Braratec.Views
             {
                 _undo.Clear();
                 _redo.Clear();
+                _nextZ = 0;
                 RaiseCanUndoRedoChanged(oldCanUndo, oldCanRedo);
             }
             else
@@ -932,7 +933,6 @@ namespace Braratec.Views
                     RaiseCanUndoRedoChanged(oldCanUndo, oldCanRedo);
                 }
             }
-            _nextZ = 0;
             UpdateBorderVisual();
         }
 

@@ -40,6 +40,7 @@ public sealed partial class WriteControl
             this.colorPickerBtn.IsChecked = true;
             this.colorPicker.Color = cameraIni.WriteColor;
         }
+        this.slider.ValueChanged -= this.slider_ValueChanged;
         this.slider.ValueChanged += this.slider_ValueChanged;
     }
 
