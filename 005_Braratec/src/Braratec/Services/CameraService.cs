@@ -308,24 +308,30 @@ namespace Braratec.Services
 
                     // Используем LowLagPhotoCapture
                     var lowLag = await mediaCapture.PrepareLowLagPhotoCaptureAsync(ImageEncodingProperties.CreateUncompressed(MediaPixelFormat.Bgra8));
-                    var photo = await lowLag.CaptureAsync();
-
-                    if (photo?.Frame?.SoftwareBitmap == null)
+                    try
                     {
-                        return string.Empty;
+                        var photo = await lowLag.CaptureAsync();
+
+                        if (photo?.Frame?.SoftwareBitmap == null)
+                        {
+                            return string.Empty;
+                        }
+
+                        // Сохраняем как JPEG
+                        using (var output = new FileStream(photoFile, FileMode.Create, FileAccess.Write, FileShare.Read))
+                        using (var outputStream = output.AsRandomAccessStream())
+                        {
+                            var encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, outputStream);
+                            encoder.SetSoftwareBitmap(photo.Frame.SoftwareBitmap);
+                            await encoder.FlushAsync();
+                        }
+
+                        return photoFile;
                     }
-
-                    // Сохраняем как JPEG
-                    using (var output = new FileStream(photoFile, FileMode.Create, FileAccess.Write, FileShare.Read))
-                    using (var outputStream = output.AsRandomAccessStream())
+                    finally
                     {
-                        var encoder = await BitmapEncoder.CreateAsync(BitmapEncoder.JpegEncoderId, outputStream);
-                        encoder.SetSoftwareBitmap(photo.Frame.SoftwareBitmap);
                         await lowLag.FinishAsync();
-                        await encoder.FlushAsync();
                     }
-
-                    return photoFile;
                 }
             }
             catch (Exception e)
@@ -343,7 +349,7 @@ namespace Braratec.Services
         {
             if (isFreeze == true)
             {
-                mediaPlayer.Pause();
+                mediaPlayer?.Pause();
             }
             else
             {

@@ -118,7 +118,7 @@ namespace Braratec.Services
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.Data.ToString());
+                MessageBox.Show(e.Message);
                 e.LogError();
                 return string.Empty;
             }

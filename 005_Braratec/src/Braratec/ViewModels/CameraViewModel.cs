@@ -394,6 +394,7 @@ public partial class CameraViewModel : BaseViewModel
                 }
                 catch(Exception ex)
                 {
+                    ex.LogError();
                 }
 
             });

@@ -150,7 +150,7 @@ namespace Braratec.ViewModels
                     .FirstOrDefault();
             }
             var showfile = latestFile;
-            if (Path.GetExtension(latestFile).Equals(".mp4"))
+            if (Path.GetExtension(latestFile).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
             {
                 if(VideoTools.ExtractFirstFrameWithFFmpeg(latestFile,out var firstFrameFile))
                 {
@@ -280,9 +280,15 @@ namespace Braratec.ViewModels
                 {
                     x = (int)(180 / ratioX);
                 }
-                ScreenCaptureHelper.CaptureScreen(cache, x, 0, captureWidth, captureHeight);
-                CameraViewModel.ShowReSet = oldIsShwoReSet;
-                ShwoGridLine = oldIsShowGridLine;
+                try
+                {
+                    ScreenCaptureHelper.CaptureScreen(cache, x, 0, captureWidth, captureHeight);
+                }
+                finally
+                {
+                    CameraViewModel.ShowReSet = oldIsShwoReSet;
+                    ShwoGridLine = oldIsShowGridLine;
+                }
 
                 if (File.Exists(cache))
                 {

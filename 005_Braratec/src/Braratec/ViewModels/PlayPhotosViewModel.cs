@@ -214,7 +214,7 @@ public partial class PlayPhotosViewModel : ObservableObject
     {
         try
         {
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var response = await httpClient.GetAsync("https://weather.example/api/weatherApi/rest/position");
             if (response.IsSuccessStatusCode)
             {
@@ -244,7 +244,7 @@ public partial class PlayPhotosViewModel : ObservableObject
                 if (string.IsNullOrEmpty(addressCode))
                     return;
             }
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             var response = await httpClient.GetAsync($"https://weather.example/api/weatherApi/rest/weather?stationid={addressCode}&_={DateTime.Now.Ticks}");
             if (response.IsSuccessStatusCode)
             {
