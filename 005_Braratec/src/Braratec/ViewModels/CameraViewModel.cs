@@ -160,7 +160,7 @@ public partial class CameraViewModel : BaseViewModel
         try
         {    
             _cancellationTokenSource = new CancellationTokenSource();       
-            Ioc.Default.GetService<ICameraService>().StopPreview();
+            await Ioc.Default.GetService<ICameraService>().StopPreview();
             IsFreeze = false;
             CameraChanged?.Invoke(this, EventArgs.Empty);
 
@@ -300,6 +300,7 @@ public partial class CameraViewModel : BaseViewModel
                         catch (OperationCanceledException) { } 
                         catch (Exception ex)
                         {
+                            ex.LogError();
                         }
                     });
                 }
@@ -393,6 +394,7 @@ public partial class CameraViewModel : BaseViewModel
                 }
                 catch(Exception ex)
                 {
+                    ex.LogError();
                 }
 
             });

@@ -150,7 +150,7 @@ namespace Braratec.ViewModels
                     .FirstOrDefault();
             }
             var showfile = latestFile;
-            if (Path.GetExtension(latestFile).Equals(".mp4"))
+            if (Path.GetExtension(latestFile).Equals(".mp4", StringComparison.OrdinalIgnoreCase))
             {
                 if(VideoTools.ExtractFirstFrameWithFFmpeg(latestFile,out var firstFrameFile))
                 {
@@ -280,9 +280,15 @@ namespace Braratec.ViewModels
                 {
                     x = (int)(180 / ratioX);
                 }
-                ScreenCaptureHelper.CaptureScreen(cache, x, 0, captureWidth, captureHeight);
-                CameraViewModel.ShowReSet = oldIsShwoReSet;
-                ShwoGridLine = oldIsShowGridLine;
+                try
+                {
+                    ScreenCaptureHelper.CaptureScreen(cache, x, 0, captureWidth, captureHeight);
+                }
+                finally
+                {
+                    CameraViewModel.ShowReSet = oldIsShwoReSet;
+                    ShwoGridLine = oldIsShowGridLine;
+                }
 
                 if (File.Exists(cache))
                 {
@@ -324,11 +330,17 @@ namespace Braratec.ViewModels
                 {
                     AudioHelper3.PlayAudio();
                 }
-                await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync();
+                if (string.IsNullOrEmpty(await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync()))
+                {
+                    timer.Stop();
+                    IsRecording = false;
+                }
             }
             catch (Exception ex)
             {
                 ex.LogError();
+                timer?.Stop();
+                IsRecording = false;
             }
         }
 
@@ -445,7 +457,8 @@ namespace Braratec.ViewModels
                             AudioHelper1.PlayAudio();
                         }
                         await Task.Delay(1000, cancellationTokenSource.Token);
-                        App.MainWindow.DispatcherQueue.TryEnqueue(() => LaterPhotoText = i.ToString());
+                        var left = i - 1;
+                        App.MainWindow.DispatcherQueue.TryEnqueue(() => LaterPhotoText = left.ToString());
                     }
                     App.MainWindow.DispatcherQueue.TryEnqueue(() =>
                     {
