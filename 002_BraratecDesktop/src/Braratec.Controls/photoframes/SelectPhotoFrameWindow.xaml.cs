@@ -18,7 +18,7 @@ namespace Braratec.Controls.PhotoFrames
         {
             InitializeComponent();
             LangHelper.InitLang(this);
-            var dir = Path.Combine(Environment.CurrentDirectory, "Resources", "Images");
+            var dir = Path.Combine(AppContext.BaseDirectory, "Resources", "Images");
             if (Directory.Exists(dir))
             {
                 borders.ItemsSource = Directory.EnumerateFiles(dir, BorderPrefix + "*.png")

@@ -204,7 +204,7 @@ public partial class PlayPhotosViewModel : ObservableObject
 
     private void InitPhotoBorder()
     {
-        var dir = Environment.CurrentDirectory;
+        var dir = AppContext.BaseDirectory;
         var dir1 = "Resources";
         var dir2 = "Images";
         PhotoBorder = Path.Combine(dir, dir1, dir2, $"maxborder{Ioc.Default.GetService<AppIni>().PhotoFrameImageName.Value}.png");
@@ -285,23 +285,23 @@ public partial class PlayPhotosViewModel : ObservableObject
 
         if (info.Contains("晴"))
         {
-            WeatherImg = Path.Combine(Environment.CurrentDirectory, "Resources", "Images", "晴.png");
+            WeatherImg = Path.Combine(AppContext.BaseDirectory, "Resources", "Images", "晴.png");
         }
         if (info.Contains("阴"))
         {
-            WeatherImg = Path.Combine(Environment.CurrentDirectory, "Resources", "Images", "阴.png");
+            WeatherImg = Path.Combine(AppContext.BaseDirectory, "Resources", "Images", "阴.png");
         }
         if (info.Contains("雨"))
         {
-            WeatherImg = Path.Combine(Environment.CurrentDirectory, "Resources", "Images", "雨.png");
+            WeatherImg = Path.Combine(AppContext.BaseDirectory, "Resources", "Images", "雨.png");
         }
         if (info.Contains("雪"))
         {
-            WeatherImg = Path.Combine(Environment.CurrentDirectory, "Resources", "Images", "雪.png");
+            WeatherImg = Path.Combine(AppContext.BaseDirectory, "Resources", "Images", "雪.png");
         }
         if (info.Contains("云"))
         {
-            WeatherImg = Path.Combine(Environment.CurrentDirectory, "Resources", "Images", "多云.png");
+            WeatherImg = Path.Combine(AppContext.BaseDirectory, "Resources", "Images", "多云.png");
         }
     }
 
