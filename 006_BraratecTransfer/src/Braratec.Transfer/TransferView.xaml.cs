@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -68,10 +69,12 @@ namespace Braratec.Transfer
                 string netPass = string.Empty;
 
                 string wifiName = "WindowsShare_5043";
-                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, "12345678"))
+                // 每次打开生成随机热点密码，经二维码交给手机
+                string wifiPass = RandomNumberGenerator.GetHexString(8, true);
+                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, wifiPass))
                 {
                     netName = wifiName;
-                    netPass = "12345678";
+                    netPass = wifiPass;
 
                     notWlan = false;
                 }
