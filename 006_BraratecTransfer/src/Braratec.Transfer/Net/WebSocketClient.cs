@@ -36,7 +36,7 @@ namespace Braratec.Transfer
         public event EventHandler<ValueChangedEventArgs<ITransferSession>>? CurrentSessionChanged;
         public Func<string, long, string>? ResolveIncomingSavePath { get; set; }
         public ITransferSession? CurrentSession => this;
-        private readonly object _sendLock = new();
+        private readonly SemaphoreSlim _sendLock = new(1, 1);
         private readonly Queue<(QuickShareTransferItem Item, TaskCompletionSource Completion)> _sendQueue = new();
 
         private string? _currentSendingId;
@@ -93,7 +93,7 @@ namespace Braratec.Transfer
 
             LogMessage?.Invoke("[发送]: " + text);
             var bytes = Encoding.UTF8.GetBytes(text);
-            return ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, ct);
+            return SendLockedAsync(ws, bytes, WebSocketMessageType.Text, ct);
         }
 
         public Task SendBinaryAsync(byte[] payload, CancellationToken ct)
@@ -102,7 +102,21 @@ namespace Braratec.Transfer
             if (ws == null || ws.State != WebSocketState.Open)
                 return Task.CompletedTask;
 
-            return ws.SendAsync(new ArraySegment<byte>(payload), WebSocketMessageType.Binary, true, ct);
+            return SendLockedAsync(ws, payload, WebSocketMessageType.Binary, ct);
+        }
+
+        // 一个 WebSocket 同时只能有一个发送：接收循环的回复与发送循环的数据帧依次发出
+        private async Task SendLockedAsync(ClientWebSocket ws, byte[] bytes, WebSocketMessageType messageType, CancellationToken ct)
+        {
+            await _sendLock.WaitAsync(ct).ConfigureAwait(false);
+            try
+            {
+                await ws.SendAsync(new ArraySegment<byte>(bytes), messageType, true, ct).ConfigureAwait(false);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
         
         private async Task ReceiveLoopAsync(ClientWebSocket ws, CancellationToken ct)
@@ -703,7 +717,7 @@ namespace Braratec.Transfer
                     var payload = new byte[32 + read];
                     Buffer.BlockCopy(header, 0, payload, 0, 32);
                     Buffer.BlockCopy(buf, 0, payload, 32, read);
-                    await ws.SendAsync(new ArraySegment<byte>(payload), WebSocketMessageType.Binary, true, ct).ConfigureAwait(false);
+                    await SendLockedAsync(ws, payload, WebSocketMessageType.Binary, ct).ConfigureAwait(false);
                     sent += read;
                     stream.TransferredBytes = sent;
                     stream.Progress = stream.FileSize <= 0

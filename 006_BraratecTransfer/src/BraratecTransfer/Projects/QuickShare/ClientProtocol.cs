@@ -524,7 +524,21 @@ namespace Braratec.Transfer
 
             WriteLog("[发送] " + text);
             var bytes = Encoding.UTF8.GetBytes(text);
-            return ws.SendAsync(bytes, WebSocketMessageType.Text, true, ct);
+            return SendLockedAsync(ws, bytes, WebSocketMessageType.Text, ct);
+        }
+        // 一个 WebSocket 同时只能有一个发送：接收循环的回复与发送循环的数据帧依次发出
+        readonly SemaphoreSlim _sendLock = new(1, 1);
+        async Task SendLockedAsync(WebSocket ws, byte[] bytes, WebSocketMessageType messageType, CancellationToken ct)
+        {
+            await _sendLock.WaitAsync(ct);
+            try
+            {
+                await ws.SendAsync(bytes, messageType, true, ct);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
         void SendBuffer(byte[] buffer, WebSocketMessageType messageType)
         {
@@ -544,7 +558,7 @@ namespace Braratec.Transfer
                 {
                     try
                     {
-                        await WebSocket.SendAsync(buffer.Item1, buffer.Item2, true, CancellationToken.None);
+                        await SendLockedAsync(WebSocket, buffer.Item1, buffer.Item2, CancellationToken.None);
                     }
                     catch { break; }
                 }
@@ -746,7 +760,7 @@ namespace Braratec.Transfer
                     Buffer.BlockCopy(header, 0, segment, 0, 32);
                     Buffer.BlockCopy(buf, 0, segment, 32, read);
 
-                    await WebSocket.SendAsync(segment, WebSocketMessageType.Binary, true, ct);
+                    await SendLockedAsync(WebSocket, segment, WebSocketMessageType.Binary, ct);
 
                     sent += read;
                     stream.Position = sent;
