@@ -274,4 +274,30 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         var firstReceived = received.First(x => Path.GetFileName(x.FilePath).StartsWith("first"));
         Assert.Equal(0, new FileInfo(firstReceived.FilePath).Length);
     }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task APhotoTheOtherWayGoesWhileALargePhotoIsSent(bool hostSendsLarge)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession large = hostSendsLarge ? _host.ActiveSessionClient : client;
+        ITransferSession small = hostSendsLarge ? client : _host.ActiveSessionClient;
+        var largeReceived = hostSendsLarge ? _clientItems : _hostItems;
+        var smallReceived = hostSendsLarge ? _hostItems : _clientItems;
+        const int size = 32 * 1024 * 1024;
+        var big = WritePhoto("large.jpg", size);
+        var photo = WritePhoto("small.jpg", 20_000);
+
+        await large.SendFileAsync(big);
+        var receiving = await ItemOf(largeReceived, TransferType.Receive);
+        await WaitUntil(() => receiving.TransferredBytes > 0);
+        await small.SendFileAsync(photo);
+
+        // the sender of the large photo keeps reading its peer: the small photo is through before the large one
+        var arrived = await ItemOf(smallReceived, TransferType.Receive);
+        await WaitUntil(() => arrived.State == TransferState.Complated);
+        Assert.True(receiving.TransferredBytes < size);
+        await WaitUntil(() => receiving.State == TransferState.Complated);
+    }
 }

@@ -263,16 +263,13 @@ namespace Braratec.Transfer
                                 }
                                 sendItem.State = TransferState.Wait;
                                 var completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);                             
-                                // 推送发送队列（真正等它发完才返回）
+                                // 推送发送队列（不等它发完：发送期间接收循环仍要读取对端的进度）
                                 lock (_lock)
                                 {
                                     _sendQueue.Enqueue((sendItem, completion));
                                     // 最大化并发发送：当并发额度允许时立刻启动多个发送协程
                                     TryStartNextSends_NoLock(ct);                               
                                 }
-
-                                // 等待发送结束
-                                await completion.Task;
 
                                 break;
                             }

@@ -366,7 +366,8 @@ namespace Braratec.Transfer
 
                                     TryStartNextTransfers_NoLock(ct);
                                 }
-                                await completion.Task;
+                                // 不等整个发送结束：发送期间接收循环仍要读取对端的进度、ping 和请求
+                                _ = completion.Task.ContinueWith(t => WriteLog("Error: " + t.Exception?.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
                             }
                         }
                         break;
