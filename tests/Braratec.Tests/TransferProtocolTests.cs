@@ -225,6 +225,42 @@ public sealed class TransferProtocolTests : IAsyncLifetime
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
+    public async Task ACancelledReceiveStopsTheSenderAndTheNextFileStillGoes(bool hostReceives)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession sender = hostReceives ? client : _host.ActiveSessionClient;
+        ITransferSession receiver = hostReceives ? _host.ActiveSessionClient : client;
+        var received = hostReceives ? _hostItems : _clientItems;
+        const int size = 4 * 1024 * 1024;
+        var photo = WritePhoto("large.jpg", size);
+        var next = WritePhoto("next.jpg", 20_000);
+        // the receiving user presses cancel once, while the first photo is being received
+        var pressed = false;
+        receiver.TransferStarted += (_, item) => item.PropertyChanged += (_, _) =>
+        {
+            if (!pressed && item.TransferType == TransferType.Receive && item.TransferredBytes > 0 && item.State == TransferState.Trasferring)
+            {
+                pressed = true;
+                _ = receiver.CancelTransferring(item);
+            }
+        };
+
+        await sender.SendFileAsync(photo);
+        await sender.SendFileAsync(next);
+
+        // the next file comes after every frame of the cancelled one
+        await WaitUntil(() => received.Any(x => x.TransferType == TransferType.Receive && x.State == TransferState.Complated));
+        var cancelled = received.First(x => x.TransferType == TransferType.Receive);
+        Assert.Equal(TransferState.Cancelled, cancelled.State);
+        Assert.True(new FileInfo(cancelled.FilePath).Length < size);
+        var sent = (hostReceives ? _clientItems : _hostItems).First(x => x.FilePath == photo);
+        Assert.Equal(TransferState.Failed, sent.State);
+        Assert.Equal("用户取消发送".LanguageValue(), sent.Error);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
     public async Task AZeroByteFileCompletesAndTheNextFileStillGoes(bool hostReceives)
     {
         var client = await OpenSessionAsync();

@@ -397,7 +397,7 @@ namespace Braratec.Transfer
             if (string.IsNullOrWhiteSpace(id))
                 return;
 
-            if (!_incomingById.TryGetValue(id, out var item))
+            if (!_incomingById.TryGetValue(id, out var item) || item.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
                 return;
 
             item.Write(payload, 32, payload.Length - 32);
@@ -749,7 +749,7 @@ namespace Braratec.Transfer
             if (item == null) 
                 return;
             
-            if (item.State == TransferState.Trasferring)
+            if (item.State == TransferState.Trasferring && item.TransferType == TransferType.Send) // 发送循环查看 IsCanceled；接收中的文件立即取消并告知对端
                 item.IsCanceled = true;           
             else
             {

@@ -453,7 +453,7 @@ namespace Braratec.Transfer
             if (!TryGetStream(idFromPayload, out var stream) || stream == null)
                 return;
 
-            if (stream.TransferType != TransferType.Receive)
+            if (stream.TransferType != TransferType.Receive || stream.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
                 return;
 
             stream.Write(payload, 32, payload.Length - 32);
@@ -876,7 +876,7 @@ namespace Braratec.Transfer
             if (item == null)
                 return;
 
-            if (item.State == TransferState.Trasferring)
+            if (item.State == TransferState.Trasferring && item.TransferType == TransferType.Send) // 发送循环查看 IsCanceled；接收中的文件立即取消并告知对端
             {
                 item.IsCanceled = true;
             }
