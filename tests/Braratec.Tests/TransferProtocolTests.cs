@@ -110,6 +110,21 @@ public sealed class TransferProtocolTests : IAsyncLifetime
     }
 
     [Fact]
+    public void AHostThatCannotListenLogsTheErrorAndNotListening()
+    {
+        // port 5042 is held by this fixture's host
+        var second = new TransferHost("Second");
+        var logs = new List<string>();
+        second.LogMessage += logs.Add;
+
+        second.Start();
+        second.Dispose();
+
+        Assert.DoesNotContain(logs, l => l.StartsWith("Listening"));
+        Assert.Contains(logs, l => l.StartsWith("Listen error: "));
+    }
+
+    [Fact]
     public async Task ASecondClientIsRefusedWhileASessionIsActive()
     {
         var first = await OpenSessionAsync();

@@ -68,7 +68,12 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
                 listener.Stop();
             Port=5042;
         }
-        catch { }
+        catch (Exception e)
+        {
+            // 端口被占用或缺少 URL 保留：不监听，也不启动接收循环
+            WriteLog("Listen error: " + e.Message);
+            return;
+        }
         _listener = listener;
         _ = Task.Run(()=>AcceptLoopAsync(_cts.Token));
         WriteLog($"Listening on ws://<ip>:{Port}/ws");
