@@ -107,6 +107,8 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Equal("Tester", session.Name);
         Assert.True(session.IsConnected);
         Assert.Same(session, Assert.Single(_host.ClientDevices));
+        await WaitUntil(() => _host.SessionAccepted);
+        Assert.True(_host.HasConnectedClient);
     }
 
     [Fact]
@@ -138,6 +140,7 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Same(session, _host.ActiveSessionClient);
         Assert.Equal("Tester", session.Name);
         Assert.True(first.IsConnected);
+        Assert.True(_host.HasConnectedClient && _host.SessionAccepted);
     }
 
     [Fact]

@@ -153,7 +153,7 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
         }
         SessionRequested?.Invoke(this, e);
         if(e.Accept)
-            ActiveSessionClient=sender as ClientProtocol;
+            ActiveSessionClient=CurrentClient=sender as ClientProtocol;
 
     }
     public void StateChanged(object? obj,bool state)
