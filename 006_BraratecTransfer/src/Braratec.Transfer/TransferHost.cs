@@ -44,12 +44,13 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
     private HttpListener _listener = new();
     private readonly string _deviceName;
     private ClientProtocol? activeSession;
+    private readonly object _clientDevicesLock = new();
 
     public TransferHost(string deviceName)
     {
         _deviceName=deviceName;
         ClientDevices.CollectionChanged += ClientDevices_CollectionChanged;
-        System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ClientDevices, new object());
+        System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ClientDevices, _clientDevicesLock);
     }
 
     void ClientDevices_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -137,7 +138,7 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
                 }
                 if(ReferenceEquals(CurrentClient,client))
                     CurrentClient=null;
-                try { ClientDevices.Remove(client); } catch { }
+                try { lock (_clientDevicesLock) ClientDevices.Remove(client); } catch { }
             }
 
         }
@@ -160,10 +161,10 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
     {
         if(obj is not ClientProtocol client) return;
         if (state)
-            ClientDevices.Add(client);
+            lock (_clientDevicesLock) ClientDevices.Add(client);
         else
         {
-            ClientDevices.Remove(client);
+            lock (_clientDevicesLock) ClientDevices.Remove(client);
             if(ReferenceEquals(ActiveSessionClient,client))
                 ActiveSessionClient=null;
         }
