@@ -228,7 +228,8 @@ namespace Braratec.Transfer
                                     Md5 = tre.Md5,
                                 };
                                 await stream.Initialize();
-                                _incomingById.Add(tre.Id, stream);
+                                lock (_lock)
+                                    _incomingById.Add(tre.Id, stream);
                                 try
                                 {
                                     Transfers.Add(stream);
@@ -397,7 +398,7 @@ namespace Braratec.Transfer
             if (string.IsNullOrWhiteSpace(id))
                 return;
 
-            if (!_incomingById.TryGetValue(id, out var item) || item.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
+            if (!TryGetStream(id, out var item) || item.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
                 return;
 
             item.Write(payload, 32, payload.Length - 32);
@@ -463,15 +464,18 @@ namespace Braratec.Transfer
         }
         private async Task FinalizeIncomingAllAsync(CancellationToken ct)
         {
-            foreach (var kv in _incomingById)
+            lock (_lock)
             {
-                try 
-                { 
-                    kv.Value.Dispose(); 
-                } 
-                catch { }
+                foreach (var kv in _incomingById)
+                {
+                    try 
+                    { 
+                        kv.Value.Dispose(); 
+                    } 
+                    catch { }
+                }
+                _incomingById.Clear();
             }
-            _incomingById.Clear();
             await Task.CompletedTask;
         }
 
@@ -568,7 +572,8 @@ namespace Braratec.Transfer
                 Md5 = md5,
             };
             await stream.Initialize();
-            _incomingById[id] = stream;
+            lock (_lock)
+                _incomingById[id] = stream;
 
             try 
             { 
