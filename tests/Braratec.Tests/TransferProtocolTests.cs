@@ -3,6 +3,7 @@ using System.Net.WebSockets;
 using System.Text.Json;
 using Braratec.Transfer;
 using Braratec.Transfer.Extensions;
+using Braratec.Transfer.Helper;
 
 namespace Braratec.Tests;
 
@@ -353,5 +354,27 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         await WaitUntil(() => arrived.State == TransferState.Complated);
         Assert.True(receiving.TransferredBytes < size);
         await WaitUntil(() => receiving.State == TransferState.Complated);
+    }
+}
+
+/// <summary>
+/// WebSocketServerHelper (websocket-sharp) on 127.0.0.1:5042, in the host's collection for the port.
+/// </summary>
+[Collection(TransferHostCollection.Name)]
+public sealed class WebSocketServerHelperTests
+{
+    [Fact]
+    public async Task PlainTextStillReachesMessageReceived()
+    {
+        using var server = new WebSocketServerHelper();
+        var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        server.MessageReceived += (_, e) => received.TrySetResult(e.Message);
+        server.Start("127.0.0.1");
+        using var ws = new ClientWebSocket();
+        await ws.ConnectAsync(new Uri("ws://127.0.0.1:5042/"), CancellationToken.None);
+
+        await ws.SendAsync("hello"u8.ToArray(), WebSocketMessageType.Text, true, CancellationToken.None);
+
+        Assert.Equal("hello", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
     }
 }

@@ -191,7 +191,9 @@ namespace Braratec.Transfer.Helper
 
         private void OnMessageReceivedInternal(string clientId, IPEndPoint remoteEndPoint, string message)
         {
-            var command = Newtonsoft.Json.Linq.JObject.Parse(message).Value<string>("type");
+            string? command = null;
+            try { command = Newtonsoft.Json.Linq.JObject.Parse(message).Value<string>("type"); }
+            catch { } // 纯文本、空消息或 JSON 数组没有 type：仍交给 MessageReceived
 
             switch (command)
             {
