@@ -45,6 +45,7 @@ namespace Braratec.Transfer
             if (this.HostManager.Host != null) {
                 _sessionServices.Add(this.HostManager.Host);
             }
+            _sessionServices.Add(_client);
             OnDisconnected();
 
             InitalizeSessionServices();
