@@ -146,7 +146,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     {
         while (!_cts.IsCancellationRequested) // 窗口关闭（Dispose）后停止
         {
-            if (!IsInternetAvailable())
+            if (!await Task.Run(IsInternetAvailable)) // 同步 ping 最长 3 秒：不在界面线程上等
             {
                 _ = CloseConnectionAsync1();
                 DiscoveredDevices.Clear();
