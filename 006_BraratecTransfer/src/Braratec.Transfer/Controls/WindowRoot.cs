@@ -21,6 +21,7 @@ namespace Braratec.Transfer
             {
                 if (double.IsNaN(rootWin.Width) || double.IsNaN(rootWin.Height))
                 {
+                    this.Opacity = 1; // 无固定尺寸：不缩放，仍然显示
                     return;
                 }
                 var newWidth = rootWin.Width * WindowScale.Current.ScaleX;
