@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -24,9 +25,9 @@ namespace Braratec.Transfer.Helper
             obj.SetValue(DisableTouchProperty, value);
         }
 
-        //保存 ListBox 对应的鼠标行为实例
-        private static readonly Dictionary<ListBox, MouseBevavior> _behaviors
-        = new Dictionary<ListBox, MouseBevavior>();
+        //保存 ListBox 对应的鼠标行为实例（弱引用 ListBox：窗口关闭后可被回收）
+        private static readonly ConditionalWeakTable<ListBox, MouseBevavior> _behaviors
+        = new ConditionalWeakTable<ListBox, MouseBevavior>();
 
         private static void OnDisableTouchChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -47,7 +48,7 @@ namespace Braratec.Transfer.Helper
         private static void AttachListBox(ListBox listBox)
         {
             var behavior = new MouseBevavior(listBox);
-            _behaviors[listBox] = behavior;
+            _behaviors.AddOrUpdate(listBox, behavior);
         }
 
         private static void DetachListBox(ListBox listBox)
