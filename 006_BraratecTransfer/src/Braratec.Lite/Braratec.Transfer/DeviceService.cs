@@ -169,7 +169,7 @@ public sealed class DeviceService
             }
             finally
             {
-                _shutdownDebounce.TryRemove(svcName, out _);
+                _shutdownDebounce.TryRemove(new KeyValuePair<string, CancellationTokenSource>(svcName, cts)); // 只移除自己的，不动更新的计时
                 try { cts.Dispose(); } catch { }
             }
         });
