@@ -24,7 +24,8 @@ namespace Braratec.Transfer
                 // 2) 只调用 RefreshTablets
                 var m = logic.GetType().GetMethod("RefreshTablets",
                     BindingFlags.NonPublic | BindingFlags.Instance);
-                m?.Invoke(logic, null);
+                if (m == null) return false;
+                m.Invoke(logic, null);
                 return true;
             }
             catch (Exception) { return false; }
