@@ -198,10 +198,7 @@ namespace Braratec.Transfer.Helper
             switch (command)
             {
                 case "ping":
-                    foreach (var item in _clients)
-                    {
-                        SendMessageAsync(item, JsonSerializer.Serialize(new { type = "pong" }));
-                    }
+                    SendMessageAsync(clientId, JsonSerializer.Serialize(new { type = "pong" }));
                     break;
                 case "device_info":
                     var deviceInfo = new DeviceInfoMessage
@@ -209,10 +206,7 @@ namespace Braratec.Transfer.Helper
                         Name = Environment.MachineName,
                         Capabilities = ["binary"]
                     };
-                    foreach (var item in _clients)
-                    {
-                        SendMessageAsync(item, JsonSerializer.Serialize(deviceInfo));
-                    }
+                    SendMessageAsync(clientId, JsonSerializer.Serialize(deviceInfo));
                     break;
             }
 
