@@ -95,15 +95,18 @@ public static class DeviceDiscovery
             var port = tuple.Port;
 
             // Evitar duplicados (mismo servicio + mismo puerto)
-            if (results.Any(d => d != null && d.ServiceName == serviceName && d.Port == port))
-                return;
-
-            results.Add(new DiscoveredDevice
+            lock (results)
             {
-                ServiceName = serviceName,
-                HostAddress = new List<string> { ipStr },
-                Port = (int)port
-            });
+                if (results.Any(d => d != null && d.ServiceName == serviceName && d.Port == port))
+                    return;
+
+                results.Add(new DiscoveredDevice
+                {
+                    ServiceName = serviceName,
+                    HostAddress = new List<string> { ipStr },
+                    Port = (int)port
+                });
+            }
         }
 
         try
@@ -111,7 +114,8 @@ public static class DeviceDiscovery
             mdns.Start();
             sd.QueryServiceInstances("_filetransfer._tcp");
             await Task.Delay(duration);
-            return results.ToArray();
+            lock (results)
+                return results.ToArray();
         }
         finally
         {
