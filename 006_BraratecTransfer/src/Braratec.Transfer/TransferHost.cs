@@ -66,7 +66,11 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
             listener.Prefixes.Add($"http://+:5042/");
             listener.Start();
             if(canOpen!=null && !canOpen(5042))
+            {
                 listener.Stop();
+                WriteLog("Listen error: port 5042 not opened");
+                return;
+            }
             Port=5042;
         }
         catch (Exception e)
