@@ -318,8 +318,8 @@ namespace Braratec.Transfer
         {
             if (value is string path && !string.IsNullOrEmpty(path) && File.Exists(path))
             {
-                // parameter 支持传入一个数字(DecodePixelWidth)，也可以传入空或非数字
-                if (int.TryParse(parameter?.ToString(), out int decodeWidth))
+                // parameter 支持传入一个数字(DecodePixelWidth)，也可以传入空或非数字（为 0：不缩小）
+                int.TryParse(parameter?.ToString(), out int decodeWidth);
                 {
                     try
                     {
