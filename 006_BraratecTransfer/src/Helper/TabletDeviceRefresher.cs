@@ -67,8 +67,9 @@ namespace Braratec.Transfer.Helper
             {
                 int WTI_DEFCONTEXT = 1;
                 IntPtr buffer = Marshal.AllocHGlobal(256);
-                bool result = WTInfo((uint)WTI_DEFCONTEXT, 0, buffer);
-                Marshal.FreeHGlobal(buffer);
+                bool result;
+                try { result = WTInfo((uint)WTI_DEFCONTEXT, 0, buffer); }
+                finally { Marshal.FreeHGlobal(buffer); } // 没有 wintab32.dll 时也释放
 
                 if (result)
                 {
