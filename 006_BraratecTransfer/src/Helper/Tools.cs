@@ -117,6 +117,7 @@ namespace Braratec.Transfer.Helper
                     try
                     {
                         process.Kill();
+                        process.WaitForExit(); // 等旧进程释放 5041 端口
                     }
                     catch (Exception)
                     {
