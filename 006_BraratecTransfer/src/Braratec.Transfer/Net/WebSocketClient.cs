@@ -736,7 +736,8 @@ namespace Braratec.Transfer
                     if(stream.State == TransferState.Cancelled || stream.State == TransferState.Failed)
                         break;
                 }
-                stream.Progress = 100;
+                if (stream.State != TransferState.Cancelled && stream.State != TransferState.Failed) // 取消或失败：不显示已发完
+                    stream.Progress = 100;
             }
             catch
             {

@@ -788,7 +788,8 @@ namespace Braratec.Transfer
 
                 }
 
-                UpdateUiProgress(stream, stream.Total, stream.Total);
+                if (stream.State != TransferState.Cancelled && stream.State != TransferState.Failed) // 取消或失败：不显示已发完
+                    UpdateUiProgress(stream, stream.Total, stream.Total);
 
             }
             finally
