@@ -691,7 +691,7 @@ namespace Braratec.Transfer
                     }
                     catch (Exception e)
                     {
-                        UpdateUiStatus(stream, TransferState.Cancelled);
+                        UpdateUiStatus(stream, TransferState.Failed);
                         completion.TrySetException(e);
                         CompleteCurrentSendAndStartNext(stream.Id, ct);
                     }
