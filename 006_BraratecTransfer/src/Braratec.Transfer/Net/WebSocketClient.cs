@@ -50,7 +50,7 @@ namespace Braratec.Transfer
         public ObservableCollection<QuickShareTransferItem> Transfers = [];
         public QuickShareWebSocketClient()
         {
-            BindingOperations.EnableCollectionSynchronization(Transfers, new object());
+            BindingOperations.EnableCollectionSynchronization(Transfers, _lock);
 
         }
         private bool TryGetStream(string id, out QuickShareTransferItem? stream)
@@ -232,7 +232,8 @@ namespace Braratec.Transfer
                                     _incomingById.Add(tre.Id, stream);
                                 try
                                 {
-                                    Transfers.Add(stream);
+                                    lock (_lock)
+                                        Transfers.Add(stream);
                                 }
                                 catch(Exception ex) { }
                                 TransferStarted?.Invoke(this, stream);
@@ -577,7 +578,8 @@ namespace Braratec.Transfer
 
             try 
             { 
-              Transfers.Add(stream);
+              lock (_lock)
+                  Transfers.Add(stream);
             } 
             catch (Exception ex) {  }
 

@@ -64,7 +64,7 @@ namespace Braratec.Transfer
         readonly ConcurrentQueue<(byte[], WebSocketMessageType)> _sendBuffQueue = new();
         public ClientProtocol()
         {
-            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Transfers, new object());
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Transfers, _lock); // 与 GetOrCreateUiItem 添加时同一把锁
         }
 
         void AddStream(QuickShareTransferItem stream)
