@@ -84,7 +84,9 @@ namespace Braratec.Transfer.Helper
                 behavior.IgnoreExtensions = true;
             });
 
+            _server.WaitTime = HeartbeatTimeout; // PingTo 等待 pong 的时间
             _server.Start();
+            StartHeartbeatLoop();
         }
 
         private void StartHeartbeatLoop()
