@@ -67,7 +67,15 @@ namespace Braratec.Transfer
             var ws = new ClientWebSocket();
             ws.Options.KeepAliveInterval = keepAlive;
 
-            await ws.ConnectAsync(uri, ct).ConfigureAwait(false);
+            try
+            {
+                await ws.ConnectAsync(uri, ct).ConfigureAwait(false);
+            }
+            catch
+            {
+                ws.Dispose(); // 连接失败或取消：释放未用上的 socket
+                throw;
+            }
             _ws = ws;
             _receiveLoop = Task.Run(() => ReceiveLoopAsync(ws, ct));
 
