@@ -464,7 +464,7 @@ namespace Braratec.Transfer
         private async Task ConnectToDeviceAsync(DiscoveredDevice device)
         {
             IsConnecting = true;
-            ConnectingText = "正在连接设备中...";
+            ConnectingText = "正在连接设备中...".LanguageValue();
             WaitingForAccept = true;
             try
             {
