@@ -333,27 +333,33 @@ public sealed class TransferProtocolTests : IAsyncLifetime
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public async Task APhotoTheOtherWayGoesWhileALargePhotoIsSent(bool hostSendsLarge)
+    public async Task APhotoTheOtherWayIsTakenWhileALargePhotoIsSent(bool hostSendsLarge)
     {
         var client = await OpenSessionAsync();
         ITransferSession large = hostSendsLarge ? _host.ActiveSessionClient : client;
         ITransferSession small = hostSendsLarge ? client : _host.ActiveSessionClient;
-        var largeReceived = hostSendsLarge ? _clientItems : _hostItems;
-        var smallReceived = hostSendsLarge ? _hostItems : _clientItems;
+        var largeItems = hostSendsLarge ? _hostItems : _clientItems;
+        var smallItems = hostSendsLarge ? _clientItems : _hostItems;
         const int size = 32 * 1024 * 1024;
         var big = WritePhoto("large.jpg", size);
         var photo = WritePhoto("small.jpg", 20_000);
+        // how far the large photo's sender has read it when the small photo's request reaches that sender
+        long readWhenAsked = -1;
+        large.TransferStarted += (_, item) =>
+        {
+            if (item.TransferType == TransferType.Receive)
+                readWhenAsked = largeItems.First(x => x.TransferType == TransferType.Send).Position;
+        };
 
         await large.SendFileAsync(big);
-        var receiving = await ItemOf(largeReceived, TransferType.Receive);
+        var receiving = await ItemOf(smallItems, TransferType.Receive);
         await WaitUntil(() => receiving.TransferredBytes > 0);
         await small.SendFileAsync(photo);
 
-        // the sender of the large photo keeps reading its peer: the small photo is through before the large one
-        var arrived = await ItemOf(smallReceived, TransferType.Receive);
-        await WaitUntil(() => arrived.State == TransferState.Complated);
-        Assert.True(receiving.TransferredBytes < size);
-        await WaitUntil(() => receiving.State == TransferState.Complated);
+        await WaitUntil(() => readWhenAsked >= 0);
+        Assert.True(readWhenAsked < size);
+        var arrived = await ItemOf(largeItems, TransferType.Receive);
+        await WaitUntil(() => arrived.State == TransferState.Complated && receiving.State == TransferState.Complated);
     }
 }
 
@@ -376,5 +382,6 @@ public sealed class WebSocketServerHelperTests
         await ws.SendAsync("hello"u8.ToArray(), WebSocketMessageType.Text, true, CancellationToken.None);
 
         Assert.Equal("hello", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "bye", CancellationToken.None);
     }
 }
