@@ -374,10 +374,14 @@ public sealed class WebSocketServerHelperTests
     {
         using var server = new WebSocketServerHelper();
         var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var opened = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
         server.MessageReceived += (_, e) => received.TrySetResult(e.Message);
+        server.ClientConnected += (_, _) => opened.TrySetResult();
         server.Start("127.0.0.1");
         using var ws = new ClientWebSocket();
         await ws.ConnectAsync(new Uri("ws://127.0.0.1:5042/"), CancellationToken.None);
+        // websocket-sharp on .NET drops the connection when a message comes while its OnOpen still runs
+        await opened.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
         await ws.SendAsync("hello"u8.ToArray(), WebSocketMessageType.Text, true, CancellationToken.None);
 
