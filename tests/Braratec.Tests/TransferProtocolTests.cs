@@ -3,6 +3,7 @@ using System.Net.WebSockets;
 using System.Text.Json;
 using Braratec.Transfer;
 using Braratec.Transfer.Extensions;
+using Braratec.Transfer.Helper;
 
 namespace Braratec.Tests;
 
@@ -107,6 +108,23 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Equal("Tester", session.Name);
         Assert.True(session.IsConnected);
         Assert.Same(session, Assert.Single(_host.ClientDevices));
+        await WaitUntil(() => _host.SessionAccepted);
+        Assert.True(_host.HasConnectedClient);
+    }
+
+    [Fact]
+    public void AHostThatCannotListenLogsTheErrorAndNotListening()
+    {
+        // port 5042 is held by this fixture's host
+        var second = new TransferHost("Second");
+        var logs = new List<string>();
+        second.LogMessage += logs.Add;
+
+        second.Start();
+        second.Dispose();
+
+        Assert.DoesNotContain(logs, l => l.StartsWith("Listening"));
+        Assert.Contains(logs, l => l.StartsWith("Listen error: "));
     }
 
     [Fact]
@@ -123,6 +141,7 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Same(session, _host.ActiveSessionClient);
         Assert.Equal("Tester", session.Name);
         Assert.True(first.IsConnected);
+        Assert.True(_host.HasConnectedClient && _host.SessionAccepted);
     }
 
     [Fact]
@@ -225,6 +244,42 @@ public sealed class TransferProtocolTests : IAsyncLifetime
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
+    public async Task ACancelledReceiveStopsTheSenderAndTheNextFileStillGoes(bool hostReceives)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession sender = hostReceives ? client : _host.ActiveSessionClient;
+        ITransferSession receiver = hostReceives ? _host.ActiveSessionClient : client;
+        var received = hostReceives ? _hostItems : _clientItems;
+        const int size = 4 * 1024 * 1024;
+        var photo = WritePhoto("large.jpg", size);
+        var next = WritePhoto("next.jpg", 20_000);
+        // the receiving user presses cancel once, while the first photo is being received
+        var pressed = false;
+        receiver.TransferStarted += (_, item) => item.PropertyChanged += (_, _) =>
+        {
+            if (!pressed && item.TransferType == TransferType.Receive && item.TransferredBytes > 0 && item.State == TransferState.Trasferring)
+            {
+                pressed = true;
+                _ = receiver.CancelTransferring(item);
+            }
+        };
+
+        await sender.SendFileAsync(photo);
+        await sender.SendFileAsync(next);
+
+        // the next file comes after every frame of the cancelled one
+        await WaitUntil(() => received.Any(x => x.TransferType == TransferType.Receive && x.State == TransferState.Complated));
+        var cancelled = received.First(x => x.TransferType == TransferType.Receive);
+        Assert.Equal(TransferState.Cancelled, cancelled.State);
+        Assert.True(new FileInfo(cancelled.FilePath).Length < size);
+        var sent = (hostReceives ? _clientItems : _hostItems).First(x => x.FilePath == photo);
+        Assert.Equal(TransferState.Failed, sent.State);
+        Assert.Equal("用户取消发送".LanguageValue(), sent.Error);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
     public async Task AZeroByteFileCompletesAndTheNextFileStillGoes(bool hostReceives)
     {
         var client = await OpenSessionAsync();
@@ -273,5 +328,64 @@ public sealed class TransferProtocolTests : IAsyncLifetime
         Assert.Equal(TransferState.Cancelled, sent.First(x => x.FilePath == first).State);
         var firstReceived = received.First(x => Path.GetFileName(x.FilePath).StartsWith("first"));
         Assert.Equal(0, new FileInfo(firstReceived.FilePath).Length);
+    }
+
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task APhotoTheOtherWayIsTakenWhileALargePhotoIsSent(bool hostSendsLarge)
+    {
+        var client = await OpenSessionAsync();
+        ITransferSession large = hostSendsLarge ? _host.ActiveSessionClient : client;
+        ITransferSession small = hostSendsLarge ? client : _host.ActiveSessionClient;
+        var largeItems = hostSendsLarge ? _hostItems : _clientItems;
+        var smallItems = hostSendsLarge ? _clientItems : _hostItems;
+        const int size = 32 * 1024 * 1024;
+        var big = WritePhoto("large.jpg", size);
+        var photo = WritePhoto("small.jpg", 20_000);
+        // how far the large photo's sender has read it when the small photo's request reaches that sender
+        long readWhenAsked = -1;
+        large.TransferStarted += (_, item) =>
+        {
+            if (item.TransferType == TransferType.Receive)
+                readWhenAsked = largeItems.First(x => x.TransferType == TransferType.Send).Position;
+        };
+
+        await large.SendFileAsync(big);
+        var receiving = await ItemOf(smallItems, TransferType.Receive);
+        await WaitUntil(() => receiving.TransferredBytes > 0);
+        await small.SendFileAsync(photo);
+
+        await WaitUntil(() => readWhenAsked >= 0);
+        Assert.True(readWhenAsked < size);
+        var arrived = await ItemOf(largeItems, TransferType.Receive);
+        await WaitUntil(() => arrived.State == TransferState.Complated && receiving.State == TransferState.Complated);
+    }
+}
+
+/// <summary>
+/// WebSocketServerHelper (websocket-sharp) on 127.0.0.1:5042, in the host's collection for the port.
+/// </summary>
+[Collection(TransferHostCollection.Name)]
+public sealed class WebSocketServerHelperTests
+{
+    [Fact]
+    public async Task PlainTextStillReachesMessageReceived()
+    {
+        using var server = new WebSocketServerHelper();
+        var received = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var opened = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
+        server.MessageReceived += (_, e) => received.TrySetResult(e.Message);
+        server.ClientConnected += (_, _) => opened.TrySetResult();
+        server.Start("127.0.0.1");
+        using var ws = new ClientWebSocket();
+        await ws.ConnectAsync(new Uri("ws://127.0.0.1:5042/"), CancellationToken.None);
+        // websocket-sharp on .NET drops the connection when a message comes while its OnOpen still runs
+        await opened.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        await ws.SendAsync("hello"u8.ToArray(), WebSocketMessageType.Text, true, CancellationToken.None);
+
+        Assert.Equal("hello", await received.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+        await ws.CloseAsync(WebSocketCloseStatus.NormalClosure, "bye", CancellationToken.None);
     }
 }

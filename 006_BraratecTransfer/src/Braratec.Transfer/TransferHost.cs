@@ -44,12 +44,13 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
     private HttpListener _listener = new();
     private readonly string _deviceName;
     private ClientProtocol? activeSession;
+    private readonly object _clientDevicesLock = new();
 
     public TransferHost(string deviceName)
     {
         _deviceName=deviceName;
         ClientDevices.CollectionChanged += ClientDevices_CollectionChanged;
-        System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ClientDevices, new object());
+        System.Windows.Data.BindingOperations.EnableCollectionSynchronization(ClientDevices, _clientDevicesLock);
     }
 
     void ClientDevices_CollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -65,10 +66,19 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
             listener.Prefixes.Add($"http://+:5042/");
             listener.Start();
             if(canOpen!=null && !canOpen(5042))
+            {
                 listener.Stop();
+                WriteLog("Listen error: port 5042 not opened");
+                return;
+            }
             Port=5042;
         }
-        catch { }
+        catch (Exception e)
+        {
+            // 端口被占用或缺少 URL 保留：不监听，也不启动接收循环
+            WriteLog("Listen error: " + e.Message);
+            return;
+        }
         _listener = listener;
         _ = Task.Run(()=>AcceptLoopAsync(_cts.Token));
         WriteLog($"Listening on ws://<ip>:{Port}/ws");
@@ -132,7 +142,7 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
                 }
                 if(ReferenceEquals(CurrentClient,client))
                     CurrentClient=null;
-                try { ClientDevices.Remove(client); } catch { }
+                try { lock (_clientDevicesLock) ClientDevices.Remove(client); } catch { }
             }
 
         }
@@ -148,17 +158,17 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
         }
         SessionRequested?.Invoke(this, e);
         if(e.Accept)
-            ActiveSessionClient=sender as ClientProtocol;
+            ActiveSessionClient=CurrentClient=sender as ClientProtocol;
 
     }
     public void StateChanged(object? obj,bool state)
     {
         if(obj is not ClientProtocol client) return;
         if (state)
-            ClientDevices.Add(client);
+            lock (_clientDevicesLock) ClientDevices.Add(client);
         else
         {
-            ClientDevices.Remove(client);
+            lock (_clientDevicesLock) ClientDevices.Remove(client);
             if(ReferenceEquals(ActiveSessionClient,client))
                 ActiveSessionClient=null;
         }

@@ -9,6 +9,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
+using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -68,10 +69,12 @@ namespace Braratec.Transfer
                 string netPass = string.Empty;
 
                 string wifiName = "WindowsShare_5043";
-                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, "12345678"))
+                // 每次打开生成随机热点密码，经二维码交给手机
+                string wifiPass = RandomNumberGenerator.GetHexString(8, true);
+                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, wifiPass))
                 {
                     netName = wifiName;
-                    netPass = "12345678";
+                    netPass = wifiPass;
 
                     notWlan = false;
                 }
@@ -315,8 +318,8 @@ namespace Braratec.Transfer
         {
             if (value is string path && !string.IsNullOrEmpty(path) && File.Exists(path))
             {
-                // parameter 支持传入一个数字(DecodePixelWidth)，也可以传入空或非数字
-                if (int.TryParse(parameter?.ToString(), out int decodeWidth))
+                // parameter 支持传入一个数字(DecodePixelWidth)，也可以传入空或非数字（为 0：不缩小）
+                int.TryParse(parameter?.ToString(), out int decodeWidth);
                 {
                     try
                     {

@@ -84,7 +84,9 @@ namespace Braratec.Transfer.Helper
                 behavior.IgnoreExtensions = true;
             });
 
+            _server.WaitTime = HeartbeatTimeout; // PingTo 等待 pong 的时间
             _server.Start();
+            StartHeartbeatLoop();
         }
 
         private void StartHeartbeatLoop()
@@ -191,15 +193,14 @@ namespace Braratec.Transfer.Helper
 
         private void OnMessageReceivedInternal(string clientId, IPEndPoint remoteEndPoint, string message)
         {
-            var command = Newtonsoft.Json.Linq.JObject.Parse(message).Value<string>("type");
+            string? command = null;
+            try { command = Newtonsoft.Json.Linq.JObject.Parse(message).Value<string>("type"); }
+            catch { } // 纯文本、空消息或 JSON 数组没有 type：仍交给 MessageReceived
 
             switch (command)
             {
                 case "ping":
-                    foreach (var item in _clients)
-                    {
-                        SendMessageAsync(item, JsonSerializer.Serialize(new { type = "pong" }));
-                    }
+                    SendMessageAsync(clientId, JsonSerializer.Serialize(new { type = "pong" }));
                     break;
                 case "device_info":
                     var deviceInfo = new DeviceInfoMessage
@@ -207,10 +208,7 @@ namespace Braratec.Transfer.Helper
                         Name = Environment.MachineName,
                         Capabilities = ["binary"]
                     };
-                    foreach (var item in _clients)
-                    {
-                        SendMessageAsync(item, JsonSerializer.Serialize(deviceInfo));
-                    }
+                    SendMessageAsync(clientId, JsonSerializer.Serialize(deviceInfo));
                     break;
             }
 

@@ -36,7 +36,7 @@ namespace Braratec.Transfer
         public event EventHandler<ValueChangedEventArgs<ITransferSession>>? CurrentSessionChanged;
         public Func<string, long, string>? ResolveIncomingSavePath { get; set; }
         public ITransferSession? CurrentSession => this;
-        private readonly object _sendLock = new();
+        private readonly SemaphoreSlim _sendLock = new(1, 1);
         private readonly Queue<(QuickShareTransferItem Item, TaskCompletionSource Completion)> _sendQueue = new();
 
         private string? _currentSendingId;
@@ -50,7 +50,7 @@ namespace Braratec.Transfer
         public ObservableCollection<QuickShareTransferItem> Transfers = [];
         public QuickShareWebSocketClient()
         {
-            BindingOperations.EnableCollectionSynchronization(Transfers, new object());
+            BindingOperations.EnableCollectionSynchronization(Transfers, _lock);
 
         }
         private bool TryGetStream(string id, out QuickShareTransferItem? stream)
@@ -67,7 +67,15 @@ namespace Braratec.Transfer
             var ws = new ClientWebSocket();
             ws.Options.KeepAliveInterval = keepAlive;
 
-            await ws.ConnectAsync(uri, ct).ConfigureAwait(false);
+            try
+            {
+                await ws.ConnectAsync(uri, ct).ConfigureAwait(false);
+            }
+            catch
+            {
+                ws.Dispose(); // 连接失败或取消：释放未用上的 socket
+                throw;
+            }
             _ws = ws;
             _receiveLoop = Task.Run(() => ReceiveLoopAsync(ws, ct));
 
@@ -93,7 +101,7 @@ namespace Braratec.Transfer
 
             LogMessage?.Invoke("[发送]: " + text);
             var bytes = Encoding.UTF8.GetBytes(text);
-            return ws.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, ct);
+            return SendLockedAsync(ws, bytes, WebSocketMessageType.Text, ct);
         }
 
         public Task SendBinaryAsync(byte[] payload, CancellationToken ct)
@@ -102,7 +110,21 @@ namespace Braratec.Transfer
             if (ws == null || ws.State != WebSocketState.Open)
                 return Task.CompletedTask;
 
-            return ws.SendAsync(new ArraySegment<byte>(payload), WebSocketMessageType.Binary, true, ct);
+            return SendLockedAsync(ws, payload, WebSocketMessageType.Binary, ct);
+        }
+
+        // 一个 WebSocket 同时只能有一个发送：接收循环的回复与发送循环的数据帧依次发出
+        private async Task SendLockedAsync(ClientWebSocket ws, byte[] bytes, WebSocketMessageType messageType, CancellationToken ct)
+        {
+            await _sendLock.WaitAsync(ct).ConfigureAwait(false);
+            try
+            {
+                await ws.SendAsync(new ArraySegment<byte>(bytes), messageType, true, ct).ConfigureAwait(false);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
         
         private async Task ReceiveLoopAsync(ClientWebSocket ws, CancellationToken ct)
@@ -214,10 +236,12 @@ namespace Braratec.Transfer
                                     Md5 = tre.Md5,
                                 };
                                 await stream.Initialize();
-                                _incomingById.Add(tre.Id, stream);
+                                lock (_lock)
+                                    _incomingById.Add(tre.Id, stream);
                                 try
                                 {
-                                    Transfers.Add(stream);
+                                    lock (_lock)
+                                        Transfers.Add(stream);
                                 }
                                 catch(Exception ex) { }
                                 TransferStarted?.Invoke(this, stream);
@@ -249,16 +273,13 @@ namespace Braratec.Transfer
                                 }
                                 sendItem.State = TransferState.Wait;
                                 var completion = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);                             
-                                // 推送发送队列（真正等它发完才返回）
+                                // 推送发送队列（不等它发完：发送期间接收循环仍要读取对端的进度）
                                 lock (_lock)
                                 {
                                     _sendQueue.Enqueue((sendItem, completion));
                                     // 最大化并发发送：当并发额度允许时立刻启动多个发送协程
                                     TryStartNextSends_NoLock(ct);                               
                                 }
-
-                                // 等待发送结束
-                                await completion.Task;
 
                                 break;
                             }
@@ -386,7 +407,7 @@ namespace Braratec.Transfer
             if (string.IsNullOrWhiteSpace(id))
                 return;
 
-            if (!_incomingById.TryGetValue(id, out var item))
+            if (!TryGetStream(id, out var item) || item.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
                 return;
 
             item.Write(payload, 32, payload.Length - 32);
@@ -452,15 +473,18 @@ namespace Braratec.Transfer
         }
         private async Task FinalizeIncomingAllAsync(CancellationToken ct)
         {
-            foreach (var kv in _incomingById)
+            lock (_lock)
             {
-                try 
-                { 
-                    kv.Value.Dispose(); 
-                } 
-                catch { }
+                foreach (var kv in _incomingById)
+                {
+                    try 
+                    { 
+                        kv.Value.Dispose(); 
+                    } 
+                    catch { }
+                }
+                _incomingById.Clear();
             }
-            _incomingById.Clear();
             await Task.CompletedTask;
         }
 
@@ -557,11 +581,13 @@ namespace Braratec.Transfer
                 Md5 = md5,
             };
             await stream.Initialize();
-            _incomingById[id] = stream;
+            lock (_lock)
+                _incomingById[id] = stream;
 
             try 
             { 
-              Transfers.Add(stream);
+              lock (_lock)
+                  Transfers.Add(stream);
             } 
             catch (Exception ex) {  }
 
@@ -703,7 +729,7 @@ namespace Braratec.Transfer
                     var payload = new byte[32 + read];
                     Buffer.BlockCopy(header, 0, payload, 0, 32);
                     Buffer.BlockCopy(buf, 0, payload, 32, read);
-                    await ws.SendAsync(new ArraySegment<byte>(payload), WebSocketMessageType.Binary, true, ct).ConfigureAwait(false);
+                    await SendLockedAsync(ws, payload, WebSocketMessageType.Binary, ct).ConfigureAwait(false);
                     sent += read;
                     stream.TransferredBytes = sent;
                     stream.Progress = stream.FileSize <= 0
@@ -720,7 +746,8 @@ namespace Braratec.Transfer
                     if(stream.State == TransferState.Cancelled || stream.State == TransferState.Failed)
                         break;
                 }
-                stream.Progress = 100;
+                if (stream.State != TransferState.Cancelled && stream.State != TransferState.Failed) // 取消或失败：不显示已发完
+                    stream.Progress = 100;
             }
             catch
             {
@@ -738,7 +765,7 @@ namespace Braratec.Transfer
             if (item == null) 
                 return;
             
-            if (item.State == TransferState.Trasferring)
+            if (item.State == TransferState.Trasferring && item.TransferType == TransferType.Send) // 发送循环查看 IsCanceled；接收中的文件立即取消并告知对端
                 item.IsCanceled = true;           
             else
             {

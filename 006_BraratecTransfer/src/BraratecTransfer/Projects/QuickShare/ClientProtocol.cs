@@ -64,7 +64,7 @@ namespace Braratec.Transfer
         readonly ConcurrentQueue<(byte[], WebSocketMessageType)> _sendBuffQueue = new();
         public ClientProtocol()
         {
-            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Transfers, new object());
+            System.Windows.Data.BindingOperations.EnableCollectionSynchronization(Transfers, _lock); // 与 GetOrCreateUiItem 添加时同一把锁
         }
 
         void AddStream(QuickShareTransferItem stream)
@@ -366,7 +366,8 @@ namespace Braratec.Transfer
 
                                     TryStartNextTransfers_NoLock(ct);
                                 }
-                                await completion.Task;
+                                // 不等整个发送结束：发送期间接收循环仍要读取对端的进度、ping 和请求
+                                _ = completion.Task.ContinueWith(t => WriteLog("Error: " + t.Exception?.GetBaseException().Message), TaskContinuationOptions.OnlyOnFaulted);
                             }
                         }
                         break;
@@ -452,7 +453,7 @@ namespace Braratec.Transfer
             if (!TryGetStream(idFromPayload, out var stream) || stream == null)
                 return;
 
-            if (stream.TransferType != TransferType.Receive)
+            if (stream.TransferType != TransferType.Receive || stream.State == TransferState.Cancelled) // 已取消：迟到的数据帧丢弃
                 return;
 
             stream.Write(payload, 32, payload.Length - 32);
@@ -524,7 +525,21 @@ namespace Braratec.Transfer
 
             WriteLog("[发送] " + text);
             var bytes = Encoding.UTF8.GetBytes(text);
-            return ws.SendAsync(bytes, WebSocketMessageType.Text, true, ct);
+            return SendLockedAsync(ws, bytes, WebSocketMessageType.Text, ct);
+        }
+        // 一个 WebSocket 同时只能有一个发送：接收循环的回复与发送循环的数据帧依次发出
+        readonly SemaphoreSlim _sendLock = new(1, 1);
+        async Task SendLockedAsync(WebSocket ws, byte[] bytes, WebSocketMessageType messageType, CancellationToken ct)
+        {
+            await _sendLock.WaitAsync(ct);
+            try
+            {
+                await ws.SendAsync(bytes, messageType, true, ct);
+            }
+            finally
+            {
+                _sendLock.Release();
+            }
         }
         void SendBuffer(byte[] buffer, WebSocketMessageType messageType)
         {
@@ -544,7 +559,7 @@ namespace Braratec.Transfer
                 {
                     try
                     {
-                        await WebSocket.SendAsync(buffer.Item1, buffer.Item2, true, CancellationToken.None);
+                        await SendLockedAsync(WebSocket, buffer.Item1, buffer.Item2, CancellationToken.None);
                     }
                     catch { break; }
                 }
@@ -676,7 +691,7 @@ namespace Braratec.Transfer
                     }
                     catch (Exception e)
                     {
-                        UpdateUiStatus(stream, TransferState.Cancelled);
+                        UpdateUiStatus(stream, TransferState.Failed);
                         completion.TrySetException(e);
                         CompleteCurrentSendAndStartNext(stream.Id, ct);
                     }
@@ -746,7 +761,7 @@ namespace Braratec.Transfer
                     Buffer.BlockCopy(header, 0, segment, 0, 32);
                     Buffer.BlockCopy(buf, 0, segment, 32, read);
 
-                    await WebSocket.SendAsync(segment, WebSocketMessageType.Binary, true, ct);
+                    await SendLockedAsync(WebSocket, segment, WebSocketMessageType.Binary, ct);
 
                     sent += read;
                     stream.Position = sent;
@@ -773,7 +788,8 @@ namespace Braratec.Transfer
 
                 }
 
-                UpdateUiProgress(stream, stream.Total, stream.Total);
+                if (stream.State != TransferState.Cancelled && stream.State != TransferState.Failed) // 取消或失败：不显示已发完
+                    UpdateUiProgress(stream, stream.Total, stream.Total);
 
             }
             finally
@@ -861,7 +877,7 @@ namespace Braratec.Transfer
             if (item == null)
                 return;
 
-            if (item.State == TransferState.Trasferring)
+            if (item.State == TransferState.Trasferring && item.TransferType == TransferType.Send) // 发送循环查看 IsCanceled；接收中的文件立即取消并告知对端
             {
                 item.IsCanceled = true;
             }
