@@ -9,7 +9,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
-using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -69,12 +68,11 @@ namespace Braratec.Transfer
                 string netPass = string.Empty;
 
                 string wifiName = "WindowsShare_5043";
-                // 每次打开生成随机热点密码，经二维码交给手机
-                string wifiPass = RandomNumberGenerator.GetHexString(8, true);
-                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, wifiPass))
+                // 不给密码：热点服务每次生成随机密码，经二维码交给手机
+                if (await networkService.TryOpenNetworkHotspotAsync(wifiName, string.Empty))
                 {
                     netName = wifiName;
-                    netPass = wifiPass;
+                    netPass = networkService.HotspotPassWord;
 
                     notWlan = false;
                 }
