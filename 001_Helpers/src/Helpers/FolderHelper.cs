@@ -11,90 +11,90 @@ public class FolderHelper
 
     public static string CacheFolder()
     {
-        string text = Path.Combine(rootDir, "Cache");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(rootDir, "Cache");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string PhotoAlbumFolder()
     {
-        string text = Path.Combine(storageDir, "PhotoAlbums");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(storageDir, "PhotoAlbums");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string VideoFolder()
     {
-        string text = Path.Combine(storageDir, "Videos");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(storageDir, "Videos");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string PostilFolder()
     {
-        string text = Path.Combine(storageDir, "Postils");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(storageDir, "Postils");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string PhotoFrame()
     {
-        string text = Path.Combine(storageDir, "PhotoFrame");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(storageDir, "PhotoFrame");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string PhotoFastFileTransfer()
     {
-        string text = Path.Combine(storageDir, "FastFileTransfer");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(storageDir, "FastFileTransfer");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string CacheImageDir()
     {
-        string text = Path.Combine(rootDir, "Cache", "Images");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(rootDir, "Cache", "Images");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string CacheUpdateDir()
     {
-        string text = Path.Combine(rootDir, "Cache", "Updates");
-        if (!Directory.Exists(text))
+        string folder = Path.Combine(rootDir, "Cache", "Updates");
+        if (!Directory.Exists(folder))
         {
-            Directory.CreateDirectory(text);
+            Directory.CreateDirectory(folder);
         }
 
-        return text;
+        return folder;
     }
 
     public static string GetCacheImageName()
