@@ -6,9 +6,9 @@ namespace Braratec.Shared.Interfaces
     {
         void SetWlanInfo(string ssid, string password);
         void SetDirectory(string directory);
-        void Show(Nullable<IntPtr> parentId);
+        void Show(nint? parentId);
 
 
-        void ShowDialog(Nullable<IntPtr> parentId);
+        void ShowDialog(nint? parentId);
     }
 }
