@@ -379,7 +379,7 @@ public partial class CameraViewModel : BaseViewModel
                         // Prefer an Evdevex device if ini is silent
                         foreach (var cam in Cameras)
                         {
-                            if (EvdevexDrivices.IsEvdevexDrivice(cam.CameraId))
+                            if (EvdevexDevices.IsEvdevexDevice(cam.CameraId))
                             {
                                 preferred = cam;
                                 break;
