@@ -63,9 +63,9 @@ public partial class App : Application
         Ioc.Default.GetService<CameraIni>().Load();
 
         AudioHelper.Init();
-        AudioHelper1.Init();
-        AudioHelper2.Init();
-        AudioHelper3.Init();
+        CountdownAudioHelper.Init();
+        BackgroundMusicHelper.Init();
+        RecordStartAudioHelper.Init();
 
         Ioc.Default.GetService<AppIni>().Load();
 

@@ -328,7 +328,7 @@ namespace Braratec.ViewModels
                 IsRecording = true;
                 if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
                 {
-                    AudioHelper3.PlayAudio();
+                    RecordStartAudioHelper.PlayAudio();
                 }
                 if (string.IsNullOrEmpty(await Ioc.Default.GetService<ICameraService>().StartVideoRecordAsync()))
                 {
@@ -454,7 +454,7 @@ namespace Braratec.ViewModels
                     {
                         if (Ioc.Default.GetService<CameraIni>().OpenWarningTone)
                         {
-                            AudioHelper1.PlayAudio();
+                            CountdownAudioHelper.PlayAudio();
                         }
                         await Task.Delay(1000, cancellationTokenSource.Token);
                         var left = i - 1;

@@ -151,7 +151,7 @@ public partial class PlayPhotosViewModel : ObservableObject
 
         if (haveVoice)
         {
-            AudioHelper2.PlayAudio();
+            BackgroundMusicHelper.PlayAudio();
             musicTimer.Start();
         }
     }
@@ -355,12 +355,12 @@ public partial class PlayPhotosViewModel : ObservableObject
                     haveVoice = ini.HaveVoice ?? true;
                     if (haveVoice)
                     {
-                        AudioHelper2.PlayAudio();
+                        BackgroundMusicHelper.PlayAudio();
                         musicTimer.Start();
                     }
                     else
                     {
-                        AudioHelper2.StopAudio();
+                        BackgroundMusicHelper.StopAudio();
                         musicTimer.Stop();
                     }
                 }
@@ -425,7 +425,7 @@ public partial class PlayPhotosViewModel : ObservableObject
     {
         if (haveVoice)
         {
-            AudioHelper2.PlayAudio();
+            BackgroundMusicHelper.PlayAudio();
         }
     }
 

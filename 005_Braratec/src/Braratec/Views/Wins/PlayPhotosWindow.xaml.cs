@@ -485,7 +485,7 @@ public sealed partial class PlayPhotosWindow
 
     private void Window_Closed(object sender, WindowEventArgs args)
     {
-        AudioHelper2.StopAudio();
+        BackgroundMusicHelper.StopAudio();
     }
 
     public enum AnimationType

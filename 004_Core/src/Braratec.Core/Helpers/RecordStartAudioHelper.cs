@@ -4,7 +4,7 @@ using Windows.Media.Playback;
 
 namespace Braratec.Core.Helpers
 {
-    public class AudioHelper3
+    public class RecordStartAudioHelper
     {
         private static MediaPlayer mediaPlayer = new MediaPlayer();
         public static void Init()

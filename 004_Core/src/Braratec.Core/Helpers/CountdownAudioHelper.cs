@@ -7,7 +7,7 @@ using Windows.Media.Audio;
 
 namespace Braratec.Core.Helpers
 {
-    public class AudioHelper1
+    public class CountdownAudioHelper
     {
         private static AudioGraph _audioGraph;
         private static AudioFileInputNode _fileInputNode;

@@ -4,7 +4,7 @@ using Windows.Media.Playback;
 
 namespace Braratec.Core.Helpers
 {
-    public class AudioHelper2
+    public class BackgroundMusicHelper
     {
         private static MediaPlayer mediaPlayer = new MediaPlayer();
         public static void Init()
