@@ -11,8 +11,7 @@ public class NetHelper
     public static bool IsConnectNet()
     {
         var state = 0;
-        var connected = InternetGetConnectedState(ref state, 0);
-        return connected;
+        return InternetGetConnectedState(ref state, 0);
     }
 
     [DllImport("winInet.dll")]
