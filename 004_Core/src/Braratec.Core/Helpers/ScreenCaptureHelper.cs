@@ -21,8 +21,8 @@ public static class ScreenCaptureHelper
         //创建一个表示屏幕的矩形
         var bounds = new Rectangle(x, y, width, height);
         //依次创建图片和画板
-        using var bitmp = new Bitmap(bounds.Width, bounds.Height);
-        using (var g = Graphics.FromImage(bitmp))
+        using var bitmap = new Bitmap(bounds.Width, bounds.Height);
+        using (var g = Graphics.FromImage(bitmap))
         {
             g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
             g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
@@ -31,6 +31,6 @@ public static class ScreenCaptureHelper
             g.CopyFromScreen(bounds.X, bounds.Y, 0, 0, bounds.Size);
         }
         //保存图片
-        bitmp.Save(fileName, ImageFormat.Png);
+        bitmap.Save(fileName, ImageFormat.Png);
     }
 }
