@@ -13,7 +13,7 @@ public sealed class DiscoveredDevice : INotifyPropertyChanged
 
     public string Display => GetSimpleName(ServiceName) ?? "";
     public event PropertyChangedEventHandler? PropertyChanged;
-    public string IPAdressDisplay => string.Join(";", HostAddress.Select(x => $"{x}:{Port}")) ?? "";
+    public string IPAddressDisplay => string.Join(";", HostAddress.Select(x => $"{x}:{Port}")) ?? "";
     public override string ToString()
     {
         return Display;
@@ -60,6 +60,6 @@ public sealed class DiscoveredDevice : INotifyPropertyChanged
     {
         HostAddress.AddRange(address);
         HostAddress = HostAddress.Distinct().ToList();
-        OnPropertyChanged(nameof(IPAdressDisplay));
+        OnPropertyChanged(nameof(IPAddressDisplay));
     }
 }

@@ -6,7 +6,7 @@ namespace Braratec.Transfer
         public static string WifiName { get; set; }=string.Empty;
         public static string WifiPassword { get; set; }=string.Empty;
         /// <summary>
-        /// 检查是否联网时 ping 的地址（QuickShareModel.CheckNetWork）
+        /// 检查是否联网时 ping 的地址（QuickShareModel.CheckNetwork）
         /// </summary>
         public static string InternetCheckAddress { get; set; } = "8.8.8.8";
     }

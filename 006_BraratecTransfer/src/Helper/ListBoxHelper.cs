@@ -26,8 +26,8 @@ namespace Braratec.Transfer.Helper
         }
 
         //保存 ListBox 对应的鼠标行为实例（弱引用 ListBox：窗口关闭后可被回收）
-        private static readonly ConditionalWeakTable<ListBox, MouseBevavior> _behaviors
-        = new ConditionalWeakTable<ListBox, MouseBevavior>();
+        private static readonly ConditionalWeakTable<ListBox, MouseBehavior> _behaviors
+        = new ConditionalWeakTable<ListBox, MouseBehavior>();
 
         private static void OnDisableTouchChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -47,7 +47,7 @@ namespace Braratec.Transfer.Helper
 
         private static void AttachListBox(ListBox listBox)
         {
-            var behavior = new MouseBevavior(listBox);
+            var behavior = new MouseBehavior(listBox);
             _behaviors.AddOrUpdate(listBox, behavior);
         }
 
@@ -61,7 +61,7 @@ namespace Braratec.Transfer.Helper
             }
         }
 
-        private sealed partial class MouseBevavior : IDisposable
+        private sealed partial class MouseBehavior : IDisposable
         {
             private const double DragThreshold = 6.0; // 超过这个距离视为“拖动”
 
@@ -75,7 +75,7 @@ namespace Braratec.Transfer.Helper
             private Point _downPoint;
             private Point _lastPoint;
 
-            public MouseBevavior(ListBox listBox)
+            public MouseBehavior(ListBox listBox)
             {
                 _listBox = listBox ?? throw new ArgumentNullException(nameof(listBox));
 

@@ -19,10 +19,10 @@ namespace Braratec.Transfer.Helper
 
         private WindowScale()
         {
-            Initialze();
+            Initialize();
         }
 
-        private void Initialze()
+        private void Initialize()
         {
             double currentScreenWidth = SystemParameters.PrimaryScreenWidth;
             double currentScreenHeight = SystemParameters.PrimaryScreenHeight;

@@ -48,7 +48,7 @@ namespace Braratec.Transfer
             _sessionServices.Add(_client);
             OnDisconnected();
 
-            InitalizeSessionServices();
+            InitializeSessionServices();
         }
 
         [ObservableProperty]
@@ -143,7 +143,7 @@ namespace Braratec.Transfer
         }
 
         private bool _deviceEventsHooked = false;
-        private bool isRefresing;
+        private bool isRefreshing;
         private void OnDeviceFound(object sender, DiscoveredDevice item)
         {
         }
@@ -165,7 +165,7 @@ namespace Braratec.Transfer
             }
         }
 
-        private void InitalizeSessionServices()
+        private void InitializeSessionServices()
         {
             foreach (var p in _sessionServices)
             {
@@ -293,7 +293,7 @@ namespace Braratec.Transfer
                     _sessionServices.Add(HostManager.Host);
                 }
                 _sessionServices.Add(_client);
-                InitalizeSessionServices();
+                InitializeSessionServices();
                 OnDisconnected();
                 OnPropertyChanged(nameof(CanSend));
             }

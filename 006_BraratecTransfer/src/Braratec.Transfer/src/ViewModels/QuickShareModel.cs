@@ -76,7 +76,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     private DiscoveredDevice selectedDiscoveredDevice;
     private DiscoveredDevice selectedConnectedDevice;
     private bool _deviceEventsHooked;
-    private bool isRefresing = false;
+    private bool isRefreshing = false;
 
 
     public QuickShareModel(Window window)
@@ -108,7 +108,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
 
         OnDisconnected();
-        InitalizeSessionServices();
+        InitializeSessionServices();
 
         // 当新客户端连上时刷新连接状态
         try
@@ -125,7 +125,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
         // 页面启动时自动刷新一次设备列表
         RefreshDevicesAsync();
-        CheckNetWork();
+        CheckNetwork();
     }
 
     public static bool IsInternetAvailable()
@@ -142,7 +142,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private async Task CheckNetWork()
+    private async Task CheckNetwork()
     {
         while (!_cts.IsCancellationRequested) // 窗口关闭（Dispose）后停止
         {
@@ -218,11 +218,11 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private void InitalizeSessionServices()
+    private void InitializeSessionServices()
     {
-        foreach (var serivce in _sessionServices)
+        foreach (var service in _sessionServices)
         {
-            InitializeSessionService(serivce);
+            InitializeSessionService(service);
         }
     }
 
@@ -500,12 +500,12 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
     private void RefreshDevicesAsync()
     {
-        if (isRefresing || HostManager.DeviceService == null || HostManager.Host == null)
+        if (isRefreshing || HostManager.DeviceService == null || HostManager.Host == null)
         {
             return;
         }
 
-        isRefresing = true;
+        isRefreshing = true;
         try
         {
             if (!_deviceEventsHooked)
@@ -522,17 +522,17 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
                 try
                 {
                     await Task.Delay(1200, _cts.Token).ConfigureAwait(false);
-                    isRefresing = false;
+                    isRefreshing = false;
                 }
                 catch
                 {
-                    isRefresing = false;
+                    isRefreshing = false;
                 }
             });
         }
         catch
         {
-            isRefresing = false;
+            isRefreshing = false;
         }
     }
 
