@@ -86,7 +86,7 @@ namespace Braratec.Transfer
 
                         try
                         {
-                            WifiInfo1.GetCurrentWifiSsidAndPassword(out ssid, out password);
+                            WifiInfo.GetCurrentWifiSsidAndPassword(out ssid, out password);
                         }
                         catch (Exception)
                         {
@@ -310,7 +310,7 @@ namespace Braratec.Transfer
         const double DeviceItemDragThreshold = 6;
     }
 
-    public class String2ImageSource1 : IValueConverter
+    public class String2ImageSource : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

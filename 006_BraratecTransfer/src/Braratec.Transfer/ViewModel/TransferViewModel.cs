@@ -304,7 +304,7 @@ namespace Braratec.Transfer
 
             return true;
         }
-        private async Task CloseConnectionAsync1()
+        private async Task CloseConnectionWithoutAskingAsync()
         {
             var recv = Transfers.Where(x => x.TransferType == TransferType.Receive).ToArray();
             var session = ActiveSession;

@@ -148,7 +148,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         {
             if (!await Task.Run(IsInternetAvailable)) // 同步 ping 最长 3 秒：不在界面线程上等
             {
-                _ = CloseConnectionAsync1();
+                _ = CloseConnectionWithoutAskingAsync();
                 DiscoveredDevices.Clear();
             }
             await Task.Delay(5000);
@@ -339,7 +339,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     }
 
 
-    private async Task CloseConnectionAsync1()
+    private async Task CloseConnectionWithoutAskingAsync()
     {
         var list = Transfers.Where(x => x.TransferType == TransferType.Receive).ToArray();
         var session = ActiveSession;

@@ -6,7 +6,7 @@ namespace Braratec.Shared.Helper
     /// <summary>
     /// 当前连接的 Wi-Fi 名称和密码（netsh wlan）
     /// </summary>
-    public static class WifiInfo1
+    public static class WifiInfo
     {
         public static bool GetCurrentWifiSsidAndPassword(out string ssid, out string password)
         {
