@@ -361,11 +361,11 @@ public sealed class DeviceService
         // 可选：再加一层“service name base 相等”过滤（兼容极端情况）
         if (!string.IsNullOrWhiteSpace(_localServiceName))
         {
-            var base2 = device.ServiceName;
-            var idx = base2.IndexOf("._filetransfer._tcp", StringComparison.OrdinalIgnoreCase);
-            if (idx > 0) base2 = base2.Substring(0, idx);
+            var baseName = device.ServiceName;
+            var idx = baseName.IndexOf("._filetransfer._tcp", StringComparison.OrdinalIgnoreCase);
+            if (idx > 0) baseName = baseName.Substring(0, idx);
 
-            if (string.Equals(base2, _localServiceName, StringComparison.OrdinalIgnoreCase))
+            if (string.Equals(baseName, _localServiceName, StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }

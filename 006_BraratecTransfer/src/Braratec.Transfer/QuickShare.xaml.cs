@@ -31,7 +31,7 @@ namespace Braratec.Transfer
 
         private void Album_Click(object sender, RoutedEventArgs e)
         {
-            (DataContext as QuickShareModel)?.PickAndSendAsync();
+            (DataContext as QuickShareModel)?.PickAndSend();
         }
 
         private bool isDragging = false;

@@ -105,9 +105,9 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
             if (!ctx.Request.IsWebSocketRequest)
             {
                 ctx.Response.StatusCode = 200;
-                var b = "Braratec.Transfer host running. Connect WebSocket at /ws"u8.ToArray();
+                var body = "Braratec.Transfer host running. Connect WebSocket at /ws"u8.ToArray();
                 ctx.Response.ContentType = "text/plain";
-                await ctx.Response.OutputStream.WriteAsync(b, cancellationToken);
+                await ctx.Response.OutputStream.WriteAsync(body, cancellationToken);
                 ctx.Response.Close();
                 return;
             }
@@ -161,9 +161,9 @@ public sealed class TransferHost:IDisposable,ITransferSessionService
             ActiveSessionClient=CurrentClient=sender as ClientProtocol;
 
     }
-    public void StateChanged(object? obj,bool state)
+    public void StateChanged(object? sender,bool state)
     {
-        if(obj is not ClientProtocol client) return;
+        if(sender is not ClientProtocol client) return;
         if (state)
             lock (_clientDevicesLock) ClientDevices.Add(client);
         else

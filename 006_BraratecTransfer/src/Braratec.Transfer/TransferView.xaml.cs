@@ -170,14 +170,14 @@ namespace Braratec.Transfer
 
         public static TransferView CreateWithOwner(nint owner)
         {
-            TransferView x = new TransferView();
-            TransferView.InitLang(x);
-            var helper = new System.Windows.Interop.WindowInteropHelper(x);
+            TransferView view = new TransferView();
+            TransferView.InitLang(view);
+            var helper = new System.Windows.Interop.WindowInteropHelper(view);
             OwnerHelper.SetOwner(helper.EnsureHandle(), owner);
 
-            x.ShowDialog();
+            view.ShowDialog();
 
-            return x;
+            return view;
         }
 
         public static void InitLang(Window window)
@@ -225,7 +225,7 @@ namespace Braratec.Transfer
         {
             if (DataContext is not TransferViewModel vm) return;
 
-            vm.PickAndSendAsync();
+            vm.PickAndSend();
         }
 
         bool isDragging;

@@ -107,11 +107,11 @@ namespace Braratec.Transfer.Helper
                 Type tabletType = Type.GetType("System.Windows.Input.TabletDeviceTablet, PresentationCore");
                 if (tabletType != null)
                 {
-                    var instanceProperty = tabletType.GetMethod("GetCurrentTabletDeviceTablet",
+                    var instanceMethod = tabletType.GetMethod("GetCurrentTabletDeviceTablet",
                         System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
-                    if (instanceProperty != null)
+                    if (instanceMethod != null)
                     {
-                        var tablet = instanceProperty.Invoke(null, null);
+                        var tablet = instanceMethod.Invoke(null, null);
                         if (tablet != null)
                         {
                             var refreshMethod = tablet.GetType().GetMethod("Refresh",

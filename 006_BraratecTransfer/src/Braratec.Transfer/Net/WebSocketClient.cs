@@ -46,7 +46,7 @@ namespace Braratec.Transfer
         /// 最大并发数
         /// </summary>
         public int MaxConcurrentTransfers { get; set; } = 1;
-        private readonly Dictionary<string, QuickShareTransferItem> _incomingById = new(StringComparer.Ordinal);
+        private readonly Dictionary<string, QuickShareTransferItem> _streamsById = new(StringComparer.Ordinal);
         public ObservableCollection<QuickShareTransferItem> Transfers = [];
         public QuickShareWebSocketClient()
         {
@@ -56,7 +56,7 @@ namespace Braratec.Transfer
         private bool TryGetStream(string id, out QuickShareTransferItem? stream)
         {
             lock (_lock)
-                _incomingById.TryGetValue(id, out stream);
+                _streamsById.TryGetValue(id, out stream);
             return stream != null;
         }
 
@@ -191,9 +191,9 @@ namespace Braratec.Transfer
                 LogMessage?.Invoke("[接收]: " + text);
                 using var doc = JsonDocument.Parse(text);
                 var root = doc.RootElement;
-                if (root.TryGetProperty("type", out var typ))
+                if (root.TryGetProperty("type", out var typeEl))
                 {
-                    var type = typ.GetString();
+                    var type = typeEl.GetString();
                     switch (type)
                     {
 
@@ -209,35 +209,35 @@ namespace Braratec.Transfer
                             }
                         case "transfer_request":
                             {
-                                var tre = JsonSerializer.Deserialize<TransferRequestMessage>(text);
-                                if (tre == null || string.IsNullOrWhiteSpace(tre.Id))
+                                var request = JsonSerializer.Deserialize<TransferRequestMessage>(text);
+                                if (request == null || string.IsNullOrWhiteSpace(request.Id))
                                     break;
 
                                 // decide save path
-                                var savePath = GetDefaultSavePath(tre.FileName, tre.FileSize,tre.Extensions);
+                                var savePath = GetDefaultSavePath(request.FileName, request.FileSize,request.Extensions);
 
                                 if (string.IsNullOrWhiteSpace(savePath))
                                 {
-                                    var response = new TransferResponseMessage { Id = tre.Id, Accepted = false, Message = "空间容量不足".LanguageValue() };
+                                    var response = new TransferResponseMessage { Id = request.Id, Accepted = false, Message = "空间容量不足".LanguageValue() };
                                     await SendTextAsync(JsonSerializer.Serialize(response), ct);
                                     break;
                                 }
 
                                 var stream = new QuickShareTransferItem()
                                 {
-                                    Id = tre.Id,
+                                    Id = request.Id,
                                     FilePath = savePath,
-                                    FileSize = tre.FileSize,                                    
+                                    FileSize = request.FileSize,                                    
                                     Time =  DateTime.Now,    
                                     TransferType =  TransferType.Receive,
                                     Progress = 0,
                                     TransferredBytes = 0,
-                                    Total = tre.FileSize,
-                                    Md5 = tre.Md5,
+                                    Total = request.FileSize,
+                                    Md5 = request.Md5,
                                 };
                                 await stream.Initialize();
                                 lock (_lock)
-                                    _incomingById.Add(tre.Id, stream);
+                                    _streamsById.Add(request.Id, stream);
                                 try
                                 {
                                     lock (_lock)
@@ -246,28 +246,28 @@ namespace Braratec.Transfer
                                 catch(Exception ex) { }
                                 TransferStarted?.Invoke(this, stream);
 
-                                var accept = new TransferResponseMessage { Id = tre.Id, Accepted = true, Message = "准备开始接收".LanguageValue() };
+                                var accept = new TransferResponseMessage { Id = request.Id, Accepted = true, Message = "准备开始接收".LanguageValue() };
                                 await SendTextAsync(JsonSerializer.Serialize(accept), ct);
                                 // 发送一次进度，便于电脑端立即进入接收进度状态
                                 await SendProgressAsync(stream, ct);
                                 if (stream.Total <= 0) // 空文件没有数据帧
-                                    await FinishIncomingAsync(tre.Id, stream, ct);
+                                    await FinishIncomingAsync(request.Id, stream, ct);
                                 break;
                             }
                         case "transfer_response":
                             {
-                                var pres = JsonSerializer.Deserialize<TransferResponseMessage>(text);
-                                if (pres == null)
+                                var response = JsonSerializer.Deserialize<TransferResponseMessage>(text);
+                                if (response == null)
                                     break;
 
-                                // 关键：用 pres.Id 查到“本端作为发送方”的那条任务
-                                if (!TryGetStream(pres.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send || sendItem.State == TransferState.Cancelled)
+                                // 关键：用 response.Id 查到“本端作为发送方”的那条任务
+                                if (!TryGetStream(response.Id, out var sendItem) || sendItem == null || sendItem.TransferType != TransferType.Send || sendItem.State == TransferState.Cancelled)
                                     break;
 
-                                if (!pres.Accepted)
+                                if (!response.Accepted)
                                 {
                                     sendItem.State = TransferState.Cancelled;
-                                    sendItem.Error = pres.Error;
+                                    sendItem.Error = response.Error;
                                     CompleteCurrentSendAndStartNext(sendItem.Id, ct);//通知下一个发送
                                     break;
                                 }
@@ -313,12 +313,12 @@ namespace Braratec.Transfer
                                 var errMsg = JsonSerializer.Deserialize<ErrorMessage>(text);
                                     if (errMsg == null) break;
 
-                                    TryGetStream(errMsg.Id, out var es);
-                                    if (es == null) break;
-                                    es.Error = errMsg.Message; 
+                                    TryGetStream(errMsg.Id, out var item);
+                                    if (item == null) break;
+                                    item.Error = errMsg.Message; 
 
-                                    es.State = TransferState.Failed;
-                                    es.Dispose();
+                                    item.State = TransferState.Failed;
+                                    item.Dispose();
                                     CompleteCurrentSendAndStartNext(errMsg.Id, ct);//通知下一个发送
                                 break;
                             }
@@ -362,7 +362,7 @@ namespace Braratec.Transfer
 
             lock (_lock)
             {
-                _incomingById.TryGetValue(message.Id, out target);
+                _streamsById.TryGetValue(message.Id, out target);
             }
 
             if (target == null || target.TransferType == TransferType.Receive)
@@ -475,7 +475,7 @@ namespace Braratec.Transfer
         {
             lock (_lock)
             {
-                foreach (var kv in _incomingById)
+                foreach (var kv in _streamsById)
                 {
                     try 
                     { 
@@ -483,7 +483,7 @@ namespace Braratec.Transfer
                     } 
                     catch { }
                 }
-                _incomingById.Clear();
+                _streamsById.Clear();
             }
             await Task.CompletedTask;
         }
@@ -582,7 +582,7 @@ namespace Braratec.Transfer
             };
             await stream.Initialize();
             lock (_lock)
-                _incomingById[id] = stream;
+                _streamsById[id] = stream;
 
             try 
             { 

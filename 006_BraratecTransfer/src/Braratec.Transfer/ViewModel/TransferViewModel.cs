@@ -118,7 +118,7 @@ namespace Braratec.Transfer
 
         }
 
-        private void RefreshDevicesAsync() {
+        private void RefreshDevices() {
         }
 
 
@@ -328,18 +328,18 @@ namespace Braratec.Transfer
             OnPropertyChanged(nameof(CanSend));
         }
 
-        public void PickAndSendAsync()
+        public void PickAndSend()
         {
             try
             {
                 if (!CanSend) return;
                 if (ActiveSession != null)
                 {
-                    var _photoService = Ioc.Default.GetService<IPhotoService>();
+                    var photoService = Ioc.Default.GetService<IPhotoService>();
 
-                    if (_photoService != null)
+                    if (photoService != null)
                     {
-                        var paths = _photoService.OpenSelectMultPhotoWindow(new WindowInteropHelper(_window).EnsureHandle());
+                        var paths = photoService.OpenSelectMultPhotoWindow(new WindowInteropHelper(_window).EnsureHandle());
                         if (paths != null && paths.Count > 0)
                         {
                             foreach (var filename in paths)

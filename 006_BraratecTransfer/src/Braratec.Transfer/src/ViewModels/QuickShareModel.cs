@@ -124,7 +124,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         catch { }
 
         // 页面启动时自动刷新一次设备列表
-        RefreshDevicesAsync();
+        RefreshDevices();
         CheckNetwork();
     }
 
@@ -361,10 +361,10 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
     public void RefreshDevicesCommand()
     {
-        RefreshDevicesAsync();
+        RefreshDevices();
     }
 
-    public void PickAndSendAsync()
+    public void PickAndSend()
     {
         try
         {
@@ -498,7 +498,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private void RefreshDevicesAsync()
+    private void RefreshDevices()
     {
         if (isRefreshing || HostManager.DeviceService == null || HostManager.Host == null)
         {
