@@ -481,8 +481,7 @@ namespace Braratec.Transfer
             UpdateUiProgress(stream, received, stream.Total);
 
 
-            var ws = WebSocket;
-            await SendTextAsync(ws, JsonSerializer.Serialize(message), ct);
+            await SendTextAsync(WebSocket, JsonSerializer.Serialize(message), ct);
         }
 
         async Task FinishReceiveAsync(QuickShareTransferItem file, CancellationToken ct)
@@ -507,8 +506,7 @@ namespace Braratec.Transfer
                     Md5 = md5,
                     Message = ok ? "Transfer completed successfully" : "MD5 verification failed"
                 };
-                var ws = WebSocket;
-                await SendTextAsync(ws, JsonSerializer.Serialize(msg), ct);
+                await SendTextAsync(WebSocket, JsonSerializer.Serialize(msg), ct);
                 UpdateUiProgress(file, file.Total, file.Total);
                 UpdateUiStatus(file, ok ? TransferState.Complated : TransferState.Failed);
             }
@@ -580,7 +578,6 @@ namespace Braratec.Transfer
             if (string.IsNullOrWhiteSpace(filePath) || !File.Exists(filePath))
                 return;
 
-            var fi = new FileInfo(filePath);
             var id = Guid.NewGuid().ToString("N");
             var md5 = await Utils.ComputeMd5HexAsync(filePath, CancellationToken.None);
             var stream = new QuickShareTransferItem
@@ -719,12 +716,11 @@ namespace Braratec.Transfer
                 FileType = Utils.GuessContentType(stream.FilePath),
                 Md5 = stream.Md5,
                 Extensions = Path.GetExtension(stream.FilePath).TrimStart('.'),
-                Mode = "binary",
+                Mode = TransferMode.Binary,
                 TotalChunks = 0
             };
 
-            var ws = WebSocket;
-            await SendTextAsync(ws, JsonSerializer.Serialize(req), ct);
+            await SendTextAsync(WebSocket, JsonSerializer.Serialize(req), ct);
         }
 
         async Task SendFileCoreAsync(QuickShareTransferItem stream, CancellationToken ct)
@@ -738,7 +734,7 @@ namespace Braratec.Transfer
                 return;
             }
 
-            var frameSize = 16 * 1024;
+            var frameSize = TransferConstants.BinaryFrameSize;
             var buf = ArrayPool<byte>.Shared.Rent(frameSize);
             var header = new byte[32];
             var idBytes = Encoding.UTF8.GetBytes(stream.Id);

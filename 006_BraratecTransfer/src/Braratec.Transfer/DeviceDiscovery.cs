@@ -104,7 +104,7 @@ public static class DeviceDiscovery
                 {
                     ServiceName = serviceName,
                     HostAddress = new List<string> { ipStr },
-                    Port = (int)port
+                    Port = port
                 });
             }
         }
@@ -198,7 +198,7 @@ public static class DeviceDiscovery
             {
                 ServiceName = serviceName,
                 HostAddress = new List<string> { ipStr },
-                Port = (int)port
+                Port = port
             });
         }
 

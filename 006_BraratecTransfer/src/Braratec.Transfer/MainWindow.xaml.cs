@@ -228,9 +228,9 @@ namespace Braratec.Transfer
                 var fi = new FileInfo(filePath);
                 var mode = ModeBox.SelectedIndex switch
                 {
-                    0 => "base64",
-                    1 => "binary",
-                    _ => "chunked",
+                    0 => TransferMode.Base64,
+                    1 => TransferMode.Binary,
+                    _ => TransferMode.Chunked,
                 };
 
                 var md5 = await Utils.ComputeMd5HexAsync(filePath, _cts.Token);
@@ -242,7 +242,7 @@ namespace Braratec.Transfer
                     FileType = Utils.GuessContentType(filePath),
                     Md5 = md5,
                     Mode = mode,
-                    TotalChunks = mode == "chunked" ? (int)((fi.Length + (1024 * 1024) - 1) / (1024 * 1024)) : 0,
+                    TotalChunks = mode == TransferMode.Chunked ? (int)((fi.Length + TransferConstants.ChunkSize - 1) / TransferConstants.ChunkSize) : 0,
                     LocalPath = filePath
                 };
 
@@ -547,12 +547,12 @@ namespace Braratec.Transfer
 
             Dispatcher.Invoke(() => Log("Sending data mode=" + request.Mode + "..."));
 
-            if (request.Mode == "base64")
+            if (request.Mode == TransferMode.Base64)
             {
                 // Base64 JSON chunks
                 var bytes = await File.ReadAllBytesAsync(localPath, ct);
 
-                const int chunkSize = 65536; // 64KB raw chunks
+                const int chunkSize = TransferConstants.Base64ChunkSize; // 64KB raw chunks
                 var total = (bytes.Length + chunkSize - 1) / chunkSize;
                 for (var i = 0; i < total; i++)
                 {
@@ -579,7 +579,7 @@ namespace Braratec.Transfer
             {
                 // Bulk binary (no JSON): chunked or full-binary modes
                 // chunked: 1MB per frame, binary: 16KB per frame
-                var frameSize = request.Mode == "chunked" ? 1024 * 1024 : 16 * 1024;
+                var frameSize = request.Mode == TransferMode.Chunked ? TransferConstants.ChunkSize : TransferConstants.BinaryFrameSize;
                 var buf = System.Buffers.ArrayPool<byte>.Shared.Rent(frameSize);
                 try
                 {

@@ -89,8 +89,8 @@ namespace Braratec.Transfer.Helper
             {
                 if (GetCursorPos(out POINT currentPos))
                 {
-                    SetCursorPos((int)currentPos.X + 1, (int)currentPos.Y);
-                    SetCursorPos((int)currentPos.X, (int)currentPos.Y);
+                    SetCursorPos(currentPos.X + 1, currentPos.Y);
+                    SetCursorPos(currentPos.X, currentPos.Y);
                 }
             }
             catch (Exception ex)

@@ -45,7 +45,7 @@ namespace Braratec.Transfer
         /// <summary>
         /// 最大并发数
         /// </summary>
-        public int MaxConcurrentTransfers { get; set; } = 1;
+        public int MaxConcurrentTransfers { get; set; } = TransferConstants.MaxConcurrentTransfers;
         private readonly Dictionary<string, QuickShareTransferItem> _streamsById = new(StringComparer.Ordinal);
         public ObservableCollection<QuickShareTransferItem> Transfers = [];
         public QuickShareWebSocketClient()
@@ -655,7 +655,7 @@ namespace Braratec.Transfer
                 FileSize = stream.Total,
                 FileType =  Utils.GuessContentType(stream.FilePath),
                 Md5 = stream.Md5,
-                Mode = "binary",
+                Mode = TransferMode.Binary,
                 Extensions = Path.GetExtension(stream.FilePath).TrimStart('.'),
                 TotalChunks = 0
             };
@@ -718,7 +718,7 @@ namespace Braratec.Transfer
             Buffer.BlockCopy(idBytes, 0, header, 0, Math.Min(32, idBytes.Length));
 
             // frame = header(32) + chunk
-            const int frameSize = 16 * 1024;
+            const int frameSize = TransferConstants.BinaryFrameSize;
             var buf = ArrayPool<byte>.Shared.Rent(frameSize);
             try
             {

@@ -468,8 +468,6 @@ namespace Braratec.Transfer
             WaitingForAccept = true;
             try
             {
-                _ = Ioc.Default;
-
                 await _client.ConnectWithHandshakeAsync(
                     device.WebSocketUri,
                     TimeSpan.FromSeconds(20),
@@ -496,7 +494,6 @@ namespace Braratec.Transfer
 
         private void OnConnected()
         {
-            _ = ActiveSession?.Name;
             try
             {
                 Transfers.Clear();
