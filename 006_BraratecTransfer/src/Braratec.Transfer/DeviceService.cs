@@ -264,9 +264,9 @@ public sealed class DeviceService
             {
                 try
                 {
-                    var h = new DomainName(hostPort.Host.TrimEnd('.'));
-                    _multicastService?.SendQuery(h, DnsClass.IN, DnsType.A);
-                    _multicastService?.SendQuery(h, DnsClass.IN, DnsType.AAAA);
+                    var hostName = new DomainName(hostPort.Host.TrimEnd('.'));
+                    _multicastService?.SendQuery(hostName, DnsClass.IN, DnsType.A);
+                    _multicastService?.SendQuery(hostName, DnsClass.IN, DnsType.AAAA);
                 }
                 catch (Exception)
                 {

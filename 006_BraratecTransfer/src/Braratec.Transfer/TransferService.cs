@@ -75,9 +75,9 @@ namespace Braratec.Transfer
         private void OnLanguageChanged(object? sender, EventArgs e)
         {
             var app = Application.Current;
-            var lan = Ioc.Default.GetService<ILanguageService>()!.GetLanguage();
+            var language = Ioc.Default.GetService<ILanguageService>()!.GetLanguage();
             app?.Resources.MergedDictionaries.Remove(Helper.LanguageHelper.ResourceDictionary);
-            Helper.LanguageHelper.SetLanguage(lan);
+            Helper.LanguageHelper.SetLanguage(language);
             app?.Resources.MergedDictionaries.Add(Helper.LanguageHelper.ResourceDictionary);
         }
 

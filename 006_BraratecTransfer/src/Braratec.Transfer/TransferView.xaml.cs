@@ -121,16 +121,16 @@ namespace Braratec.Transfer
 
                         string redirect = $"http://{lanIp}:5041/index.html";
 
-                        string default_guide = $"https://hotspot-guide.example/hostpotGuide";
+                        string guideUrl = $"https://hotspot-guide.example/hostpotGuide";
                         string wsUrl = $"ws://{lanIp}:5042/";
 
                         var language = Ioc.Default.GetService<ILanguageService>().GetLanguage().ToString();
                         string locale = ToLocale(language);
 
-                        default_guide = $"{default_guide}?name={(notWlan ? string.Empty : TransferOptions.WifiName)}&password={(notWlan ? string.Empty : TransferOptions.WifiPassword)}&redirect={redirect}&wsUrl={wsUrl}&locale={locale}";
+                        guideUrl = $"{guideUrl}?name={(notWlan ? string.Empty : TransferOptions.WifiName)}&password={(notWlan ? string.Empty : TransferOptions.WifiPassword)}&redirect={redirect}&wsUrl={wsUrl}&locale={locale}";
 
                         DataContext = new TransferViewModel(this);
-                        qrcodeImg.Source = QrcodeHelper.GenerateQrcodeContent(default_guide);
+                        qrcodeImg.Source = QrcodeHelper.GenerateQrcodeContent(guideUrl);
                     }
                 }
             }

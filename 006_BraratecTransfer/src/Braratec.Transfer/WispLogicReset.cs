@@ -11,13 +11,13 @@ namespace Braratec.Transfer
             try
             {
                 var im = InputManager.Current!;
-                var ti = im.GetType();
+                var managerType = im.GetType();
 
                 // 1) 反射拿到内部 _stylusLogic
-                var fld = ti.GetField("_stylusLogic", BindingFlags.NonPublic | BindingFlags.Instance)
-                          ?? ti.GetField("stylusLogic", BindingFlags.NonPublic | BindingFlags.Instance);
+                var fld = managerType.GetField("_stylusLogic", BindingFlags.NonPublic | BindingFlags.Instance)
+                          ?? managerType.GetField("stylusLogic", BindingFlags.NonPublic | BindingFlags.Instance);
                 var logic = fld?.GetValue(im)
-                            ?? ti.GetProperty("StylusLogic", BindingFlags.NonPublic | BindingFlags.Instance)
+                            ?? managerType.GetProperty("StylusLogic", BindingFlags.NonPublic | BindingFlags.Instance)
                                 ?.GetValue(im);
                 if (logic == null) return false;
 
