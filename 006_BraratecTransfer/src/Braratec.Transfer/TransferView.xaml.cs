@@ -86,7 +86,7 @@ namespace Braratec.Transfer
 
                         try
                         {
-                            WifiInfo1.GetCurrentWifiSsidAndPassword(out ssid, out password);
+                            WifiInfo.GetCurrentWifiSsidAndPassword(out ssid, out password);
                         }
                         catch (Exception)
                         {
@@ -121,16 +121,16 @@ namespace Braratec.Transfer
 
                         string redirect = $"http://{lanIp}:5041/index.html";
 
-                        string default_guide = $"https://hotspot-guide.example/hostpotGuide";
+                        string guideUrl = $"https://hotspot-guide.example/hostpotGuide";
                         string wsUrl = $"ws://{lanIp}:5042/";
 
                         var language = Ioc.Default.GetService<ILanguageService>().GetLanguage().ToString();
                         string locale = ToLocale(language);
 
-                        default_guide = $"{default_guide}?name={(notWlan ? string.Empty : TransferOptions.WifiName)}&password={(notWlan ? string.Empty : TransferOptions.WifiPassword)}&redirect={redirect}&wsUrl={wsUrl}&locale={locale}";
+                        guideUrl = $"{guideUrl}?name={(notWlan ? string.Empty : TransferOptions.WifiName)}&password={(notWlan ? string.Empty : TransferOptions.WifiPassword)}&redirect={redirect}&wsUrl={wsUrl}&locale={locale}";
 
                         DataContext = new TransferViewModel(this);
-                        qrcodeImg.Source = QrcodeHelper.GenerateQrcodeContent(default_guide);
+                        qrcodeImg.Source = QrcodeHelper.GenerateQrcodeContent(guideUrl);
                     }
                 }
             }
@@ -170,14 +170,14 @@ namespace Braratec.Transfer
 
         public static TransferView CreateWithOwner(nint owner)
         {
-            TransferView x = new TransferView();
-            TransferView.InitLang(x);
-            var helper = new System.Windows.Interop.WindowInteropHelper(x);
+            TransferView view = new TransferView();
+            TransferView.InitLang(view);
+            var helper = new System.Windows.Interop.WindowInteropHelper(view);
             OwnerHelper.SetOwner(helper.EnsureHandle(), owner);
 
-            x.ShowDialog();
+            view.ShowDialog();
 
-            return x;
+            return view;
         }
 
         public static void InitLang(Window window)
@@ -225,7 +225,7 @@ namespace Braratec.Transfer
         {
             if (DataContext is not TransferViewModel vm) return;
 
-            vm.PickAndSendAsync();
+            vm.PickAndSend();
         }
 
         bool isDragging;
@@ -310,7 +310,7 @@ namespace Braratec.Transfer
         const double DeviceItemDragThreshold = 6;
     }
 
-    public class String2ImageSource1 : IValueConverter
+    public class String2ImageSource : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {

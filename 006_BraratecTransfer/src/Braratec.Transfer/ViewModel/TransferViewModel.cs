@@ -48,7 +48,7 @@ namespace Braratec.Transfer
             _sessionServices.Add(_client);
             OnDisconnected();
 
-            InitalizeSessionServices();
+            InitializeSessionServices();
         }
 
         [ObservableProperty]
@@ -118,7 +118,7 @@ namespace Braratec.Transfer
 
         }
 
-        private void RefreshDevicesAsync() {
+        private void RefreshDevices() {
         }
 
 
@@ -143,7 +143,7 @@ namespace Braratec.Transfer
         }
 
         private bool _deviceEventsHooked = false;
-        private bool isRefresing;
+        private bool isRefreshing;
         private void OnDeviceFound(object sender, DiscoveredDevice item)
         {
         }
@@ -165,7 +165,7 @@ namespace Braratec.Transfer
             }
         }
 
-        private void InitalizeSessionServices()
+        private void InitializeSessionServices()
         {
             foreach (var p in _sessionServices)
             {
@@ -293,7 +293,7 @@ namespace Braratec.Transfer
                     _sessionServices.Add(HostManager.Host);
                 }
                 _sessionServices.Add(_client);
-                InitalizeSessionServices();
+                InitializeSessionServices();
                 OnDisconnected();
                 OnPropertyChanged(nameof(CanSend));
             }
@@ -304,7 +304,7 @@ namespace Braratec.Transfer
 
             return true;
         }
-        private async Task CloseConnectionAsync1()
+        private async Task CloseConnectionWithoutAskingAsync()
         {
             var recv = Transfers.Where(x => x.TransferType == TransferType.Receive).ToArray();
             var session = ActiveSession;
@@ -328,18 +328,18 @@ namespace Braratec.Transfer
             OnPropertyChanged(nameof(CanSend));
         }
 
-        public void PickAndSendAsync()
+        public void PickAndSend()
         {
             try
             {
                 if (!CanSend) return;
                 if (ActiveSession != null)
                 {
-                    var _photoService = Ioc.Default.GetService<IPhotoService>();
+                    var photoService = Ioc.Default.GetService<IPhotoService>();
 
-                    if (_photoService != null)
+                    if (photoService != null)
                     {
-                        var paths = _photoService.OpenSelectMultPhotoWindow(new WindowInteropHelper(_window).EnsureHandle());
+                        var paths = photoService.OpenSelectMultPhotoWindow(new WindowInteropHelper(_window).EnsureHandle());
                         if (paths != null && paths.Count > 0)
                         {
                             foreach (var filename in paths)
@@ -468,8 +468,6 @@ namespace Braratec.Transfer
             WaitingForAccept = true;
             try
             {
-                _ = Ioc.Default;
-
                 await _client.ConnectWithHandshakeAsync(
                     device.WebSocketUri,
                     TimeSpan.FromSeconds(20),
@@ -496,7 +494,6 @@ namespace Braratec.Transfer
 
         private void OnConnected()
         {
-            _ = ActiveSession?.Name;
             try
             {
                 Transfers.Clear();

@@ -76,7 +76,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     private DiscoveredDevice selectedDiscoveredDevice;
     private DiscoveredDevice selectedConnectedDevice;
     private bool _deviceEventsHooked;
-    private bool isRefresing = false;
+    private bool isRefreshing = false;
 
 
     public QuickShareModel(Window window)
@@ -108,7 +108,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
 
         OnDisconnected();
-        InitalizeSessionServices();
+        InitializeSessionServices();
 
         // 当新客户端连上时刷新连接状态
         try
@@ -124,8 +124,8 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         catch { }
 
         // 页面启动时自动刷新一次设备列表
-        RefreshDevicesAsync();
-        CheckNetWork();
+        RefreshDevices();
+        CheckNetwork();
     }
 
     public static bool IsInternetAvailable()
@@ -142,13 +142,13 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private async Task CheckNetWork()
+    private async Task CheckNetwork()
     {
         while (!_cts.IsCancellationRequested) // 窗口关闭（Dispose）后停止
         {
             if (!await Task.Run(IsInternetAvailable)) // 同步 ping 最长 3 秒：不在界面线程上等
             {
-                _ = CloseConnectionAsync1();
+                _ = CloseConnectionWithoutAskingAsync();
                 DiscoveredDevices.Clear();
             }
             await Task.Delay(5000);
@@ -218,11 +218,11 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private void InitalizeSessionServices()
+    private void InitializeSessionServices()
     {
-        foreach (var serivce in _sessionServices)
+        foreach (var service in _sessionServices)
         {
-            InitializeSessionService(serivce);
+            InitializeSessionService(service);
         }
     }
 
@@ -339,7 +339,7 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
     }
 
 
-    private async Task CloseConnectionAsync1()
+    private async Task CloseConnectionWithoutAskingAsync()
     {
         var list = Transfers.Where(x => x.TransferType == TransferType.Receive).ToArray();
         var session = ActiveSession;
@@ -361,10 +361,10 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
 
     public void RefreshDevicesCommand()
     {
-        RefreshDevicesAsync();
+        RefreshDevices();
     }
 
-    public void PickAndSendAsync()
+    public void PickAndSend()
     {
         try
         {
@@ -498,14 +498,14 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
         }
     }
 
-    private void RefreshDevicesAsync()
+    private void RefreshDevices()
     {
-        if (isRefresing || HostManager.DeviceService == null || HostManager.Host == null)
+        if (isRefreshing || HostManager.DeviceService == null || HostManager.Host == null)
         {
             return;
         }
 
-        isRefresing = true;
+        isRefreshing = true;
         try
         {
             if (!_deviceEventsHooked)
@@ -522,17 +522,17 @@ public sealed partial class QuickShareModel : ObservableObject, IDisposable
                 try
                 {
                     await Task.Delay(1200, _cts.Token).ConfigureAwait(false);
-                    isRefresing = false;
+                    isRefreshing = false;
                 }
                 catch
                 {
-                    isRefresing = false;
+                    isRefreshing = false;
                 }
             });
         }
         catch
         {
-            isRefresing = false;
+            isRefreshing = false;
         }
     }
 
