@@ -14,7 +14,7 @@ public class WpfLanguagesTests
     private static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
 
     [Theory]
-    [InlineData("002_BraratecDesktop", @"src/Braratec-Desktop/Braratec.Controls/Languages", @"GetText\(""([^""]+)""\)", "是否删除")]
+    [InlineData("002_BraratecDesktop", @"src/Braratec.Controls/Languages", @"GetText\(""([^""]+)""\)", "是否删除")]
     [InlineData("006_BraratecTransfer", @"Resources/Languages", @"""([^""]+)""\.LanguageValue\(\)|LanguageValue\(""([^""]+)""\)", "断开连接，您传输的照片仍保存在本地？")]
     public void EveryLanguageHoldsEveryKeyTheWindowsLookUp(string part, string languages, string lookup, string knownKey)
     {
