@@ -5,10 +5,10 @@ using System.Windows.Threading;
 
 namespace Braratec.Controls
 {
-    public partial class ToaskControl
+    public partial class ToastControl
     {
         private DispatcherTimer DispatcherTimer;
-        public ToaskControl() 
+        public ToastControl() 
         {
             InitializeComponent();
             this.Visibility = Visibility.Hidden;
@@ -29,7 +29,7 @@ namespace Braratec.Controls
             this.Visibility = Visibility.Visible;
             DispatcherTimer.Start();
         }
-        public void ShowToask(string text = "",string type="0")
+        public void ShowToast(string text = "",string type="0")
         {
             InitTimer();
             this.img.Uid = type;
