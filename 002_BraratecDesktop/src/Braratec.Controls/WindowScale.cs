@@ -5,23 +5,23 @@ using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace Braratec.Controls
 {
-    public partial class WindowScale1 : ObservableObject
+    public partial class WindowScale : ObservableObject
     {
 
         [DllImport("user32.dll")]
         private static extern uint GetDpiForSystem();
 
-        public static WindowScale1 Current { get; } = new WindowScale1();
+        public static WindowScale Current { get; } = new WindowScale();
         [ObservableProperty]
         double scaleX = 1;
         [ObservableProperty]
         double scaleY = 1;
 
-        private WindowScale1()
+        private WindowScale()
         {
-            Initialze();
+            Initialize();
         }
-        void Initialze()
+        void Initialize()
         {
             double currentWidth = SystemParameters.PrimaryScreenWidth;
             double currentHeight = SystemParameters.PrimaryScreenHeight;
