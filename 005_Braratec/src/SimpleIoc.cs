@@ -161,7 +161,7 @@ namespace Braratec.Views
 
                 // 保存
                 
-                string ret = Braratec.Controls.FileTool.ShowSaveImageFileDialog1(filePath);
+                string ret = Braratec.Controls.FileTool.ShowSavePngFileDialog(filePath);
                 if (!string.IsNullOrEmpty(ret))
                 {
                     if (File.Exists(ret))

@@ -28,7 +28,7 @@ namespace Braratec.Controls
             return string.Empty;
         }
 
-        public static string ShowSaveImageFileDialog1(string path)
+        public static string ShowSavePngFileDialog(string path)
         {
             try
             {
