@@ -13,8 +13,8 @@ namespace Braratec.Controls
             string path = $"pack://application:,,,/Braratec.Controls;component/Languages/{lang}.xaml";
             var language = new Uri(path, UriKind.Absolute);
             window.Resources.MergedDictionaries.Clear();
-            ResourceDictionary lang1 = new ResourceDictionary { Source = language };
-            window.Resources.MergedDictionaries.Add(lang1);
+            ResourceDictionary dictionary = new ResourceDictionary { Source = language };
+            window.Resources.MergedDictionaries.Add(dictionary);
         }
 
         public static string GetText(string key)
@@ -24,16 +24,16 @@ namespace Braratec.Controls
                 return key;
             }
             var lang = Ioc.Default.GetService<ILanguageService>().GetLanguage().ToString();
-            ResourceDictionary model = new ResourceDictionary
+            ResourceDictionary dictionary = new ResourceDictionary
             {
                 Source = new Uri($"pack://application:,,,/Braratec.Controls;component/Languages/{lang}.xaml", UriKind.Absolute)
             };
 
             // 检查字典中是否存在指定的键
-            if (model.Contains(key))
+            if (dictionary.Contains(key))
             {
                 // 获取并返回对应的字符串
-                var resource = model[key] as string;
+                var resource = dictionary[key] as string;
                 if (resource !=null)
                 {
                     return resource;
