@@ -68,16 +68,16 @@ namespace Braratec.Controls.ViewModels
                 Photos.Clear();
                 await Task.Run(async () =>
                 {
-                    List<string> path = new List<string>();
-                    var pathList = new List<string>();
-                    pathList.Add(FolderHelper.PhotoAlbumFolder());
-                    pathList.Add(FolderHelper.VideoFolder());
-                    pathList.Add(FolderHelper.PostilFolder());
-                    pathList.Add(FolderHelper.PhotoFastFileTransfer());
+                    List<string> paths = new List<string>();
+                    var folders = new List<string>();
+                    folders.Add(FolderHelper.PhotoAlbumFolder());
+                    folders.Add(FolderHelper.VideoFolder());
+                    folders.Add(FolderHelper.PostilFolder());
+                    folders.Add(FolderHelper.PhotoFastFileTransfer());
 
-                    foreach (var item in pathList)
+                    foreach (var folder in folders)
                     {
-                        var files = Directory.EnumerateFiles(item)
+                        var files = Directory.EnumerateFiles(folder)
                                               .Where(f => Path.GetExtension(f).ToLower() is { } ext &&
                                                          (ext.Equals(".jpg", StringComparison.OrdinalIgnoreCase) ||
                                                           ext.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) ||
@@ -85,17 +85,17 @@ namespace Braratec.Controls.ViewModels
                                                           ext.Equals(".mp4", StringComparison.OrdinalIgnoreCase)))
                                               .OrderByDescending(File.GetCreationTime).ToList();
                         if (files is not null && files.Count > 0)
-                            path.AddRange(files);
+                            paths.AddRange(files);
                     }
-                    if (path is not null && path.Count > 0)
+                    if (paths is not null && paths.Count > 0)
                     {
-                        path = path.OrderByDescending(f => File.GetCreationTime(f)).ToList();
-                        foreach (var item in path)
+                        paths = paths.OrderByDescending(f => File.GetCreationTime(f)).ToList();
+                        foreach (var item in paths)
                         {
                             string newPath = item;
-                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string conver))
+                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string cover))
                             {
-                                newPath = conver;
+                                newPath = cover;
                             }
                             await MainWindow.Dispatcher.InvokeAsync(() =>
                             {
@@ -135,21 +135,21 @@ namespace Braratec.Controls.ViewModels
 
                 await Task.Run(async () =>
                 {
-                    var path = Directory.EnumerateFiles(dir)
+                    var paths = Directory.EnumerateFiles(dir)
                                               .Where(f => Path.GetExtension(f).ToLower() is { } ext &&
                                                          (ext.Equals(".jpg", StringComparison.OrdinalIgnoreCase) ||
                                                           ext.Equals(".jpeg", StringComparison.OrdinalIgnoreCase) ||
                                                           ext.Equals(".png", StringComparison.OrdinalIgnoreCase) ||
                                                           ext.Equals(".mp4", StringComparison.OrdinalIgnoreCase)))
                                               .OrderByDescending(File.GetCreationTime).ToList();
-                    if (path is not null && path.Count > 0)
+                    if (paths is not null && paths.Count > 0)
                     {
-                        foreach (var item in path)
+                        foreach (var item in paths)
                         {
                             string newPath = item;
-                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string conver))
+                            if (Path.GetExtension(item).Equals(".mp4", StringComparison.OrdinalIgnoreCase) && VideoTools.ExtractFirstFrameWithFFmpeg(item, out string cover))
                             {
-                                newPath = conver;
+                                newPath = cover;
                             }
                             await MainWindow.Dispatcher.InvokeAsync(() =>
                             {

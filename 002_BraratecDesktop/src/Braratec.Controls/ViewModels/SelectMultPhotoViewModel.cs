@@ -73,7 +73,7 @@ namespace Braratec.Controls.ViewModels
                 };
                     foreach (var folder in folders)
                     {
-                        var temp = Directory.EnumerateFiles(folder)
+                        var files = Directory.EnumerateFiles(folder)
                                     .Where(f =>
                                     {
                                         var ext = Path.GetExtension(f).ToLower();
@@ -82,9 +82,9 @@ namespace Braratec.Controls.ViewModels
                                                ext?.Equals(".png", StringComparison.OrdinalIgnoreCase) == true;
                                     })
                                     .OrderByDescending(f => File.GetCreationTime(f)).ToList();
-                        if (temp != null && temp.Count > 0) 
+                        if (files != null && files.Count > 0) 
                         {
-                            photos.AddRange(temp);
+                            photos.AddRange(files);
                         }
                     }
                     if(photos != null && photos.Count > 0)

@@ -76,14 +76,14 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
                 List<string> dataList = new List<string>();
                 
                 // 从相机胶卷、批注和文件快传加载
-                List<string> cameraFolders = new List<string>();
-                cameraFolders.Add(FolderHelper.PhotoAlbumFolder());
-                cameraFolders.Add(FolderHelper.PostilFolder());
-                cameraFolders.Add(FolderHelper.PhotoFastFileTransfer());
+                List<string> folders = new List<string>();
+                folders.Add(FolderHelper.PhotoAlbumFolder());
+                folders.Add(FolderHelper.PostilFolder());
+                folders.Add(FolderHelper.PhotoFastFileTransfer());
 
-                foreach (var photoAlbumFolder in cameraFolders)
+                foreach (var folder in folders)
                 {
-                    var photo = Directory.EnumerateFiles(photoAlbumFolder)
+                    var files = Directory.EnumerateFiles(folder)
                         .Where(f =>
                         {
                             var ext = Path.GetExtension(f).ToLower();
@@ -97,9 +97,9 @@ public partial class SelectSinglePhotoViewModel : ObservableObject
                         })
                         .OrderByDescending(f => File.GetCreationTime(f))
                         .ToList();
-                    if (photo != null && photo.Count > 0)
+                    if (files != null && files.Count > 0)
                     {
-                        dataList.AddRange(photo);
+                        dataList.AddRange(files);
                     }
                 }
                 
