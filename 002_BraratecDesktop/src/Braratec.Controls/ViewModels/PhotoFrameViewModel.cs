@@ -111,9 +111,9 @@ namespace Braratec.Controls.ViewModels
             };
             if (dialog.ShowDialog()==true)
             {
-                for (int i = 1; i < Photos.Count; i--,i++)
+                while (Photos.Count > 1)
                 {
-                    RemovePhoto(Photos[i]);
+                    RemovePhoto(Photos[1]);
                 }
             }
            
@@ -124,8 +124,7 @@ namespace Braratec.Controls.ViewModels
                 return;
             if (photoFrameModel != null && !string.IsNullOrEmpty(photoFrameModel.Photo) && File.Exists(photoFrameModel.Photo))
             {
-                var DeviceUserPath=FolderHelper.PhotoFrame();
-                var newpath = Path.Combine(DeviceUserPath, $"{DateTime.Now.Ticks}{Path.GetExtension(photoFrameModel.Photo)}");
+                var newpath = Path.Combine(FolderHelper.PhotoFrame(), $"{DateTime.Now.Ticks}{Path.GetExtension(photoFrameModel.Photo)}");
 
                 File.Copy(photoFrameModel.Photo, newpath,true);
                 photoFrameModel.Photo = newpath;
