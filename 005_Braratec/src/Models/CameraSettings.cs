@@ -28,9 +28,9 @@ namespace Braratec.Models
 
         partial void OnBrightnessChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Brightness = value;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Brightness = value;
+            ini.Save();
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("Brightness", value);
             ShowBrightness = ToPercent(value, BrightnessSetting.Min, BrightnessSetting.Max);
         }
@@ -55,9 +55,9 @@ namespace Braratec.Models
 
         partial void OnContrastChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Contrast = value;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Contrast = value;
+            ini.Save();
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("Contrast", value);
             ShowContrast = ToPercent(value, ContrastSetting.Min, ContrastSetting.Max);
         }
@@ -81,9 +81,9 @@ namespace Braratec.Models
 
         partial void OnHueChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Hue = value;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Hue = value;
+            ini.Save();
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("Hue", value);
             ShowHue = ToPercent(value, HueSetting.Min, HueSetting.Max);
         }
@@ -100,9 +100,9 @@ namespace Braratec.Models
 
         partial void OnWhiteBalanceChanged(WhiteBalanceType value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.WhiteBalance = value;
-            inin.Save();//保存
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.WhiteBalance = value;
+            ini.Save();//保存
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("WhiteBalance", value);
             switch (value)
             {
@@ -148,9 +148,9 @@ namespace Braratec.Models
         private void FocusChanged(bool value)
         {
             //保存本地
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.AutoFocus = value;
-            inin.Save();//保存
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.AutoFocus = value;
+            ini.Save();//保存
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("Focus", value);
         }
 
@@ -181,9 +181,9 @@ namespace Braratec.Models
 
         partial void OnExposureChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Exposure = value;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Exposure = value;
+            ini.Save();
             Ioc.Default.GetService<ICameraService>().SetCameraSetting("Exposure", value);
         }
 
@@ -224,16 +224,16 @@ namespace Braratec.Models
 
         partial void OnScaleXChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Horizontal =value>0 ? 1 : -1;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Horizontal =value>0 ? 1 : -1;
+            ini.Save();
         }
 
         partial void OnScaleYChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Vertical =value>0  ? 1 : -1;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Vertical =value>0  ? 1 : -1;
+            ini.Save();
         }
 
         partial void OnScaleChanged(double value)
@@ -265,9 +265,9 @@ namespace Braratec.Models
         }
         partial void OnAngleChanged(double value)
         {
-            var inin = Ioc.Default.GetService<CameraIni>();
-            inin.Angle = value;
-            inin.Save();
+            var ini = Ioc.Default.GetService<CameraIni>();
+            ini.Angle = value;
+            ini.Save();
         }
 
     }

@@ -9,9 +9,9 @@ namespace Braratec.Views
 {
     public sealed partial class SettingControl : UserControl
     {
-        bool isfrist;
-        bool isfrist1;
-        bool isfrist2;
+        bool cameraSelectionInitialized;
+        bool resolutionSelectionInitialized;
+        bool languageSelectionInitialized;
         public event EventHandler AboutClicked;
         public SettingControl()
         {
@@ -55,23 +55,23 @@ namespace Braratec.Views
 
         private void tiplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist) CloseAllTip();
+            if (cameraSelectionInitialized) CloseAllTip();
 
-            isfrist = true;
+            cameraSelectionInitialized = true;
         }
 
         private void tiplistbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist1) CloseAllTip();
+            if (resolutionSelectionInitialized) CloseAllTip();
 
-            isfrist1 = true;
+            resolutionSelectionInitialized = true;
         }
 
         private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist2) CloseAllTip();
+            if (languageSelectionInitialized) CloseAllTip();
 
-            isfrist2 = true;
+            languageSelectionInitialized = true;
         }
     }
 }

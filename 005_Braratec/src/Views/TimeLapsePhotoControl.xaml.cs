@@ -6,8 +6,8 @@ namespace Braratec.Views
 {
     public sealed partial class TimeLapsePhotoControl : UserControl
     {
-        private Action<(bool iscontiune,int count)> resultAction;
-        public TimeLapsePhotoControl(Action<(bool iscontiune, int count)> resultAction)
+        private Action<(bool isContinue,int count)> resultAction;
+        public TimeLapsePhotoControl(Action<(bool isContinue, int count)> resultAction)
         {
             this.InitializeComponent();
             this.resultAction = resultAction;

@@ -10,8 +10,8 @@ namespace Braratec.Services
 {
     public class IocProvider
     {
-        static IocProvider? instace;
-        public static IocProvider Instance = instace ??= new IocProvider();
+        static IocProvider? instance;
+        public static IocProvider Instance = instance ??= new IocProvider();
 
         private IServiceProvider? services;
 

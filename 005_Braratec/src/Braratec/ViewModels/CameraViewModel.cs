@@ -541,10 +541,10 @@ public partial class CameraViewModel : BaseViewModel
                 return;
             }
             var languageService = Ioc.Default.GetService<ILanguageService>();
-            TipControl tipControl = new TipControl(languageService.GetText("提示"), languageService.GetText("是否恢复到默认设置？"), (reuslt) =>
+            TipControl tipControl = new TipControl(languageService.GetText("提示"), languageService.GetText("是否恢复到默认设置？"), (result) =>
             {
                 ShowTip = false;
-                if (reuslt)
+                if (result)
                 {
                     ReSetCameraSettings();
                 }

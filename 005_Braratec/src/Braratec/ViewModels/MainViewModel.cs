@@ -34,7 +34,7 @@ namespace Braratec.ViewModels
         DirectionType directionType;
 
         [ObservableProperty]
-        bool shwoGridLine;
+        bool showGridLine;
 
         [ObservableProperty]
         bool isOpenPopup;
@@ -103,7 +103,7 @@ namespace Braratec.ViewModels
             Ioc.Default.GetService<AppIni>().BraratecType = (int)BraratecType;
             DirectionType = cameraIni?.DirectionType ?? 0;
             OpenWarningTone = cameraIni?.OpenWarningTone ?? true;
-            ShwoGridLine = cameraIni.ShowGridLine ;
+            ShowGridLine = cameraIni.ShowGridLine ;
             CameraViewModel = new CameraViewModel();
             CameraViewModel.CameraChanged += (_, _) =>
             {
@@ -264,9 +264,9 @@ namespace Braratec.ViewModels
                     Directory.CreateDirectory(ssPath);
                 }
                 var cache = Path.Combine(ssPath, DateTime.Now.ToString("yyyyMMdd_HHmmss_fff") + ".jpg");
-                var oldIsShwoReSet = CameraViewModel.ShowReSet;
-                var oldIsShowGridLine = ShwoGridLine;
-                ShwoGridLine = false;
+                var oldIsShowReSet = CameraViewModel.ShowReSet;
+                var oldIsShowGridLine = ShowGridLine;
+                ShowGridLine = false;
                 CameraViewModel.ShowReSet = false;
                 await Task.Delay(50);
                 var captureWidth = DpiUtils.Width;
@@ -286,8 +286,8 @@ namespace Braratec.ViewModels
                 }
                 finally
                 {
-                    CameraViewModel.ShowReSet = oldIsShwoReSet;
-                    ShwoGridLine = oldIsShowGridLine;
+                    CameraViewModel.ShowReSet = oldIsShowReSet;
+                    ShowGridLine = oldIsShowGridLine;
                 }
 
                 if (File.Exists(cache))
@@ -513,7 +513,7 @@ namespace Braratec.ViewModels
             }
         }
 
-        partial void OnShwoGridLineChanged(bool value)
+        partial void OnShowGridLineChanged(bool value)
         {
             var ini = Ioc.Default.GetService<CameraIni>();
             if (ini != null)
