@@ -508,15 +508,15 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// <param name="scale"></param>
     public void SetScale(double scale)
         {
-        this.scaleTransform1.ScaleX = scale;
-        this.scaleTransform1.ScaleY = scale;
+        this.scaleTransform.ScaleX = scale;
+        this.scaleTransform.ScaleY = scale;
         }
     /// <summary>
     /// 获取缩放级别
     /// </summary>
     public double GetScale()
         {
-        return this.scaleTransform1.ScaleX;
+        return this.scaleTransform.ScaleX;
         }
     /// <summary>
     /// 控件下一个图源执行旋转

@@ -103,8 +103,8 @@ public partial class CameraViewModel : BaseViewModel
         IsRecord = Ioc.Default.GetService<CameraIni>().BraratecType == BraratecType.Record;
     }
 
-    DeviceWatcherHelper deviceWatcherHelper;
-    DeviceWatcherHelper deviceWatcherHelper1;
+    DeviceWatcherHelper videoDeviceWatcher;
+    DeviceWatcherHelper audioDeviceWatcher;
     private void InitDeviceWatcher()
     {
         Ioc.Default.GetService<IAudioService>().AudioChanged += (s, e) =>
@@ -124,21 +124,21 @@ public partial class CameraViewModel : BaseViewModel
         };
 
         // Audio device watcher
-        deviceWatcherHelper1 = new(
+        audioDeviceWatcher = new(
             MediaDevice.GetAudioCaptureSelector(),
             null,
             DeviceInformationKind.DeviceInterface);
-        deviceWatcherHelper1.Changed += (_, _) => _ = RefreshAudios();
-        deviceWatcherHelper1.Start();
+        audioDeviceWatcher.Changed += (_, _) => _ = RefreshAudios();
+        audioDeviceWatcher.Start();
 
 
         // Video device watcher
-        deviceWatcherHelper = new(
+        videoDeviceWatcher = new(
             MediaDevice.GetVideoCaptureSelector(),
             null,
             DeviceInformationKind.DeviceInterface);
-        deviceWatcherHelper.Changed += (_, _) => _ = RefreshCameras();
-        deviceWatcherHelper.Start();
+        videoDeviceWatcher.Changed += (_, _) => _ = RefreshCameras();
+        videoDeviceWatcher.Start();
 
         Ioc.Default.GetService<ICameraService>().Failed += CameraViewModel_Failed;
     }

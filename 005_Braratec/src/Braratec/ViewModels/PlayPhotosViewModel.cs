@@ -76,9 +76,9 @@ public partial class PlayPhotosViewModel : ObservableObject
 
     private string addressCode;
 
-    private Window win1;
+    private Window photoFrameWindow;
 
-    private Window win2;
+    private Window settingWindow;
 
     public List<string> Photos;
 
@@ -310,9 +310,9 @@ public partial class PlayPhotosViewModel : ObservableObject
     {
         if (Ioc.Default.GetService<IPhotoService>().OpenPhotoFrameWindow(WindowNative.GetWindowHandle(window)) is Window win)
         {
-            win1 = win;
-            win1.ShowDialog();
-            if (win1.DialogResult == true)
+            photoFrameWindow = win;
+            photoFrameWindow.ShowDialog();
+            if (photoFrameWindow.DialogResult == true)
             {
                 InitPhotoBorder();
             }
@@ -324,9 +324,9 @@ public partial class PlayPhotosViewModel : ObservableObject
     {
         if (Ioc.Default.GetService<IPhotoService>().OpenSettingWindow(WindowNative.GetWindowHandle(window)) is Window win)
         {
-            win2 = win;
-            win2.ShowDialog();
-            if (win2.DialogResult == true)
+            settingWindow = win;
+            settingWindow.ShowDialog();
+            if (settingWindow.DialogResult == true)
             {
                 var ini = Ioc.Default.GetService<AppIni>();
                 ShowDateTime = ini.ShowDateTime ?? true;
@@ -393,8 +393,8 @@ public partial class PlayPhotosViewModel : ObservableObject
             {
                 if (seconds >= value)
                 {
-                    win1?.Close();
-                    win2?.Close();
+                    photoFrameWindow?.Close();
+                    settingWindow?.Close();
                     window.Close();
                 }
             }
