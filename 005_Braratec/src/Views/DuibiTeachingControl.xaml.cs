@@ -61,7 +61,7 @@ namespace Braratec.Views
             };
             writeBoard.IsMainBoard = false;
             writeBoard.WriteType = WriteType.Select;
-            Loaded += PreviewPictureControl_Loaded;
+            Loaded += DuibiTeachingControl_Loaded;
         }
 
         /// <summary>
@@ -91,9 +91,9 @@ namespace Braratec.Views
         /// <summary>
         /// 控件初始化事件
         /// </summary>
-        private void PreviewPictureControl_Loaded(object sender, RoutedEventArgs e)
+        private void DuibiTeachingControl_Loaded(object sender, RoutedEventArgs e)
         {
-            Loaded -= PreviewPictureControl_Loaded;
+            Loaded -= DuibiTeachingControl_Loaded;
 
             IWriteBoardService writeBoardService = Ioc.Default.GetService<IWriteBoardService>();
             writeBoardService.WriteColorChanged += (color) =>
@@ -135,10 +135,10 @@ namespace Braratec.Views
                 
                 string filePath = FolderHelper.GetCacheImageName();
 
-                string cloudFilePath = Path.Combine(FolderHelper.PostilFolder(), Path.GetFileName(filePath));
+                string albumFilePath = Path.Combine(FolderHelper.PostilFolder(), Path.GetFileName(filePath));
                 if (!writeBoard.HasStrokes())
                 {
-                    cloudFilePath = Path.Combine(FolderHelper.PhotoAlbumFolder(), Path.GetFileName(filePath));
+                    albumFilePath = Path.Combine(FolderHelper.PhotoAlbumFolder(), Path.GetFileName(filePath));
                 }
                 var targetBitmap = new RenderTargetBitmap();
                 await targetBitmap.RenderAsync(saveGrid);
@@ -169,7 +169,7 @@ namespace Braratec.Views
                         File.Delete(ret);
                     }
                     File.Copy(filePath, ret);
-                    File.Copy(filePath, cloudFilePath);
+                    File.Copy(filePath, albumFilePath);
                     File.Delete(filePath);
                     toask.ShowToask("",false);
                 

@@ -40,7 +40,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         this.InitializeComponent();
         this.child.Children.Add(writeBoard);
         LanguageViewModel = Ioc.Default.GetService<LanguageViewModel>();
-        Loaded += WriteControl_Loaded;
+        Loaded += ImageView_Loaded;
 
         }
     public static readonly DependencyProperty ImageSourcePathProperty =
@@ -189,9 +189,9 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    private void WriteControl_Loaded(object sender, RoutedEventArgs e)
+    private void ImageView_Loaded(object sender, RoutedEventArgs e)
         {
-        Loaded -= WriteControl_Loaded;
+        Loaded -= ImageView_Loaded;
         UpdateImageSource(ImageSourcePath);
         writeBoard.Clear(false);
         writeBoard.WriteType = WriteType.Select;

@@ -173,19 +173,19 @@ namespace Braratec.Services
             try
             {
                 MediaFrameSource frameSource;
-                var jpegSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoPreview && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
-                if (jpegSource != null)
+                var previewSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoPreview && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
+                if (previewSource != null)
                 {
-                    frameSource = jpegSource;
+                    frameSource = previewSource;
                     mediaFrameSource = frameSource;
                     return;
                 }
                 else
                 {
-                    var rgbSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoRecord && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
-                    if (rgbSource != null)
+                    var recordSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoRecord && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
+                    if (recordSource != null)
                     {
-                        frameSource = rgbSource;
+                        frameSource = recordSource;
                         mediaFrameSource = frameSource;
                         return;
                     }

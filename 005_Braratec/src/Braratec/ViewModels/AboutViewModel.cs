@@ -33,9 +33,9 @@ namespace Braratec.ViewModels
 
         private async void CheckUpdate()
         {
-            //json为空为当前已是最新版
-            var json = await UpdateHelper.CheckUpdateVersion();
-            if (json != null)
+            //updateInfo为空为当前已是最新版
+            var updateInfo = await UpdateHelper.CheckUpdateVersion();
+            if (updateInfo != null)
                 HaveUpdate = true;
         }
 

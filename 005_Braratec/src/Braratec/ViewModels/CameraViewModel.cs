@@ -192,13 +192,13 @@ public partial class CameraViewModel : BaseViewModel
                                         VideoEncodingProperties = item.EncodingProperties
                                     });
                                 }
-                                var temp = value.Resolutions.FirstOrDefault(x => string.Equals(x.ResolutionValue, ini.ResolutionRatio));
+                                var resolution = value.Resolutions.FirstOrDefault(x => string.Equals(x.ResolutionValue, ini.ResolutionRatio));
 
-                                if (temp == null)
+                                if (resolution == null)
                                 {
-                                    temp = value.Resolutions.First();
+                                    resolution = value.Resolutions.First();
                                 }                            
-                                value.CurrentResolution = temp;
+                                value.CurrentResolution = resolution;
                             }
 
                             EventHandler changedHandler = (a, b) =>
@@ -429,8 +429,8 @@ public partial class CameraViewModel : BaseViewModel
                     // Remove audio devices that are no longer present
                     for (int i = Audios.Count - 1; i >= 0; i--)
                     {
-                        var cam = Audios[i];
-                        if (cam is null || string.IsNullOrEmpty(cam.AudioId) || !deviceIds.Contains(cam.AudioId))
+                        var audio = Audios[i];
+                        if (audio is null || string.IsNullOrEmpty(audio.AudioId) || !deviceIds.Contains(audio.AudioId))
                         {
                             Audios.RemoveAt(i);
                         }

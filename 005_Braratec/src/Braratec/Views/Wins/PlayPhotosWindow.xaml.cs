@@ -20,7 +20,7 @@ public sealed partial class PlayPhotosWindow
     private int photoIndex = 0;
     private bool isAnimation = false;
     private Storyboard storyboard;
-    private double x;
+    private double manipulationStartX;
     private CancellationTokenSource cancellationTokenSource = new CancellationTokenSource();
 
     public PlayPhotosWindow()
@@ -440,12 +440,12 @@ public sealed partial class PlayPhotosWindow
 
     private void backImage_ManipulationStarted(object sender, ManipulationStartedRoutedEventArgs e)
     {
-        x = e.Position.X;
+        manipulationStartX = e.Position.X;
     }
 
     private void backImage_ManipulationCompleted(object sender, ManipulationCompletedRoutedEventArgs e)
     {
-        var deltaX = e.Position.X - x;
+        var deltaX = e.Position.X - manipulationStartX;
 
         //只有在手动播放的时候才能使用左右滑动功能
         if (Math.Abs(deltaX) > 100 && !viewModel.AutoPlay)
