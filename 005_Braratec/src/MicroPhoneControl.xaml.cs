@@ -38,7 +38,7 @@ namespace Braratec.Views
             }
 
             // 获取目标控件在根内容坐标系中的位置
-            var transform = target.TransformToVisual((UIElement)popupRoot);
+            var transform = target.TransformToVisual(popupRoot);
             Windows.Foundation.Point targetTopLeft = transform.TransformPoint(new Windows.Foundation.Point(0, 0));
             Windows.Foundation.Point targetBottomRight = transform.TransformPoint(new Windows.Foundation.Point(target.ActualWidth, target.ActualHeight));
 

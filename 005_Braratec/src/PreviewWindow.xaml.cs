@@ -27,8 +27,7 @@ public sealed partial class PreviewWindow : Window
 
         if (this.Content is FrameworkElement root)
         {
-            var LanguageVM = Ioc.Default.GetService<LanguageViewModel>();
-            root.DataContext = LanguageVM;
+            root.DataContext = Ioc.Default.GetService<LanguageViewModel>();
 
             root.Loaded += Root_Loaded;
         }

@@ -101,14 +101,12 @@ namespace Braratec.Views
                 writeBoard.CurrentColor = color;
             };
 
-            IWriteBoardService writeBoardService2 = Ioc.Default.GetService<IWriteBoardService>();
-            writeBoardService2.WriteThicknessChanged += (thickness) =>
+            writeBoardService.WriteThicknessChanged += (thickness) =>
             {
                 writeBoard.CurrentThickness = thickness;
             };
 
-            IWriteBoardService EraserSizeChangedService = Ioc.Default.GetService<IWriteBoardService>();
-            EraserSizeChangedService.EraserSizeChanged += (size) =>
+            writeBoardService.EraserSizeChanged += (size) =>
             {
                 writeBoard.EraserWidth = size;
                 writeBoard.EraserHeight = size * writeBoard.eraserScale;
@@ -260,7 +258,7 @@ namespace Braratec.Views
             // 确保popup使用正确的XamlRoot
             popup.XamlRoot = target.XamlRoot;
             popup.PlacementTarget = null;
-            var rootElement = (UIElement)popup.XamlRoot?.Content;
+            var rootElement = popup.XamlRoot?.Content;
             if (rootElement == null) return;
 
             // 获取popup实际尺寸

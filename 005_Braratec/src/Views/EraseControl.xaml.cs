@@ -25,8 +25,7 @@ namespace Braratec.Views
 
         private void EraseControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var eraseWidth = Ioc.Default.GetService<CameraIni>().EraseWidth;
-            slider.Value = eraseWidth;
+            slider.Value = Ioc.Default.GetService<CameraIni>().EraseWidth;
             slider.ValueChanged += slider_ValueChanged;
         }
 

@@ -195,19 +195,17 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         UpdateImageSource(ImageSourcePath);
         writeBoard.Clear(false);
         writeBoard.WriteType = WriteType.Select;
-        var dialog = Ioc.Default.GetService<IWriteBoardService>();
-        dialog.WriteColorChanged += (color) =>
+        var writeBoardService = Ioc.Default.GetService<IWriteBoardService>();
+        writeBoardService.WriteColorChanged += (color) =>
         {
             writeBoard.CurrentColor = color;
         };
 
-        var thickness = Ioc.Default.GetService<IWriteBoardService>();
-        thickness.WriteThicknessChanged += (thickness) =>
+        writeBoardService.WriteThicknessChanged += (thickness) =>
         {
             writeBoard.CurrentThickness = thickness;
         };
-        var eraseSize = Ioc.Default.GetService<IWriteBoardService>();
-        eraseSize.EraserSizeChanged += (size) =>
+        writeBoardService.EraserSizeChanged += (size) =>
         {
             writeBoard.EraserWidth = size;
             writeBoard.EraserHeight = size * writeBoard.eraserScale;

@@ -68,7 +68,7 @@ namespace Braratec.Services
                 mediaCapture.Failed += (s, e) =>
                 {
                     LogExtension.Log(e.Message, LogType.Debug);
-                    if (e.Code != (uint)0xC00D4EA2)
+                    if (e.Code != 0xC00D4EA2)
                     {
                         Failed?.Invoke(this, EventArgs.Empty);
                     }
@@ -108,7 +108,7 @@ namespace Braratec.Services
                 var maxFrameRate = validProperties.Max(x => x.FrameRate);
 
                 // Выбираем лучшие доступные варианты: максимальные разрешения с лучшими параметрами
-                var bestProperties = validProperties
+                return validProperties
                     .GroupBy(p => (p.Width, p.Height))
                     .Select(g => g.OrderByDescending(x => SubtypePriority(x.EncodingProperties.Subtype))
                                  .ThenByDescending(x => x.FrameRate)
@@ -116,8 +116,6 @@ namespace Braratec.Services
                     .OrderByDescending(x => x.Width * x.Height) // Сортируем по разрешению
                     .ThenByDescending(x => x.FrameRate) // Затем по частоте кадров
                     .ToList();
-
-                return bestProperties;
             }
             catch (Exception e)
             {
@@ -172,12 +170,10 @@ namespace Braratec.Services
         {
             try
             {
-                MediaFrameSource frameSource;
                 var previewSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoPreview && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
                 if (previewSource != null)
                 {
-                    frameSource = previewSource;
-                    mediaFrameSource = frameSource;
+                    mediaFrameSource = previewSource;
                     return;
                 }
                 else
@@ -185,8 +181,7 @@ namespace Braratec.Services
                     var recordSource = mediaCapture.FrameSources.FirstOrDefault(source => source.Value.Info.MediaStreamType == MediaStreamType.VideoRecord && source.Value.Info.SourceKind == MediaFrameSourceKind.Color).Value;
                     if (recordSource != null)
                     {
-                        frameSource = recordSource;
-                        mediaFrameSource = frameSource;
+                        mediaFrameSource = recordSource;
                         return;
                     }
                 }
@@ -410,7 +405,7 @@ namespace Braratec.Services
             {
                 if (mediaCapture != null)
                 {
-                    var settings = new Dictionary<string, SettingInfo>
+                    return new Dictionary<string, SettingInfo>
                     {
                         { "Brightness", GetSettingInfo("Brightness") },
                         { "Contrast", GetSettingInfo("Contrast") },
@@ -419,8 +414,6 @@ namespace Braratec.Services
                         { "Focus", GetSettingInfo("Focus") },
                         { "Exposure", GetSettingInfo("Exposure") }
                     };
-
-                    return settings;
                 }
             }
             catch (Exception e)
@@ -470,7 +463,7 @@ namespace Braratec.Services
                     {
                         if (settingName.Equals("Brightness") || settingName.Equals("Contrast") || settingName.Equals("Hue") || settingName.Equals("Zoom") || settingName.Equals("Exposure"))
                         {
-                            var success = control.TrySetValue(Convert.ToDouble(value));
+                            control.TrySetValue(Convert.ToDouble(value));
                         }
                         else if (settingName.Equals("WhiteBalance") && value is WhiteBalanceType)
                         {
@@ -481,25 +474,25 @@ namespace Braratec.Services
                                 // Set temperature to minimum 
                                 case WhiteBalanceType.Cold:
                                     control.TrySetAuto(false);
-                                    var success1 = control.TrySetValue(control.Capabilities.Min);
+                                    control.TrySetValue(control.Capabilities.Min);
                                     break;
                                 // Set temperature to default 
                                 case WhiteBalanceType.Normal:
-                                    var success2 = control.TrySetValue(control.Capabilities.Default);
+                                    control.TrySetValue(control.Capabilities.Default);
                                     // Set to auto temperature to default
                                     control.TrySetAuto(true);
                                     break;
                                 // Set temperature to maximum 
                                 case WhiteBalanceType.Hot:
                                     control.TrySetAuto(false);
-                                    var success3 = control.TrySetValue(control.Capabilities.Max);
+                                    control.TrySetValue(control.Capabilities.Max);
                                     break;
                             }
                         }
                         else if (settingName.Equals("Focus"))
                         {
                             var isAuto = Convert.ToBoolean(value);
-                            var res = control.TrySetAuto(isAuto);
+                            control.TrySetAuto(isAuto);
                         }
                     }
                 }

@@ -217,7 +217,7 @@ public partial class CameraViewModel : BaseViewModel
 
                             if (cameraSettings != null && cameraSettings.Count > 0)
                             {
-                                double? contrast = ini.Contrast is Double.NaN ? (double?)0 : ini.Contrast;
+                                double? contrast = ini.Contrast is Double.NaN ? 0 : ini.Contrast;
                                 value.CameraSettings.ContrastSetting = cameraSettings["Contrast"];
                                 value.CameraSettings.Contrast = contrast ?? value.CameraSettings.ContrastSetting.Default;
                                 if (value.CameraSettings.Contrast == -999)
@@ -225,7 +225,7 @@ public partial class CameraViewModel : BaseViewModel
                                     value.CameraSettings.Contrast = 0;
                                 }
 
-                                double? brightness = ini.Brightness is Double.NaN ? (double?)0 : ini.Brightness;
+                                double? brightness = ini.Brightness is Double.NaN ? 0 : ini.Brightness;
                                 value.CameraSettings.BrightnessSetting = cameraSettings["Brightness"];
                                 value.CameraSettings.Brightness = brightness ?? value.CameraSettings.BrightnessSetting.Default;
                                 if (value.CameraSettings.Brightness == -999)
@@ -233,7 +233,7 @@ public partial class CameraViewModel : BaseViewModel
                                     value.CameraSettings.Brightness = 0;
                                 }
 
-                                double? hue = ini.Hue is Double.NaN ? (double?)0 : ini.Hue;
+                                double? hue = ini.Hue is Double.NaN ? 0 : ini.Hue;
                                 value.CameraSettings.HueSetting = cameraSettings["Hue"];
                                 value.CameraSettings.Hue = hue ?? value.CameraSettings.HueSetting.Default;
                                 if (value.CameraSettings.Hue == -999)

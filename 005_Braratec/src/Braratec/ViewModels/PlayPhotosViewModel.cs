@@ -205,9 +205,7 @@ public partial class PlayPhotosViewModel : ObservableObject
     private void InitPhotoBorder()
     {
         var dir = AppContext.BaseDirectory;
-        var dir1 = "Resources";
-        var dir2 = "Images";
-        PhotoBorder = Path.Combine(dir, dir1, dir2, $"maxborder{Ioc.Default.GetService<AppIni>().PhotoFrameImageName.Value}.png");
+        PhotoBorder = Path.Combine(dir, "Resources", "Images", $"maxborder{Ioc.Default.GetService<AppIni>().PhotoFrameImageName.Value}.png");
     }
 
     private async Task InitAddress()
