@@ -11,7 +11,7 @@ namespace Braratec.Views
             this.InitializeComponent();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenAudioList_Click(object sender, RoutedEventArgs e)
         {
             mpPopup.IsOpen = true;
         }

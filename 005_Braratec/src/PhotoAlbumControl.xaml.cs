@@ -32,12 +32,12 @@ namespace Braratec.Views
              this.DataContext= new PhotoAlbumViewModel();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             CloseClicked?.Invoke(this, null);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void OpenAlbumFolders_Click(object sender, RoutedEventArgs e)
         {
             tip.Visibility= Visibility.Visible;
         }
@@ -47,17 +47,17 @@ namespace Braratec.Views
             tip.Visibility = Visibility.Collapsed;
         }
 
-        private void Grid_PointerPressed1(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+        private void Tip_PointerPressed(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
         {
             e.Handled = true;
         }
 
-        private void RadioButton_Click(object sender, RoutedEventArgs e)
+        private void AlbumFolder_Click(object sender, RoutedEventArgs e)
         {
             tip.Visibility = Visibility.Collapsed;
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void Preview_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as PhotoAlbumViewModel;
             if (vm != null && !string.IsNullOrEmpty(vm.CurrentPhoto) && File.Exists(vm.CurrentPhoto))
@@ -66,7 +66,7 @@ namespace Braratec.Views
             }
         }
 
-        private async void Button_Click_3(object sender, RoutedEventArgs e)
+        private async void PickFile_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -107,7 +107,7 @@ namespace Braratec.Views
             }
         }
 
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void Sure_Click(object sender, RoutedEventArgs e)
         {
             var vm = this.DataContext as PhotoAlbumViewModel;
             if (vm != null && !string.IsNullOrEmpty(vm.CurrentPhoto) && File.Exists(vm.CurrentPhoto))

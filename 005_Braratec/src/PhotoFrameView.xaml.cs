@@ -24,7 +24,7 @@ public sealed partial class PhotoFrameView : UserControl
 
 
 
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void Close_Click(object sender, RoutedEventArgs e)
     {
         this.CloseClicked?.Invoke(this, null);
     }

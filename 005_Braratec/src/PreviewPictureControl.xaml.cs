@@ -29,7 +29,7 @@ namespace Braratec.Views
             img.Source = string.IsNullOrEmpty(path) || !File.Exists(path) ? null : new BitmapImage(new Uri(path));
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             CloseClicked?.Invoke(this, EventArgs.Empty);
         }

@@ -81,37 +81,37 @@ public sealed partial class PreviewWindow : Window
         }
     }
 
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void Close_Click(object sender, RoutedEventArgs e)
     {
         this.Close();
     }
 
-    private void Button_Click_1(object sender, RoutedEventArgs e)
+    private void Save_Click(object sender, RoutedEventArgs e)
     {
         img.Save();
     }
 
-    private void RadioButton_Click_1(object sender, RoutedEventArgs e)
+    private void Select_Click(object sender, RoutedEventArgs e)
     {
         img.SwitchWriteBoard(WriteType.Select);
     }
 
-    private void RadioButton_Click_2(object sender, RoutedEventArgs e)
+    private void Write_Click(object sender, RoutedEventArgs e)
     {
         img.SwitchWriteBoard(WriteType.Write);
     }
 
-    private void RadioButton_Click_3(object sender, RoutedEventArgs e)
+    private void Erase_Click(object sender, RoutedEventArgs e)
     {
         img.SwitchWriteBoard(WriteType.Erase);
     }
 
-    private void Button_Click_2(object sender, RoutedEventArgs e)
+    private void Undo_Click(object sender, RoutedEventArgs e)
     {
         img.Undo();
     }
 
-    private void Button_Click_3(object sender, RoutedEventArgs e)
+    private void Redo_Click(object sender, RoutedEventArgs e)
     {
         img.Redo();
     }
@@ -176,17 +176,17 @@ public sealed partial class PreviewWindow : Window
         popup.IsOpen = true;
     }
 
-    private void Button_Click_4(object sender, RoutedEventArgs e)
+    private void OpenWritePopup_Click(object sender, RoutedEventArgs e)
     {
         OpenPopupAtElement(writePopup, writeBtn, false, -20);
     }
 
-    private void Button_Click_5(object sender, RoutedEventArgs e)
+    private void OpenErasePopup_Click(object sender, RoutedEventArgs e)
     {
         OpenPopupAtElement(erasePopup, eraseBtn, false, -20);
     }
 
-    private void Button_Click_6(object sender, RoutedEventArgs e)
+    private void Rotate_Click(object sender, RoutedEventArgs e)
     {
         img.Rotate();
     }

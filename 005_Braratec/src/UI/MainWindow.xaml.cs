@@ -140,7 +140,7 @@ public sealed partial class MainWindow : Window
         mainViewModel.IsOpenPopup = false;
     }
 
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void ClosePopup_Click(object sender, RoutedEventArgs e)
     {
         mainViewModel.IsOpenPopup = false;
     }
@@ -163,7 +163,7 @@ public sealed partial class MainWindow : Window
         tipBackClosePopup.Visibility = Visibility.Visible;
     }
 
-    private void Button_Click_1(object sender, RoutedEventArgs e)
+    private void PhotoAlbum_Click(object sender, RoutedEventArgs e)
     {
         Ioc.Default.GetService<IPhotoService>().OpenPhotoAlbumWindow(WinRT.Interop.WindowNative.GetWindowHandle(this));
     }
@@ -273,12 +273,12 @@ public sealed partial class MainWindow : Window
         tipBackClosePopup.Visibility = Visibility.Collapsed;
     }
 
-    private void Border_PointerPressed_1(object sender, PointerRoutedEventArgs e)
+    private void tipBackCloseBorder_PointerPressed(object sender, PointerRoutedEventArgs e)
     {
         e.Handled = true;
     }
 
-    private void Button_Click_3(object sender, RoutedEventArgs e)
+    private void Undo_Click(object sender, RoutedEventArgs e)
     {
         writeBoard.Undo();
     }
@@ -293,12 +293,12 @@ public sealed partial class MainWindow : Window
         tipPopup1.Visibility = Visibility.Visible;
     }
 
-    private void Button_Click_4(object sender, RoutedEventArgs e)
+    private void Redo_Click(object sender, RoutedEventArgs e)
     {
         writeBoard.Redo();
     }
 
-    private void Button_Click_5(object sender, RoutedEventArgs e)
+    private void OpenWritePopup_Click(object sender, RoutedEventArgs e)
     {
         OpenPopupAtElement(writePopup, writeBtn, false, -30d);
     }
@@ -352,7 +352,7 @@ public sealed partial class MainWindow : Window
         popup.IsOpen = true;
     }
 
-    private void Button_Click_6(object sender, RoutedEventArgs e)
+    private void OpenErasePopup_Click(object sender, RoutedEventArgs e)
     {
         OpenPopupAtElement(erasePopup, eraseBtn, false, -30d);
     }
@@ -371,7 +371,7 @@ public sealed partial class MainWindow : Window
         clearAllPopup.IsOpen = true;
     }
 
-    private void Button_Click_7(object sender, RoutedEventArgs e)
+    private void DuibiTeaching_Click(object sender, RoutedEventArgs e)
     {
         if (duibiTeachingControl.IsReset)
         {
@@ -428,7 +428,7 @@ public sealed partial class MainWindow : Window
         photoAlbumControl.Load(false);
     }
 
-    private void Button_Click_2(object sender, RoutedEventArgs e)
+    private void PhotoFrame_Click(object sender, RoutedEventArgs e)
     {
         PhotoFrameWindow.CreateWithOwner(WinRT.Interop.WindowNative.GetWindowHandle(this));
     }
@@ -438,7 +438,7 @@ public sealed partial class MainWindow : Window
         photoFramePopup.IsOpen = false;
     }
 
-    private void Button_Click_8(object sender, RoutedEventArgs e)
+    private void Transfer_Click(object sender, RoutedEventArgs e)
     {
         var handle = WinRT.Interop.WindowNative.GetWindowHandle(this);
         Ioc.Default.GetService<INetworkService>();

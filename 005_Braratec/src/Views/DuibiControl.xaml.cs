@@ -24,17 +24,17 @@ namespace Braratec.Views
             this.DataContext = Ioc.Default.GetService<LanguageViewModel>();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             CloseClicked?.Invoke(this, EventArgs.Empty);
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void TwoSlotLayout_Click(object sender, RoutedEventArgs e)
         {
             LayoutClicked?.Invoke(this, 2);
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void FourSlotLayout_Click(object sender, RoutedEventArgs e)
         {
             LayoutClicked?.Invoke(this, 4);
         }

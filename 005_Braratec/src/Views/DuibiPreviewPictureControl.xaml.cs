@@ -75,7 +75,7 @@ namespace Braratec.Views
             ApplyScale();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Close_Click(object sender, RoutedEventArgs e)
         {
             var angle = img.Angle;
             var width = img.ActualWidth / img.GetScale();
@@ -84,32 +84,32 @@ namespace Braratec.Views
             CloseClicked?.Invoke(this, (surface, width, angle));
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void Rotate_Click(object sender, RoutedEventArgs e)
         {
             img.Rotate();
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void Undo_Click(object sender, RoutedEventArgs e)
         {
             img.Undo();
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void Redo_Click(object sender, RoutedEventArgs e)
         {
             img.Redo();
         }
 
-        private void RadioButton_Click_1(object sender, RoutedEventArgs e)
+        private void Select_Click(object sender, RoutedEventArgs e)
         {
             img.SwitchWriteBoard(WriteType.Select);
         }
 
-        private void RadioButton_Click_2(object sender, RoutedEventArgs e)
+        private void Write_Click(object sender, RoutedEventArgs e)
         {
             img.SwitchWriteBoard(WriteType.Write);
         }
 
-        private void RadioButton_Click_3(object sender, RoutedEventArgs e)
+        private void Erase_Click(object sender, RoutedEventArgs e)
         {
             img.SwitchWriteBoard(WriteType.Erase);
         }

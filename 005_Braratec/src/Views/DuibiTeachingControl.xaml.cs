@@ -118,7 +118,7 @@ namespace Braratec.Views
         /// <summary>
         /// 保存教学对比图
         /// </summary>
-        private async void Button_Click_1(object sender, RoutedEventArgs e)
+        private async void Save_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -195,45 +195,45 @@ namespace Braratec.Views
         /// <summary>
         /// 批注类型 选择
         /// </summary>
-        private void RadioButton_Click_1(object sender, RoutedEventArgs e)
+        private void Select_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Select;
         }
         /// <summary>
         /// 批注类型 画刷
         /// </summary>
-        private void RadioButton_Click_2(object sender, RoutedEventArgs e)
+        private void Write_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Write;
         }
         /// <summary>
         /// 批注类型 橡皮
         /// </summary>
-        private void RadioButton_Click_3(object sender, RoutedEventArgs e)
+        private void Erase_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Erase;
         }
         /// <summary>
         /// 撤销上一步
         /// </summary>
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void Undo_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.Undo();
         }
         /// <summary>
         /// 恢复上一步
         /// </summary>
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void Redo_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.Redo();
         }
 
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void OpenWritePopup_Click(object sender, RoutedEventArgs e)
         {
             OpenPopupAtElement(writePopup, writeBtn, preferredBelow: false, extraYOffset: -20);
         }
 
-        private void Button_Click_5(object sender, RoutedEventArgs e)
+        private void OpenErasePopup_Click(object sender, RoutedEventArgs e)
         {
             OpenPopupAtElement(erasePopup, eraseBtn, preferredBelow: false, extraYOffset: -20);
         }
@@ -318,7 +318,7 @@ namespace Braratec.Views
         /// <summary>
         /// 重置
         /// </summary>
-        private void Button_Click_6(object sender, RoutedEventArgs e)
+        private void Reset_Click(object sender, RoutedEventArgs e)
         {
             IsReset = true;
             this.ReSet();
@@ -327,7 +327,7 @@ namespace Braratec.Views
         /// <summary>
         /// 最小化窗口
         /// </summary>
-        private void Button_Click_7(object sender, RoutedEventArgs e)
+        private void Min_Click(object sender, RoutedEventArgs e)
         {
             const int WM_SYSCOMMAND = 0x0112;
             const int SC_MINIMIZE = 0xF020;
@@ -401,7 +401,7 @@ namespace Braratec.Views
         /// <summary>
         /// 选择本地对比图
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void AddPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe && fe.DataContext is DuibiImage)
             {
@@ -421,7 +421,7 @@ namespace Braratec.Views
         /// <summary>
         /// 重置对比图为空
         /// </summary>
-        private void Button_Click_8(object sender, RoutedEventArgs e)
+        private void ClearPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {
@@ -465,7 +465,7 @@ namespace Braratec.Views
         /// <summary>
         /// 对比图向左转动和90度
         /// </summary>
-        private void Button_Click_9(object sender, RoutedEventArgs e)
+        private void Rotate_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {
@@ -480,7 +480,7 @@ namespace Braratec.Views
         /// <summary>
         /// 打开最大化对比图弹窗
         /// </summary>
-        private void Button_Click_10(object sender, RoutedEventArgs e)
+        private void MaxPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {

@@ -30,7 +30,7 @@ namespace Braratec.Views
         }
 
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ClearAll_Click(object sender, RoutedEventArgs e)
         {
             ClearAllClicked?.Invoke(this, EventArgs.Empty);
         }

@@ -346,7 +346,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         reset.Visibility = Visibility.Collapsed;
         }
 
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void Reset_Click(object sender, RoutedEventArgs e)
         {
         ReSet();
         }

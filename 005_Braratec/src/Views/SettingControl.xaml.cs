@@ -24,7 +24,7 @@ namespace Braratec.Views
             tip1.Visibility = Visibility.Collapsed;
             tip2.Visibility = Visibility.Collapsed;
         }
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void About_Click(object sender, RoutedEventArgs e)
         {
             AboutClicked?.Invoke(this, EventArgs.Empty);
         }
@@ -34,21 +34,21 @@ namespace Braratec.Views
             CloseAllTip();
         }
 
-        private void Grid_PointerPressed1(object sender, PointerRoutedEventArgs e)
+        private void Tip_PointerPressed(object sender, PointerRoutedEventArgs e)
         {
             e.Handled = true;
         }
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenCameraList_Click(object sender, RoutedEventArgs e)
         {
             tip.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void OpenResolutionList_Click(object sender, RoutedEventArgs e)
         {
             tip1.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void OpenLanguageList_Click(object sender, RoutedEventArgs e)
         {
             tip2.Visibility = Visibility.Visible;
         }

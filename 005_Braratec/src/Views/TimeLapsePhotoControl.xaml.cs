@@ -13,22 +13,22 @@ namespace Braratec.Views
             this.resultAction = resultAction;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             resultAction?.Invoke((false,0));
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void ThreeSeconds_Click(object sender, RoutedEventArgs e)
         {
             resultAction?.Invoke((true, 3));
         }
 
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void FiveSeconds_Click(object sender, RoutedEventArgs e)
         {
             resultAction?.Invoke((true, 5));
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void TenSeconds_Click(object sender, RoutedEventArgs e)
         {
             resultAction?.Invoke((true,10));
         }

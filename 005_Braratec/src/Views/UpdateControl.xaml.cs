@@ -18,7 +18,7 @@ namespace Braratec.Views
             this.resultAction = resultAction;
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void Cancel_Click(object sender, RoutedEventArgs e)
         {
             resultAction?.Invoke(true);
         }

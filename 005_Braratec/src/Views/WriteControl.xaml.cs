@@ -44,7 +44,7 @@ public sealed partial class WriteControl
         this.slider.ValueChanged += this.slider_ValueChanged;
     }
 
-    private void RadioButton_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void Color_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         this.path.Stroke = (sender as Microsoft.UI.Xaml.Controls.RadioButton)!.Background;
         var writeBoardService = Ioc.Default.GetService<Core.Interfaces.IWriteBoardService>();
@@ -65,7 +65,7 @@ public sealed partial class WriteControl
         writeBoardService.WriteColorChanged?.Invoke(((this.path.Stroke as SolidColorBrush)!).Color);
     }
 
-    private void Button_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+    private void ToggleColorPicker_Click(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
     {
         if (!popup.IsOpen)
         {
