@@ -74,7 +74,7 @@ namespace Braratec.Views
 
         }
 
-        private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void audioList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             mpPopup.IsOpen = false;
 
@@ -84,10 +84,10 @@ namespace Braratec.Views
         {
             if (mpPopup.IsOpen)
             {
-                tiplistbox2.SelectionChanged -= tiplistbox2_SelectionChanged;
+                audioList.SelectionChanged -= audioList_SelectionChanged;
 
                 //重新绑定事件监听
-                tiplistbox2.SelectionChanged += tiplistbox2_SelectionChanged;
+                audioList.SelectionChanged += audioList_SelectionChanged;
 
             }
         }

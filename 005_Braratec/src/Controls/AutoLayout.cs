@@ -183,10 +183,10 @@ namespace Braratec.Controls
             }
 
             // Should not reach here, but make it a safe 1x2 layout.
-            double gg = Math.Min(spacing, w);
-            double cwW = Math.Max(0, (w - gg) / 2.0);
-            list.Add(new Rect(0, 0, cwW, h));
-            list.Add(new Rect(cwW + gg, 0, w - (cwW + gg), h));
+            double fallbackGutter = Math.Min(spacing, w);
+            double fallbackColW = Math.Max(0, (w - fallbackGutter) / 2.0);
+            list.Add(new Rect(0, 0, fallbackColW, h));
+            list.Add(new Rect(fallbackColW + fallbackGutter, 0, w - (fallbackColW + fallbackGutter), h));
             return list;
         }
     }

@@ -286,11 +286,11 @@ public sealed partial class MainWindow : Window
     private void SettingControl_AboutClicked(object sender, EventArgs e)
     {
         mainViewModel.IsOpenPopup = false;
-        tipContent1.Content = new AboutControl(result =>
+        aboutContent.Content = new AboutControl(result =>
         {
-            tipPopup1.Visibility = Visibility.Collapsed;
+            aboutPopup.Visibility = Visibility.Collapsed;
         });
-        tipPopup1.Visibility = Visibility.Visible;
+        aboutPopup.Visibility = Visibility.Visible;
     }
 
     private void Redo_Click(object sender, RoutedEventArgs e)

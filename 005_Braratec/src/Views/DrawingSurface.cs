@@ -562,8 +562,8 @@ namespace Braratec.Views
             foreach (var s in removed)
                 RemoveStroke(s);
 
-            foreach (var kv in added)
-                AddStroke(kv);
+            foreach (var s in added)
+                AddStroke(s);
 
         }
 

@@ -20,9 +20,9 @@ namespace Braratec.Views
         }
         public void CloseAllTip()
         {
-            tip.Visibility = Visibility.Collapsed;
-            tip1.Visibility = Visibility.Collapsed;
-            tip2.Visibility = Visibility.Collapsed;
+            cameraTip.Visibility = Visibility.Collapsed;
+            resolutionTip.Visibility = Visibility.Collapsed;
+            languageTip.Visibility = Visibility.Collapsed;
         }
         private void About_Click(object sender, RoutedEventArgs e)
         {
@@ -40,34 +40,34 @@ namespace Braratec.Views
         }
         private void OpenCameraList_Click(object sender, RoutedEventArgs e)
         {
-            tip.Visibility = Visibility.Visible;
+            cameraTip.Visibility = Visibility.Visible;
         }
 
         private void OpenResolutionList_Click(object sender, RoutedEventArgs e)
         {
-            tip1.Visibility = Visibility.Visible;
+            resolutionTip.Visibility = Visibility.Visible;
         }
 
         private void OpenLanguageList_Click(object sender, RoutedEventArgs e)
         {
-            tip2.Visibility = Visibility.Visible;
+            languageTip.Visibility = Visibility.Visible;
         }
 
-        private void tiplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void cameraList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (cameraSelectionInitialized) CloseAllTip();
 
             cameraSelectionInitialized = true;
         }
 
-        private void tiplistbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void resolutionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (resolutionSelectionInitialized) CloseAllTip();
 
             resolutionSelectionInitialized = true;
         }
 
-        private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void languageList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (languageSelectionInitialized) CloseAllTip();
 
