@@ -136,8 +136,8 @@ namespace Braratec.Models
 
         private double ToPercent(double value, double min, double max)
         {
-            double a = Math.Round((value - min) / (max - min) * 100);
-            return double.IsNaN(a) ? 0 : a;
+            double percent = Math.Round((value - min) / (max - min) * 100);
+            return double.IsNaN(percent) ? 0 : percent;
         }
 
         private double ToValue(double percent, double min, double max) { return (max - min) / 100 * percent + min; }
