@@ -11,7 +11,7 @@ namespace Braratec.Views
             this.InitializeComponent();
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenAudioList_Click(object sender, RoutedEventArgs e)
         {
             mpPopup.IsOpen = true;
         }
@@ -38,7 +38,7 @@ namespace Braratec.Views
             }
 
             // 获取目标控件在根内容坐标系中的位置
-            var transform = target.TransformToVisual((UIElement)popupRoot);
+            var transform = target.TransformToVisual(popupRoot);
             Windows.Foundation.Point targetTopLeft = transform.TransformPoint(new Windows.Foundation.Point(0, 0));
             Windows.Foundation.Point targetBottomRight = transform.TransformPoint(new Windows.Foundation.Point(target.ActualWidth, target.ActualHeight));
 
@@ -74,7 +74,7 @@ namespace Braratec.Views
 
         }
 
-        private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void audioList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             mpPopup.IsOpen = false;
 
@@ -84,10 +84,10 @@ namespace Braratec.Views
         {
             if (mpPopup.IsOpen)
             {
-                tiplistbox2.SelectionChanged -= tiplistbox2_SelectionChanged;
+                audioList.SelectionChanged -= audioList_SelectionChanged;
 
                 //重新绑定事件监听
-                tiplistbox2.SelectionChanged += tiplistbox2_SelectionChanged;
+                audioList.SelectionChanged += audioList_SelectionChanged;
 
             }
         }

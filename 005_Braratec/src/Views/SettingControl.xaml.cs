@@ -9,9 +9,9 @@ namespace Braratec.Views
 {
     public sealed partial class SettingControl : UserControl
     {
-        bool isfrist;
-        bool isfrist1;
-        bool isfrist2;
+        bool cameraSelectionInitialized;
+        bool resolutionSelectionInitialized;
+        bool languageSelectionInitialized;
         public event EventHandler AboutClicked;
         public SettingControl()
         {
@@ -20,11 +20,11 @@ namespace Braratec.Views
         }
         public void CloseAllTip()
         {
-            tip.Visibility = Visibility.Collapsed;
-            tip1.Visibility = Visibility.Collapsed;
-            tip2.Visibility = Visibility.Collapsed;
+            cameraTip.Visibility = Visibility.Collapsed;
+            resolutionTip.Visibility = Visibility.Collapsed;
+            languageTip.Visibility = Visibility.Collapsed;
         }
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void About_Click(object sender, RoutedEventArgs e)
         {
             AboutClicked?.Invoke(this, EventArgs.Empty);
         }
@@ -34,44 +34,44 @@ namespace Braratec.Views
             CloseAllTip();
         }
 
-        private void Grid_PointerPressed1(object sender, PointerRoutedEventArgs e)
+        private void Tip_PointerPressed(object sender, PointerRoutedEventArgs e)
         {
             e.Handled = true;
         }
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void OpenCameraList_Click(object sender, RoutedEventArgs e)
         {
-            tip.Visibility = Visibility.Visible;
+            cameraTip.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click_1(object sender, RoutedEventArgs e)
+        private void OpenResolutionList_Click(object sender, RoutedEventArgs e)
         {
-            tip1.Visibility = Visibility.Visible;
+            resolutionTip.Visibility = Visibility.Visible;
         }
 
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void OpenLanguageList_Click(object sender, RoutedEventArgs e)
         {
-            tip2.Visibility = Visibility.Visible;
+            languageTip.Visibility = Visibility.Visible;
         }
 
-        private void tiplistbox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void cameraList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist) CloseAllTip();
+            if (cameraSelectionInitialized) CloseAllTip();
 
-            isfrist = true;
+            cameraSelectionInitialized = true;
         }
 
-        private void tiplistbox1_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void resolutionList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist1) CloseAllTip();
+            if (resolutionSelectionInitialized) CloseAllTip();
 
-            isfrist1 = true;
+            resolutionSelectionInitialized = true;
         }
 
-        private void tiplistbox2_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void languageList_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (isfrist2) CloseAllTip();
+            if (languageSelectionInitialized) CloseAllTip();
 
-            isfrist2 = true;
+            languageSelectionInitialized = true;
         }
     }
 }

@@ -103,8 +103,8 @@ public partial class CameraViewModel : BaseViewModel
         IsRecord = Ioc.Default.GetService<CameraIni>().BraratecType == BraratecType.Record;
     }
 
-    DeviceWatcherHelper deviceWatcherHelper;
-    DeviceWatcherHelper deviceWatcherHelper1;
+    DeviceWatcherHelper videoDeviceWatcher;
+    DeviceWatcherHelper audioDeviceWatcher;
     private void InitDeviceWatcher()
     {
         Ioc.Default.GetService<IAudioService>().AudioChanged += (s, e) =>
@@ -124,21 +124,21 @@ public partial class CameraViewModel : BaseViewModel
         };
 
         // Audio device watcher
-        deviceWatcherHelper1 = new(
+        audioDeviceWatcher = new(
             MediaDevice.GetAudioCaptureSelector(),
             null,
             DeviceInformationKind.DeviceInterface);
-        deviceWatcherHelper1.Changed += (_, _) => _ = RefreshAudios();
-        deviceWatcherHelper1.Start();
+        audioDeviceWatcher.Changed += (_, _) => _ = RefreshAudios();
+        audioDeviceWatcher.Start();
 
 
         // Video device watcher
-        deviceWatcherHelper = new(
+        videoDeviceWatcher = new(
             MediaDevice.GetVideoCaptureSelector(),
             null,
             DeviceInformationKind.DeviceInterface);
-        deviceWatcherHelper.Changed += (_, _) => _ = RefreshCameras();
-        deviceWatcherHelper.Start();
+        videoDeviceWatcher.Changed += (_, _) => _ = RefreshCameras();
+        videoDeviceWatcher.Start();
 
         Ioc.Default.GetService<ICameraService>().Failed += CameraViewModel_Failed;
     }
@@ -192,13 +192,13 @@ public partial class CameraViewModel : BaseViewModel
                                         VideoEncodingProperties = item.EncodingProperties
                                     });
                                 }
-                                var temp = value.Resolutions.FirstOrDefault(x => string.Equals(x.ResolutionValue, ini.ResolutionRatio));
+                                var resolution = value.Resolutions.FirstOrDefault(x => string.Equals(x.ResolutionValue, ini.ResolutionRatio));
 
-                                if (temp == null)
+                                if (resolution == null)
                                 {
-                                    temp = value.Resolutions.First();
+                                    resolution = value.Resolutions.First();
                                 }                            
-                                value.CurrentResolution = temp;
+                                value.CurrentResolution = resolution;
                             }
 
                             EventHandler changedHandler = (a, b) =>
@@ -217,7 +217,7 @@ public partial class CameraViewModel : BaseViewModel
 
                             if (cameraSettings != null && cameraSettings.Count > 0)
                             {
-                                double? contrast = ini.Contrast is Double.NaN ? (double?)0 : ini.Contrast;
+                                double? contrast = ini.Contrast is Double.NaN ? 0 : ini.Contrast;
                                 value.CameraSettings.ContrastSetting = cameraSettings["Contrast"];
                                 value.CameraSettings.Contrast = contrast ?? value.CameraSettings.ContrastSetting.Default;
                                 if (value.CameraSettings.Contrast == -999)
@@ -225,7 +225,7 @@ public partial class CameraViewModel : BaseViewModel
                                     value.CameraSettings.Contrast = 0;
                                 }
 
-                                double? brightness = ini.Brightness is Double.NaN ? (double?)0 : ini.Brightness;
+                                double? brightness = ini.Brightness is Double.NaN ? 0 : ini.Brightness;
                                 value.CameraSettings.BrightnessSetting = cameraSettings["Brightness"];
                                 value.CameraSettings.Brightness = brightness ?? value.CameraSettings.BrightnessSetting.Default;
                                 if (value.CameraSettings.Brightness == -999)
@@ -233,7 +233,7 @@ public partial class CameraViewModel : BaseViewModel
                                     value.CameraSettings.Brightness = 0;
                                 }
 
-                                double? hue = ini.Hue is Double.NaN ? (double?)0 : ini.Hue;
+                                double? hue = ini.Hue is Double.NaN ? 0 : ini.Hue;
                                 value.CameraSettings.HueSetting = cameraSettings["Hue"];
                                 value.CameraSettings.Hue = hue ?? value.CameraSettings.HueSetting.Default;
                                 if (value.CameraSettings.Hue == -999)
@@ -429,8 +429,8 @@ public partial class CameraViewModel : BaseViewModel
                     // Remove audio devices that are no longer present
                     for (int i = Audios.Count - 1; i >= 0; i--)
                     {
-                        var cam = Audios[i];
-                        if (cam is null || string.IsNullOrEmpty(cam.AudioId) || !deviceIds.Contains(cam.AudioId))
+                        var audio = Audios[i];
+                        if (audio is null || string.IsNullOrEmpty(audio.AudioId) || !deviceIds.Contains(audio.AudioId))
                         {
                             Audios.RemoveAt(i);
                         }
@@ -541,10 +541,10 @@ public partial class CameraViewModel : BaseViewModel
                 return;
             }
             var languageService = Ioc.Default.GetService<ILanguageService>();
-            TipControl tipControl = new TipControl(languageService.GetText("提示"), languageService.GetText("是否恢复到默认设置？"), (reuslt) =>
+            TipControl tipControl = new TipControl(languageService.GetText("提示"), languageService.GetText("是否恢复到默认设置？"), (result) =>
             {
                 ShowTip = false;
-                if (reuslt)
+                if (result)
                 {
                     ReSetCameraSettings();
                 }

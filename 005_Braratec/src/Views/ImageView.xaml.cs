@@ -40,7 +40,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         this.InitializeComponent();
         this.child.Children.Add(writeBoard);
         LanguageViewModel = Ioc.Default.GetService<LanguageViewModel>();
-        Loaded += WriteControl_Loaded;
+        Loaded += ImageView_Loaded;
 
         }
     public static readonly DependencyProperty ImageSourcePathProperty =
@@ -189,25 +189,23 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// </summary>
     /// <param name="sender"></param>
     /// <param name="e"></param>
-    private void WriteControl_Loaded(object sender, RoutedEventArgs e)
+    private void ImageView_Loaded(object sender, RoutedEventArgs e)
         {
-        Loaded -= WriteControl_Loaded;
+        Loaded -= ImageView_Loaded;
         UpdateImageSource(ImageSourcePath);
         writeBoard.Clear(false);
         writeBoard.WriteType = WriteType.Select;
-        var dialog = Ioc.Default.GetService<IWriteBoardService>();
-        dialog.WriteColorChanged += (color) =>
+        var writeBoardService = Ioc.Default.GetService<IWriteBoardService>();
+        writeBoardService.WriteColorChanged += (color) =>
         {
             writeBoard.CurrentColor = color;
         };
 
-        var thickness = Ioc.Default.GetService<IWriteBoardService>();
-        thickness.WriteThicknessChanged += (thickness) =>
+        writeBoardService.WriteThicknessChanged += (thickness) =>
         {
             writeBoard.CurrentThickness = thickness;
         };
-        var eraseSize = Ioc.Default.GetService<IWriteBoardService>();
-        eraseSize.EraserSizeChanged += (size) =>
+        writeBoardService.EraserSizeChanged += (size) =>
         {
             writeBoard.EraserWidth = size;
             writeBoard.EraserHeight = size * writeBoard.eraserScale;
@@ -348,7 +346,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
         reset.Visibility = Visibility.Collapsed;
         }
 
-    private void Button_Click(object sender, RoutedEventArgs e)
+    private void Reset_Click(object sender, RoutedEventArgs e)
         {
         ReSet();
         }
@@ -508,15 +506,15 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
     /// <param name="scale"></param>
     public void SetScale(double scale)
         {
-        this.scaleTransform1.ScaleX = scale;
-        this.scaleTransform1.ScaleY = scale;
+        this.scaleTransform.ScaleX = scale;
+        this.scaleTransform.ScaleY = scale;
         }
     /// <summary>
     /// 获取缩放级别
     /// </summary>
     public double GetScale()
         {
-        return this.scaleTransform1.ScaleX;
+        return this.scaleTransform.ScaleX;
         }
     /// <summary>
     /// 控件下一个图源执行旋转

@@ -25,13 +25,12 @@ namespace Braratec.Views
 
         private void EraseControl_Loaded(object sender, RoutedEventArgs e)
         {
-            var eraseWidth = Ioc.Default.GetService<CameraIni>().EraseWidth;
-            slider.Value = eraseWidth;
+            slider.Value = Ioc.Default.GetService<CameraIni>().EraseWidth;
             slider.ValueChanged += slider_ValueChanged;
         }
 
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void ClearAll_Click(object sender, RoutedEventArgs e)
         {
             ClearAllClicked?.Invoke(this, EventArgs.Empty);
         }

@@ -61,7 +61,7 @@ namespace Braratec.Views
             };
             writeBoard.IsMainBoard = false;
             writeBoard.WriteType = WriteType.Select;
-            Loaded += PreviewPictureControl_Loaded;
+            Loaded += DuibiTeachingControl_Loaded;
         }
 
         /// <summary>
@@ -91,9 +91,9 @@ namespace Braratec.Views
         /// <summary>
         /// 控件初始化事件
         /// </summary>
-        private void PreviewPictureControl_Loaded(object sender, RoutedEventArgs e)
+        private void DuibiTeachingControl_Loaded(object sender, RoutedEventArgs e)
         {
-            Loaded -= PreviewPictureControl_Loaded;
+            Loaded -= DuibiTeachingControl_Loaded;
 
             IWriteBoardService writeBoardService = Ioc.Default.GetService<IWriteBoardService>();
             writeBoardService.WriteColorChanged += (color) =>
@@ -101,14 +101,12 @@ namespace Braratec.Views
                 writeBoard.CurrentColor = color;
             };
 
-            IWriteBoardService writeBoardService2 = Ioc.Default.GetService<IWriteBoardService>();
-            writeBoardService2.WriteThicknessChanged += (thickness) =>
+            writeBoardService.WriteThicknessChanged += (thickness) =>
             {
                 writeBoard.CurrentThickness = thickness;
             };
 
-            IWriteBoardService EraserSizeChangedService = Ioc.Default.GetService<IWriteBoardService>();
-            EraserSizeChangedService.EraserSizeChanged += (size) =>
+            writeBoardService.EraserSizeChanged += (size) =>
             {
                 writeBoard.EraserWidth = size;
                 writeBoard.EraserHeight = size * writeBoard.eraserScale;
@@ -120,7 +118,7 @@ namespace Braratec.Views
         /// <summary>
         /// 保存教学对比图
         /// </summary>
-        private async void Button_Click_1(object sender, RoutedEventArgs e)
+        private async void Save_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -135,10 +133,10 @@ namespace Braratec.Views
                 
                 string filePath = FolderHelper.GetCacheImageName();
 
-                string cloudFilePath = Path.Combine(FolderHelper.PostilFolder(), Path.GetFileName(filePath));
+                string albumFilePath = Path.Combine(FolderHelper.PostilFolder(), Path.GetFileName(filePath));
                 if (!writeBoard.HasStrokes())
                 {
-                    cloudFilePath = Path.Combine(FolderHelper.PhotoAlbumFolder(), Path.GetFileName(filePath));
+                    albumFilePath = Path.Combine(FolderHelper.PhotoAlbumFolder(), Path.GetFileName(filePath));
                 }
                 var targetBitmap = new RenderTargetBitmap();
                 await targetBitmap.RenderAsync(saveGrid);
@@ -169,7 +167,7 @@ namespace Braratec.Views
                         File.Delete(ret);
                     }
                     File.Copy(filePath, ret);
-                    File.Copy(filePath, cloudFilePath);
+                    File.Copy(filePath, albumFilePath);
                     File.Delete(filePath);
                     toask.ShowToask("",false);
                 
@@ -197,45 +195,45 @@ namespace Braratec.Views
         /// <summary>
         /// 批注类型 选择
         /// </summary>
-        private void RadioButton_Click_1(object sender, RoutedEventArgs e)
+        private void Select_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Select;
         }
         /// <summary>
         /// 批注类型 画刷
         /// </summary>
-        private void RadioButton_Click_2(object sender, RoutedEventArgs e)
+        private void Write_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Write;
         }
         /// <summary>
         /// 批注类型 橡皮
         /// </summary>
-        private void RadioButton_Click_3(object sender, RoutedEventArgs e)
+        private void Erase_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.WriteType = WriteType.Erase;
         }
         /// <summary>
         /// 撤销上一步
         /// </summary>
-        private void Button_Click_2(object sender, RoutedEventArgs e)
+        private void Undo_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.Undo();
         }
         /// <summary>
         /// 恢复上一步
         /// </summary>
-        private void Button_Click_3(object sender, RoutedEventArgs e)
+        private void Redo_Click(object sender, RoutedEventArgs e)
         {
             writeBoard.Redo();
         }
 
-        private void Button_Click_4(object sender, RoutedEventArgs e)
+        private void OpenWritePopup_Click(object sender, RoutedEventArgs e)
         {
             OpenPopupAtElement(writePopup, writeBtn, preferredBelow: false, extraYOffset: -20);
         }
 
-        private void Button_Click_5(object sender, RoutedEventArgs e)
+        private void OpenErasePopup_Click(object sender, RoutedEventArgs e)
         {
             OpenPopupAtElement(erasePopup, eraseBtn, preferredBelow: false, extraYOffset: -20);
         }
@@ -260,7 +258,7 @@ namespace Braratec.Views
             // 确保popup使用正确的XamlRoot
             popup.XamlRoot = target.XamlRoot;
             popup.PlacementTarget = null;
-            var rootElement = (UIElement)popup.XamlRoot?.Content;
+            var rootElement = popup.XamlRoot?.Content;
             if (rootElement == null) return;
 
             // 获取popup实际尺寸
@@ -320,7 +318,7 @@ namespace Braratec.Views
         /// <summary>
         /// 重置
         /// </summary>
-        private void Button_Click_6(object sender, RoutedEventArgs e)
+        private void Reset_Click(object sender, RoutedEventArgs e)
         {
             IsReset = true;
             this.ReSet();
@@ -329,7 +327,7 @@ namespace Braratec.Views
         /// <summary>
         /// 最小化窗口
         /// </summary>
-        private void Button_Click_7(object sender, RoutedEventArgs e)
+        private void Min_Click(object sender, RoutedEventArgs e)
         {
             const int WM_SYSCOMMAND = 0x0112;
             const int SC_MINIMIZE = 0xF020;
@@ -403,7 +401,7 @@ namespace Braratec.Views
         /// <summary>
         /// 选择本地对比图
         /// </summary>
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void AddPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe && fe.DataContext is DuibiImage)
             {
@@ -423,7 +421,7 @@ namespace Braratec.Views
         /// <summary>
         /// 重置对比图为空
         /// </summary>
-        private void Button_Click_8(object sender, RoutedEventArgs e)
+        private void ClearPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {
@@ -467,7 +465,7 @@ namespace Braratec.Views
         /// <summary>
         /// 对比图向左转动和90度
         /// </summary>
-        private void Button_Click_9(object sender, RoutedEventArgs e)
+        private void Rotate_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {
@@ -482,7 +480,7 @@ namespace Braratec.Views
         /// <summary>
         /// 打开最大化对比图弹窗
         /// </summary>
-        private void Button_Click_10(object sender, RoutedEventArgs e)
+        private void MaxPhoto_Click(object sender, RoutedEventArgs e)
         {
             if (sender is FrameworkElement fe)
             {
