@@ -73,9 +73,9 @@ namespace Braratec.Braratec_XamlTypeInfo {
         {
             System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::System.ValueType).TypeHandle);
         }
-        private void StaticInitializer_9_Toask()
+        private void StaticInitializer_9_Toast()
         {
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Braratec.Views.Toask).TypeHandle);
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(global::Braratec.Views.Toast).TypeHandle);
         }
         private void StaticInitializer_11_PhotoFrameView()
         {

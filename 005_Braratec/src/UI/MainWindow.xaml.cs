@@ -87,7 +87,7 @@ public sealed partial class MainWindow : Window
         Ioc.Default.GetService<IPictureService>().OpenPreviewPictureChanged += MainWindow_OpenPreviewPictureChanged;
         // 相册缩略图：打开窗口内相册
         photoAlbum.Tapped += (_, _) => Ioc.Default.GetService<IPictureService>().OpenPhotoAlbum();
-        mainViewModel._toask = toask;
+        mainViewModel._toast = toast;
     }
 
     /// <summary>

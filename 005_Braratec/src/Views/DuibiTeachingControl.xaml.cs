@@ -169,7 +169,7 @@ namespace Braratec.Views
                     File.Copy(filePath, ret);
                     File.Copy(filePath, albumFilePath);
                     File.Delete(filePath);
-                    toask.ShowToask("",false);
+                    toast.ShowToast("",false);
                 
                 }
                 

@@ -412,7 +412,7 @@ public sealed partial class ImageView : UserControl, INotifyPropertyChanged
 
                 File.Copy(srcFile, destFile);
                 File.Delete(srcFile);
-                toask.ShowToask();
+                toast.ShowToast();
                 }
             }
         catch (Exception ex)

@@ -88,7 +88,7 @@ namespace Braratec.ViewModels
         bool isRecord;
         private readonly ILanguageService languageServices;
 
-        public Toask _toask;
+        public Toast _toast;
         DispatcherTimer timer;
         TimeSpan recordTime;
         private CancellationTokenSource cancellationTokenSource;
@@ -369,7 +369,7 @@ namespace Braratec.ViewModels
                 var filePath = await Ioc.Default.GetService<ICameraService>().StopVideoRecordAsync(false);
                 if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
                 {
-                    _toask.ShowToask(Ioc.Default.GetService<LanguageViewModel>().录制结束, false);
+                    _toast.ShowToast(Ioc.Default.GetService<LanguageViewModel>().录制结束, false);
                     if(VideoTools.ExtractFirstFrameWithFFmpeg(filePath,out var firstFrameFile))
                     {
                         var bitmapImage = new BitmapImage();

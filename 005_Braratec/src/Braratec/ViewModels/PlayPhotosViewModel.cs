@@ -364,7 +364,7 @@ public partial class PlayPhotosViewModel : ObservableObject
                 }
 
                 window.ResetAutoPlay();
-                window.ShowToask();
+                window.ShowToast();
 
             }
         }

@@ -478,9 +478,9 @@ public sealed partial class PlayPhotosWindow
         tools.Visibility = Microsoft.UI.Xaml.Visibility.Visible;
     }
 
-    public void ShowToask()
+    public void ShowToast()
     {
-        toask.ShowToask("", false);
+        toast.ShowToast("", false);
     }
 
     private void Window_Closed(object sender, WindowEventArgs args)

@@ -6,10 +6,10 @@ using Braratec.ViewModels;
 
 namespace Braratec.Views
 {
-    public sealed partial class Toask : UserControl
+    public sealed partial class Toast : UserControl
     {
         DispatcherTimer DispatcherTimer;
-        public Toask()
+        public Toast()
         {
             this.InitializeComponent();
             Visibility = Visibility.Collapsed;
@@ -30,7 +30,7 @@ namespace Braratec.Views
             Visibility = Visibility.Visible;
             DispatcherTimer.Start();
         }
-        public void ShowToask(string text = "", bool iserror = false)
+        public void ShowToast(string text = "", bool iserror = false)
         {
             if (iserror)
             {
