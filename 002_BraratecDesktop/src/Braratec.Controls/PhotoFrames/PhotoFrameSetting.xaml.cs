@@ -32,7 +32,7 @@ namespace Braratec.Controls.PhotoFrames
             return window;
         }
 
-        public static PhotoFrameSetting CreateWithOwner1(nint owner)
+        public static PhotoFrameSetting CreateWithOwnerWithoutShowing(nint owner)
         {
             var window = new PhotoFrameSetting();
 

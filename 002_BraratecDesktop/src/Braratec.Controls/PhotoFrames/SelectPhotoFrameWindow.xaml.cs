@@ -30,7 +30,7 @@ namespace Braratec.Controls.PhotoFrames
             }
         }
 
-        public static SelectPhotoFrameWindow CreateWithOwner1(nint owner)
+        public static SelectPhotoFrameWindow CreateWithOwnerWithoutShowing(nint owner)
         {
             var window = new SelectPhotoFrameWindow();
             var handle = new WindowInteropHelper(window).EnsureHandle();

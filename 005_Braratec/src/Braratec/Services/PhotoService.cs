@@ -65,7 +65,7 @@ namespace Braratec.Services
         {
             if (owner != IntPtr.Zero)
             {
-                return SelectPhotoFrameWindow.CreateWithOwner1(owner);
+                return SelectPhotoFrameWindow.CreateWithOwnerWithoutShowing(owner);
             }
             return null;
         }
@@ -74,7 +74,7 @@ namespace Braratec.Services
         {
             if (owner != IntPtr.Zero)
             {
-                return PhotoFrameSetting.CreateWithOwner1(owner);
+                return PhotoFrameSetting.CreateWithOwnerWithoutShowing(owner);
             }
             return null;
         }
